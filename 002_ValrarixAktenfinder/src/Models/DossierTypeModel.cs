@@ -1,0 +1,11 @@
+using Valrarix.Aktenfinder.ViewModels;
+
+namespace Valrarix.Aktenfinder.Models;
+
+/// <summary>
+/// Holds one dossier type name.
+/// </summary>
+public class DossierTypeModel
+{
+    public string Type { get; set; }
+}

@@ -1,0 +1,43 @@
+using Valrarix.DataTransfer.Enums;
+
+namespace Valrarix.Api.Helpers
+{
+    /// <summary>
+    /// Maps dossier types to their main table and register number column.
+    /// </summary>
+    internal class DossierDatabaseHelpers
+    {
+        /// <summary>
+        /// An unknown type yields an empty string, which produces invalid SQL if it is used as a
+        /// table name.
+        /// </summary>
+        public static string GetTableNameForDossier(DossierType type)
+        {
+            return type switch
+            {
+                DossierType.Lawyer => "Akten",
+                DossierType.Notary => "Notarakten",
+                DossierType.Insolvency => "InsoAkte",
+                _ => string.Empty
+            };
+        }
+
+        public static string GetColumnNameForDossier(DossierType type)
+        {
+            return type switch
+            {
+                DossierType.Lawyer => "RegNr",
+                DossierType.Notary => "RegisterNr",
+                DossierType.Insolvency => "SuchBegriff",
+                _ => string.Empty
+            };
+        }
+
+        public static CacheUpdateOperation GetOperationForStatusKz(byte statusKz)
+        {
+            // A status of 0 is treated as a new row, and any higher value as a change to an
+            // existing row.
+            return statusKz <= 0 ? CacheUpdateOperation.Insert : CacheUpdateOperation.Update;
+        }
+    }
+}
