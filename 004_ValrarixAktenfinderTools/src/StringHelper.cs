@@ -13,14 +13,14 @@ namespace Valrarix.Aktenfinder.Tools
         private static readonly char[] ForbiddenCharsRenameTerm = { ':', '/', '\\', ',', '-', '*', '?', '"', '|', '<', '>', ';' };
         private static readonly List<char> SpecialCharsRegex = new List<char>{'.', '^', '$', '*', '+', '-', '?', '(', ')', '[', ']', '{', '}', '\\', '|'};
 
-        public static string RemoveForbiddenChars(string text)
+        public static string RemoveForbiddenChars(this string text)
         {
             return string.IsNullOrWhiteSpace(text)
                 ? text
                 : ForbiddenChars.Aggregate(text, (current, c) => current.Replace(c, ReplacementCharForForbiddenChar));
         }
 
-        public static string TrimStringToLength(string text, int length, bool addCutOff = false)
+        public static string TrimStringToLength(this string text, int length, bool addCutOff = false)
         {
             if (string.IsNullOrWhiteSpace(text))
             {
@@ -80,7 +80,7 @@ namespace Valrarix.Aktenfinder.Tools
             }
         }
 
-        public static string ReplaceEscapeCharsWithWhiteSpace(string text)
+        public static string ReplaceEscapeCharsWithWhiteSpace(this string text)
         {
             return text.Replace('\t', ' ').Replace('\r', ' ').Replace('\n', ' ');
         }
