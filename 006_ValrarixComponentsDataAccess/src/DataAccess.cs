@@ -162,7 +162,7 @@ namespace Valrarix.Components.DataAccess
             GC.SuppressFinalize(this);
         }
 
-        public IRagDbConnection GetNexusDbConnection(RagProduct context, RagDbAliasType aliasType)
+        public IRagDbConnection GetNexusDbConnection(RagProduct context, RagDbAliasType aliasType = RagDbAliasType.AppDb)
         {
             // Cached like the server overload: the same product and alias type give the same
             // underlying connection.
@@ -377,7 +377,7 @@ namespace Valrarix.Components.DataAccess
             return genCmd;
         }
 
-        public IDbCommand CreateParametrizedCommand(string sqlCommand, RagRequestParam[] requestedParams)
+        public IDbCommand CreateParametrizedCommand(string sqlCommand, params RagRequestParam[] requestedParams)
         {
             CheckSqlCommand(sqlCommand);
 
@@ -697,13 +697,7 @@ namespace Valrarix.Components.DataAccess
 
         private static void AdjustExceptionMessage(Exception ex)
         {
-            // Cuts the message before the first NUL character. For "Failed.\0xyz" the NUL is at
-            // index 7, so Substring(0, 6) keeps "Failed". Callers rethrow with throw;, so the
-            // altered exception keeps its stack trace.
-            if (ex.Message.Contains(char.MinValue))
-            {
-                ex.SetMessage(ex.Message.Substring(0, ex.Message.IndexOf(char.MinValue) - 1));
-            }
+            ex.FixNexusAdoMsg();
         }
 
         private static void CheckArgumentIsNullOrWhitespace(string argumentToTest, string errorMessage)

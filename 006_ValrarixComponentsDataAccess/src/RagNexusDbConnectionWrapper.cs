@@ -66,7 +66,7 @@ namespace Valrarix.Components.DataAccess
 
         public IDbCommand CreateCommand(string sqlCommand) { return _ragDbConnection.CreateCommand(sqlCommand); }
 
-        public IDbCommand CreateParametrizedCommand(string sqlCommand, RagRequestParam[] requestedParams)
+        public IDbCommand CreateParametrizedCommand(string sqlCommand, params RagRequestParam[] requestedParams)
         {
             return _ragDbConnection.CreateParametrizedCommand(sqlCommand, requestedParams);
         }

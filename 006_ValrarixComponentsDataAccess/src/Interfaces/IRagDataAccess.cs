@@ -40,7 +40,7 @@ namespace Valrarix.Components.DataAccess.Interfaces
         /// </summary>
         IRagDbConnection GetNexusDbConnection(string server, int port, string databaseName);
 
-        IRagDbConnection GetNexusDbConnection(RagProduct context, RagDbAliasType aliasType);
+        IRagDbConnection GetNexusDbConnection(RagProduct context, RagDbAliasType aliasType = RagDbAliasType.AppDb);
 
         IRagDbConnection GetNexusDbConnection(string context, RagDbAliasType aliasType);
 
@@ -70,7 +70,7 @@ namespace Valrarix.Components.DataAccess.Interfaces
 
         System.Data.IDbCommand CreateCommand(string sqlCommand);
 
-        System.Data.IDbCommand CreateParametrizedCommand(string sqlCommand, RagRequestParam[] requestedParams);
+        System.Data.IDbCommand CreateParametrizedCommand(string sqlCommand, params RagRequestParam[] requestedParams);
 
         System.Data.IDbCommand CreateParametrizedCommand(string sqlCommand, RagRequestParam[] requestedParams,
             out IRagCommandParameterList generatedParameterList);
@@ -147,6 +147,7 @@ namespace Valrarix.Components.DataAccess.Interfaces
         RacSys,
         RagShared,
         Memory,
-        MemoryShared
+        MemoryShared,
+        Unknown
     }
 }
