@@ -28,13 +28,17 @@ namespace Valrarix.Components.TiffLib
         public void Split(string targetDirectory)
         {
             var name = Path.GetFileNameWithoutExtension(_fileName);
-            using (var image = Image.FromFile(_fileName))
+            using (var image = new Bitmap(_fileName))
             {
                 var pageCount = image.GetFrameCount(FrameDimension.Page);
                 for (var page = 0; page < pageCount; page++)
                 {
                     image.SelectActiveFrame(FrameDimension.Page, page);
-                    image.Save(Path.Combine(targetDirectory, name + "_" + (page + 1).ToString("D4") + ".tif"), ImageFormat.Tiff);
+                    // Nur die aktive Seite kopieren; Save der ganzen Datei schreibt unter libgdiplus alle Seiten
+                    using (var singlePage = image.Clone(new Rectangle(0, 0, image.Width, image.Height), image.PixelFormat))
+                    {
+                        singlePage.Save(Path.Combine(targetDirectory, name + "_" + (page + 1).ToString("D4") + ".tif"), ImageFormat.Tiff);
+                    }
                 }
             }
         }

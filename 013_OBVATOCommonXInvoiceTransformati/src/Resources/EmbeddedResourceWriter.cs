@@ -11,7 +11,7 @@ internal static class EmbeddedResourceWriter
     internal static string WriteResourcesToFilesystem()
     {
         // The folder is per user and shared by every process using this library.
-        string mainFolder = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "OBVATO\\XInvoice");
+        string mainFolder = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "OBVATO", "XInvoice");
         CreateFolderWithEmbeddedResources(mainFolder);
         return mainFolder;
     }

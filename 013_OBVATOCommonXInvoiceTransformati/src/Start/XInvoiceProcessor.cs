@@ -66,18 +66,17 @@ internal class XInvoiceProcessor : IXInvoiceProcessor
     {
         Processor processor = new Processor();
         XsltCompiler compiler = processor.NewXsltCompiler();
-        // The stylesheets are expected under this fixed subfolder of the unpacked resources; the
-        // backslash separators tie the path to Windows.
-        string visualizationFolder = mMainFolder + "\\V3_0_2\\Visualization";
+        // The stylesheets are expected under this fixed subfolder of the unpacked resources.
+        string visualizationFolder = Path.Combine(mMainFolder, "V3_0_2", "Visualization");
         compiler.BaseUri = new Uri(visualizationFolder);
         using (MemoryStream intermediateStream = new MemoryStream())
         {
             // The first stylesheet converts the CII or UBL input into an intermediate XML that the
             // common HTML stylesheet consumes.
-            TransformToOutputStream(xRechnungStream, intermediateStream, compiler, processor, new Uri(visualizationFolder + "\\" + xslFile1));
+            TransformToOutputStream(xRechnungStream, intermediateStream, compiler, processor, new Uri(Path.Combine(visualizationFolder, xslFile1)));
             // The second pass must read the intermediate result from its beginning.
             intermediateStream.Seek(0, SeekOrigin.Begin);
-            TransformToOutputStream(intermediateStream, outputStream, compiler, processor, new Uri(visualizationFolder + "\\" + xslFile2));
+            TransformToOutputStream(intermediateStream, outputStream, compiler, processor, new Uri(Path.Combine(visualizationFolder, xslFile2)));
         }
     }
 
