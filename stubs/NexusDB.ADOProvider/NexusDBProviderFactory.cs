@@ -1,4 +1,5 @@
 // Stand-in for NexusDB's ADO.NET provider factory (NexusDB can't be had here): the one member 006 calls.
+// Its connections hand on to a local PostgreSQL through Npgsql (see NexusDBConnection).
 using System.Data.Common;
 
 namespace NexusDB.ADOProvider
@@ -7,6 +8,12 @@ namespace NexusDB.ADOProvider
     {
         public static readonly NexusDBProviderFactory Instance = new();
 
-        public override DbConnection CreateConnection() => throw new NotImplementedException();
+        static NexusDBProviderFactory()
+        {
+            // NexusDB DATETIME values carry no time zone: read and write them as plain timestamps whatever their Kind.
+            AppContext.SetSwitch("Npgsql.EnableLegacyTimestampBehavior", true);
+        }
+
+        public override DbConnection CreateConnection() => new NexusDBConnection();
     }
 }
