@@ -7,7 +7,6 @@
   <xsl:template match="/xr:invoice">
     <html>
       <head>
-        <meta charset="UTF-8"/>
         <title>Rechnung <xsl:value-of select="xr:Invoice_number"/></title>
       </head>
       <body>
