@@ -31,20 +31,20 @@ public class AuthenticationControllerHelper : IAuthenticationControllerHelper
 
         try
         {
-            authenticationResponse = Authenticate(userLogin, DbContextHelper.GetDefaultContext(), RagDbAliasType.Backend);
+            authenticationResponse = Authenticate(userLogin, DbContextHelper.GetDefaultContext(), RagDbAliasType.AppDb);
 
             if (authenticationResponse.Status != AuthenticationStatus.Successful
                 && ragDataAccess.ContextExists(RagProduct.Hyperlink) && ragDataAccess.ContextExists(RagProduct.Aktenfinder)
-                && !ragDataAccess.IsSameDatabase(RagProduct.Hyperlink, RagDbAliasType.Backend, RagProduct.Aktenfinder, RagDbAliasType.Backend))
+                && !ragDataAccess.IsSameDatabase(RagProduct.Hyperlink, RagDbAliasType.AppDb, RagProduct.Aktenfinder, RagDbAliasType.AppDb))
             {
-                authenticationResponse = Authenticate(userLogin, RagProduct.Aktenfinder, RagDbAliasType.Backend);
+                authenticationResponse = Authenticate(userLogin, RagProduct.Aktenfinder, RagDbAliasType.AppDb);
             }
 
             if (authenticationResponse.Status != AuthenticationStatus.Successful
                 && ragDataAccess.ContextExists(RagProduct.Hyperlink) && ragDataAccess.ContextExists(RagProduct.AgentConsole)
-                && !ragDataAccess.IsSameDatabase(RagProduct.Hyperlink, RagDbAliasType.Backend, RagProduct.AgentConsole, RagDbAliasType.Backend))
+                && !ragDataAccess.IsSameDatabase(RagProduct.Hyperlink, RagDbAliasType.AppDb, RagProduct.AgentConsole, RagDbAliasType.AppDb))
             {
-                authenticationResponse = Authenticate(userLogin, RagProduct.AgentConsole, RagDbAliasType.Backend);
+                authenticationResponse = Authenticate(userLogin, RagProduct.AgentConsole, RagDbAliasType.AppDb);
             }
         }
         catch (Exception ex)
@@ -198,7 +198,7 @@ public class AuthenticationControllerHelper : IAuthenticationControllerHelper
     public User GetRights(User user)
     {
         using var ragDataAccess = DI.Resolve<IRagDataAccess>();
-        using var connection = ragDataAccess.GetNexusDbConnection(DbContextHelper.GetDefaultContext(), RagDbAliasType.Backend);
+        using var connection = ragDataAccess.GetNexusDbConnection(DbContextHelper.GetDefaultContext(), RagDbAliasType.AppDb);
 
         var command = CreateUserNameCommand(connection, user.Username);
 
@@ -287,7 +287,7 @@ public class AuthenticationControllerHelper : IAuthenticationControllerHelper
             }
 
             using var ragDataAccess = DI.Resolve<IRagDataAccess>();
-            using var connection = ragDataAccess.GetNexusDbConnection(DbContextHelper.GetDefaultContext(), RagDbAliasType.Backend);
+            using var connection = ragDataAccess.GetNexusDbConnection(DbContextHelper.GetDefaultContext(), RagDbAliasType.AppDb);
             using var transaction = connection.BeginTransaction();
 
             var command = GetPasswordForRagUserCommand(connection, ragUserName);

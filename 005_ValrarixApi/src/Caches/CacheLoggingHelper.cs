@@ -4,7 +4,6 @@ using Valrarix.Components.GlobalTypes;
 using System;
 using Valrarix.DataTransfer.Enums;
 using NLog;
-using Valrarix.Aktenfinder.Tools.Interfaces;
 
 namespace Valrarix.Api.Caches
 {

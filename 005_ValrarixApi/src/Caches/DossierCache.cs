@@ -24,7 +24,7 @@ namespace Valrarix.Api.Caches;
 /// is filled in full by LoadDataFromDb and then kept current entry by entry through UpdateDossier.
 /// Every read and write of single entries runs between BeginRead and EndRead.
 /// </summary>
-internal class DossierCache : MemoryTableBaseCache<Dossier>, IDossierCacheAdmin
+internal class DossierCache : MemoryTableBaseCache<Dossier>, IDossierCacheAdmin, IDossierCache
 {
     private readonly NotaryPrefixService _notaryPrefixService = new();
     private readonly Stopwatch _stopwatch = new();
@@ -54,7 +54,7 @@ internal class DossierCache : MemoryTableBaseCache<Dossier>, IDossierCacheAdmin
         // therefore covers both table creation and the data load.
         _stopwatch.Start();
         using var dataAccess = DI.Resolve<IRagDataAccess>();
-        using var dbConnection = dataAccess.GetNexusDbConnection(RagProduct.WinMacs, RagDbAliasType.MemoryTable);
+        using var dbConnection = dataAccess.GetNexusDbConnection(RagProduct.WinMacs, RagDbAliasType.MemoryShared);
         var commandText = $"DROP TABLE IF EXISTS {tableName}";
         dbConnection.ExecuteNonQuery(commandText);
 
@@ -81,7 +81,7 @@ internal class DossierCache : MemoryTableBaseCache<Dossier>, IDossierCacheAdmin
     public override void ClearCacheTable()
     {
         using var dataAccess = DI.Resolve<IRagDataAccess>();
-        using var dbConnection = dataAccess.GetNexusDbConnection(RagProduct.WinMacs, RagDbAliasType.MemoryTable);
+        using var dbConnection = dataAccess.GetNexusDbConnection(RagProduct.WinMacs, RagDbAliasType.MemoryShared);
         dbConnection.ExecuteNonQuery("Delete from DossierCache");
     }
 
@@ -105,7 +105,7 @@ internal class DossierCache : MemoryTableBaseCache<Dossier>, IDossierCacheAdmin
         {
             // Create new conn for parallel execution
             using var dataAccess = DI.Resolve<IRagDataAccess>();
-            using var dbConnectionInner = dataAccess.GetNexusDbConnection(RagProduct.WinMacs, RagDbAliasType.MemoryTable);
+            using var dbConnectionInner = dataAccess.GetNexusDbConnection(RagProduct.WinMacs, RagDbAliasType.MemoryShared);
 
             InsertDossierChunkToTable(targetTableName, dbConnectionInner, dossiers);
         });
@@ -395,7 +395,7 @@ internal class DossierCache : MemoryTableBaseCache<Dossier>, IDossierCacheAdmin
     private void RefreshDossier(Guid dossierId, DossierType type)
     {
         using var dataAccess = DI.Resolve<IRagDataAccess>();
-        using var dbConnection = dataAccess.GetNexusDbConnection(RagProduct.WinMacs, RagDbAliasType.MemoryTable);
+        using var dbConnection = dataAccess.GetNexusDbConnection(RagProduct.WinMacs, RagDbAliasType.MemoryShared);
         BeginRead();
         try
         {
@@ -433,7 +433,7 @@ internal class DossierCache : MemoryTableBaseCache<Dossier>, IDossierCacheAdmin
     private void DeleteDossier(Guid dossierId, DossierType type)
     {
         using var dataAccess = DI.Resolve<IRagDataAccess>();
-        var dbConnection = dataAccess.GetNexusDbConnection(RagProduct.WinMacs, RagDbAliasType.MemoryTable);
+        var dbConnection = dataAccess.GetNexusDbConnection(RagProduct.WinMacs, RagDbAliasType.MemoryShared);
         IDbTransaction transaction = null;
         BeginRead();
         try
@@ -474,7 +474,7 @@ internal class DossierCache : MemoryTableBaseCache<Dossier>, IDossierCacheAdmin
 
         var result = new List<Dossier>();
         using var dataAccess = DI.Resolve<IRagDataAccess>();
-        using var dbConnection = dataAccess.GetNexusDbConnection(RagProduct.WinMacs, RagDbAliasType.MemoryTable);
+        using var dbConnection = dataAccess.GetNexusDbConnection(RagProduct.WinMacs, RagDbAliasType.MemoryShared);
 
         var requestParams = new[] { new RagRequestParam("Id", DbType.Guid), new RagRequestParam("DossierType", DbType.Int32) };
 
@@ -537,7 +537,7 @@ internal class DossierCache : MemoryTableBaseCache<Dossier>, IDossierCacheAdmin
         var accessibleDossierTypes = DossierUserRightsHelper.GetAccessibleDossierTypes(user);
 
         using var dataAccess = DI.Resolve<IRagDataAccess>();
-        using var dbConnection = dataAccess.GetNexusDbConnection(RagProduct.WinMacs, RagDbAliasType.MemoryTable);
+        using var dbConnection = dataAccess.GetNexusDbConnection(RagProduct.WinMacs, RagDbAliasType.MemoryShared);
 
         // The query runs only when the user may see at least one dossier type and at least one
         // reference number was given. Otherwise the result is empty.
@@ -622,7 +622,7 @@ internal class DossierCache : MemoryTableBaseCache<Dossier>, IDossierCacheAdmin
                             @"order by DossierCaseSearch";
 
                 using var dataAccess = DI.Resolve<IRagDataAccess>();
-                using var dbConnection = dataAccess.GetNexusDbConnection(RagProduct.WinMacs, RagDbAliasType.MemoryTable);
+                using var dbConnection = dataAccess.GetNexusDbConnection(RagProduct.WinMacs, RagDbAliasType.MemoryShared);
                 using var command = dbConnection.CreateCommand(query);
                 IDbTransaction transaction = null;
 
@@ -801,7 +801,7 @@ internal class DossierCache : MemoryTableBaseCache<Dossier>, IDossierCacheAdmin
     private DataTable LoadSearchQueryResults(string query, bool lastOptionUsed, string baseQuery, string normalizedToSearch)
     {
         using var dataAccess = DI.Resolve<IRagDataAccess>();
-        using var dbConnection = dataAccess.GetNexusDbConnection(RagProduct.WinMacs, RagDbAliasType.MemoryTable);
+        using var dbConnection = dataAccess.GetNexusDbConnection(RagProduct.WinMacs, RagDbAliasType.MemoryShared);
         using var command = dbConnection.CreateCommand(query);
         IDbTransaction transaction = null;
         BeginRead();
@@ -836,7 +836,7 @@ internal class DossierCache : MemoryTableBaseCache<Dossier>, IDossierCacheAdmin
     private DataTable LoadNotaryDossierSearchQueryResults(string query)
     {
         using var dataAccess = DI.Resolve<IRagDataAccess>();
-        using var dbConnection = dataAccess.GetNexusDbConnection(RagProduct.WinMacs, RagDbAliasType.MemoryTable);
+        using var dbConnection = dataAccess.GetNexusDbConnection(RagProduct.WinMacs, RagDbAliasType.MemoryShared);
         using var command = dbConnection.CreateCommand(query);
         IDbTransaction transaction = null;
         BeginRead();
@@ -972,7 +972,7 @@ internal class DossierCache : MemoryTableBaseCache<Dossier>, IDossierCacheAdmin
         }
 
         using var dataAccess = DI.Resolve<IRagDataAccess>();
-        using var dbConnection = dataAccess.GetNexusDbConnection(DbContextHelper.GetDefaultContext(), RagDbAliasType.MemoryTable);
+        using var dbConnection = dataAccess.GetNexusDbConnection(DbContextHelper.GetDefaultContext(), RagDbAliasType.MemoryShared);
         using var command = GetRefNumbersForDossierIdsCommand(dbConnection, dossierIds);
         IDbTransaction transaction = null;
 
@@ -1026,7 +1026,7 @@ internal class DossierCache : MemoryTableBaseCache<Dossier>, IDossierCacheAdmin
 
         var result = new List<Dossier>();
         using var dataAccess = DI.Resolve<IRagDataAccess>();
-        using var dbConnection = dataAccess.GetNexusDbConnection(RagProduct.WinMacs, RagDbAliasType.MemoryTable);
+        using var dbConnection = dataAccess.GetNexusDbConnection(RagProduct.WinMacs, RagDbAliasType.MemoryShared);
 
         var requestParams = new[] { new RagRequestParam("Id", DbType.Guid), new RagRequestParam("DossierType", DbType.Int32) };
 

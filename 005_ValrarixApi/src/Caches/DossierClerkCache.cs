@@ -25,7 +25,7 @@ namespace Valrarix.Api.Caches
         public override void InitializeCacheTable(string tableName, bool withSearchIndices)
         {
             using var dataAccess = DI.Resolve<IRagDataAccess>();
-            var connection = dataAccess.GetNexusDbConnection(RagProduct.RagEasy, RagDbAliasType.ApiMemoryTable);
+            var connection = dataAccess.GetNexusDbConnection(RagProduct.RagEasy, RagDbAliasType.MemoryShared);
 
             // Dropping first lets initialization run repeatedly without failing on an existing
             // table.
@@ -45,7 +45,7 @@ namespace Valrarix.Api.Caches
         public override void ClearCacheTable()
         {
             using var dataAccess = DI.Resolve<IRagDataAccess>();
-            using var connection = dataAccess.GetNexusDbConnection(RagProduct.RagEasy, RagDbAliasType.ApiMemoryTable);
+            using var connection = dataAccess.GetNexusDbConnection(RagProduct.RagEasy, RagDbAliasType.MemoryShared);
             // Deletes from the fixed table name, not from a name passed to InitializeCacheTable.
             connection.ExecuteNonQuery("Delete from DossierClerkCache");
         }
@@ -131,7 +131,7 @@ namespace Valrarix.Api.Caches
         {
             var res = new List<DossierClerk>();
             using var dataAccess = DI.Resolve<IRagDataAccess>();
-            var connection = dataAccess.GetNexusDbConnection(product, RagDbAliasType.Primary);
+            var connection = dataAccess.GetNexusDbConnection(product, RagDbAliasType.AppDb);
             var command = CreateDbCommandAllDossierClerks(connection, type);
             // The timeout is read from the setting Database:LongRunningCommandTimeoutMs and
             // assigned to CommandTimeout as it stands.
@@ -190,7 +190,7 @@ namespace Valrarix.Api.Caches
             Parallel.ForEach(entries.Chunk(250), clerks =>
             {
                 using var dataAccess = DI.Resolve<IRagDataAccess>();
-                using var connection = dataAccess.GetNexusDbConnection(RagProduct.RagEasy, RagDbAliasType.ApiMemoryTable);
+                using var connection = dataAccess.GetNexusDbConnection(RagProduct.RagEasy, RagDbAliasType.MemoryShared);
                 InsertDossierClerksChunkToTable(targetTableName, connection, clerks);
             });
         }
@@ -251,7 +251,7 @@ namespace Valrarix.Api.Caches
 
             var res = new List<DossierClerk>();
             using var dataAccess = DI.Resolve<IRagDataAccess>();
-            using var connection = dataAccess.GetNexusDbConnection(RagProduct.RagEasy, RagDbAliasType.ApiMemoryTable);
+            using var connection = dataAccess.GetNexusDbConnection(RagProduct.RagEasy, RagDbAliasType.MemoryShared);
             RagRequestParam[] reqParams =
             [
                 new RagRequestParam("Masterart", DbType.Int32, dossier.MasterArt),
@@ -335,7 +335,7 @@ namespace Valrarix.Api.Caches
         private static long GetCurrentDbRowCount()
         {
             using var dataAccess = DI.Resolve<IRagDataAccess>();
-            using var connection = dataAccess.GetNexusDbConnection(RagProduct.RagEasy, RagDbAliasType.Primary);
+            using var connection = dataAccess.GetNexusDbConnection(RagProduct.RagEasy, RagDbAliasType.AppDb);
             // Counts Autorel over the whole table, across all dossier types.
             var command = connection.CreateCommand($"SELECT COUNT(Autorel) FROM {Common.TABLE_SACHBEARBEITERZUAKTE}");
             IDbTransaction transaction = null;
@@ -357,7 +357,7 @@ namespace Valrarix.Api.Caches
         {
             var res = new List<DossierClerk>();
             using var dataAccess = DI.Resolve<IRagDataAccess>();
-            var connection = dataAccess.GetNexusDbConnection(RagProduct.RagEasy, RagDbAliasType.Primary);
+            var connection = dataAccess.GetNexusDbConnection(RagProduct.RagEasy, RagDbAliasType.AppDb);
             var command = connection.CreateParametrizedCommand(
                 $@"SELECT {Common.COLUMN_AUTOREL}, Aktenlink, AktenArt, SBKuerzel, Coalesce(Postempfaenger, false) As Postempfaenger 
                        FROM {Common.TABLE_SACHBEARBEITERZUAKTE} 

@@ -2,6 +2,7 @@ using System.Collections.Concurrent;
 using System.Collections.ObjectModel;
 using System.Data;
 using System.Diagnostics;
+using Valrarix.Components.DataAccess;
 using Valrarix.Components.DataAccess.Interfaces;
 using Valrarix.Components.DependencyInjection;
 using Valrarix.Components.GlobalTypes;
@@ -19,7 +20,7 @@ using static Valrarix.Api.Helpers.DossierDatabaseHelpers;
 
 namespace Valrarix.Api.Caches;
 
-internal class DossierRegisterNodeCache: BaseCache<RegisterNode>, IDossierRegisterNodeCache
+internal class DossierRegisterNodeCache: BaseCache<RegisterNode>, IDossierRegisterNodeCache, IDossierRegisterNodeCacheAdmin
 {
     private const string DossierRegisterNodeCacheTableName = "RegisterNodeCache";
     private readonly Stopwatch _stopwatch = new();
@@ -38,7 +39,7 @@ internal class DossierRegisterNodeCache: BaseCache<RegisterNode>, IDossierRegist
             var sql = $"""
                        Select COUNT(*)
                        FROM HistorieStruktur h 
-                        inner join {GetTableNameForDossier(dossierType)} a 
+                        inner join {dossierType.GetTableNameForDossier()} a 
                         on (h.Masterlink = a.AutoRel) 
                         where h.MasterArt = {DossierTypeHelper.DossierTypeToMasterArt(dossierType)} and a.StatusKz = 0
                        """;

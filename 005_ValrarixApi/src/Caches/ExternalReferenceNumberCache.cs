@@ -7,8 +7,6 @@ using Valrarix.Api.Aktenfinder.Helpers;
 using Valrarix.Api.Helpers;
 using Valrarix.Api.Interfaces;
 using Valrarix.Api.Models.Dossiers.v1._0;
-using Valrarix.Api.Models.Requests;
-using Valrarix.Aktenfinder.Tools.Interfaces;
 using Valrarix.Aktenfinder.Tools.Models;
 using Valrarix.Components.DataAccess;
 using Valrarix.Components.DataAccess.Interfaces;
@@ -34,7 +32,7 @@ namespace Valrarix.Api.Caches
         public override void InitializeCacheTable(string tableName, bool withSearchIndices)
         {
             using var dataAccess = DI.Resolve<IRagDataAccess>();
-            using var connection = dataAccess.GetNexusDbConnection(DbContextHelper.GetDefaultContext(), RagDbAliasType.AktfDbApiCache);
+            using var connection = dataAccess.GetNexusDbConnection(DbContextHelper.GetDefaultContext(), RagDbAliasType.MemoryShared);
 
             var dropStatement = $"DROP TABLE IF EXISTS {tableName}";
             connection.ExecuteNonQuery(dropStatement);
@@ -54,7 +52,7 @@ namespace Valrarix.Api.Caches
         public override void ClearCacheTable()
         {
             using var dataAccess = DI.Resolve<IRagDataAccess>();
-            using var connection = dataAccess.GetNexusDbConnection(DbContextHelper.GetDefaultContext(), RagDbAliasType.AktfDbApiCache);
+            using var connection = dataAccess.GetNexusDbConnection(DbContextHelper.GetDefaultContext(), RagDbAliasType.MemoryShared);
 
             // Always clears the fixed cache table name, whatever table name was passed to
             // InitializeCacheTable.
@@ -105,7 +103,7 @@ namespace Valrarix.Api.Caches
 
             using var dataAccess = DI.Resolve<IRagDataAccess>();
             using var connection = dataAccess.GetNexusDbConnection(
-                DossierTypeHelper.ContextForDossierType(dossierType), RagDbAliasType.NexusDbReadOnly);
+                DossierTypeHelper.ContextForDossierType(dossierType), RagDbAliasType.AppDb);
 
             var command = connection.CreateCommand($@"SELECT Ex.AutoRel, Ex.MasterArt, Ex.MasterLink, Ex.AZArt, Ex.AZ
                        FROM (SELECT AutoRel 
@@ -150,7 +148,7 @@ namespace Valrarix.Api.Caches
             Parallel.ForEach(entries.Chunk(chunkSize), (exRefNumbers) =>
             {
                 using var dataAccess = DI.Resolve<IRagDataAccess>();
-                using var connection = dataAccess.GetNexusDbConnection(DbContextHelper.GetDefaultContext(), RagDbAliasType.AktfDbApiCache);
+                using var connection = dataAccess.GetNexusDbConnection(DbContextHelper.GetDefaultContext(), RagDbAliasType.MemoryShared);
                 InsertExRefNumbersChunkToTable(targetTableName, connection, exRefNumbers);
             });
         }
@@ -246,7 +244,7 @@ namespace Valrarix.Api.Caches
 
             using var dataAccess = DI.Resolve<IRagDataAccess>();
             using var connection =
-                dataAccess.GetNexusDbConnection(DbContextHelper.GetDefaultContext(), RagDbAliasType.NexusDbReadOnly);
+                dataAccess.GetNexusDbConnection(DbContextHelper.GetDefaultContext(), RagDbAliasType.RagShared);
 
             using var command = GetDbCommandChangedExternalReferenceNumbers(connection, from, to);
             
@@ -303,7 +301,7 @@ namespace Valrarix.Api.Caches
             bool exists = false;
             using var dataAccess = DI.Resolve<IRagDataAccess>();
             using var connection = dataAccess.GetNexusDbConnection(DbContextHelper.GetDefaultContext(),
-                RagDbAliasType.AktfDbApiCache);
+                RagDbAliasType.MemoryShared);
 
             // The read lock keeps the count consistent with concurrent writers; it is released in
             // finally even when the query fails.
@@ -338,7 +336,7 @@ namespace Valrarix.Api.Caches
         private static void RefreshExternalReferenceNumber(ExternalReferenceNumber exRefNr)
         {
             using var dataAccess = DI.Resolve<IRagDataAccess>();
-            using var connection = dataAccess.GetNexusDbConnection(DbContextHelper.GetDefaultContext(), RagDbAliasType.AktfDbApiCache);
+            using var connection = dataAccess.GetNexusDbConnection(DbContextHelper.GetDefaultContext(), RagDbAliasType.MemoryShared);
 
             var requestParams = new RagRequestParam[]
             {
@@ -406,7 +404,7 @@ namespace Valrarix.Api.Caches
                 if (dossierTypes.Any() && exRefNumbers.Any())
                 {
                     using var dataAccess = DI.Resolve<IRagDataAccess>();
-                    using var connection = dataAccess.GetNexusDbConnection(DbContextHelper.GetDefaultContext(), RagDbAliasType.AktfDbApiCache);
+                    using var connection = dataAccess.GetNexusDbConnection(DbContextHelper.GetDefaultContext(), RagDbAliasType.MemoryShared);
                     using var command = RagRequestParamHelper.GetParametrizedCommand(connection, 
                         $@"SELECT MasterLink, MasterArt, AZArt  
                            FROM {ExRefNrCacheTableName}

@@ -45,7 +45,7 @@ internal class HistoriePlusCache : MemoryTableBaseCache<HistoriePlusEntry>,
 		_stopwatch.Start();
 
 		using var dataAccess = DI.Resolve<IRagDataAccess>();
-		using var connection = dataAccess.GetNexusDbConnection(DbContextHelper.GetDefaultContext(), RagDbAliasType.Alias);
+		using var connection = dataAccess.GetNexusDbConnection(DbContextHelper.GetDefaultContext(), RagDbAliasType.MemoryShared);
 
 		// The table is dropped and recreated on every initialization, so any previously cached
 		// rows are lost.
@@ -67,7 +67,7 @@ internal class HistoriePlusCache : MemoryTableBaseCache<HistoriePlusEntry>,
 	public override void ClearCacheTable()
 	{
 		using var dataAccess = DI.Resolve<IRagDataAccess>();
-		using var connection = dataAccess.GetNexusDbConnection(DbContextHelper.GetDefaultContext(), RagDbAliasType.Alias);
+		using var connection = dataAccess.GetNexusDbConnection(DbContextHelper.GetDefaultContext(), RagDbAliasType.MemoryShared);
 		connection.ExecuteNonQuery("Delete from HistoriePlusCache");
 	}
 
@@ -127,7 +127,7 @@ internal class HistoriePlusCache : MemoryTableBaseCache<HistoriePlusEntry>,
 		var returnEntries = new List<HistoriePlusEntry>();
 
 		using var dataAccess = DI.Resolve<IRagDataAccess>();
-		using var connection = dataAccess.GetNexusDbConnection(product, RagDbAliasType.Default);
+		using var connection = dataAccess.GetNexusDbConnection(product, RagDbAliasType.AppDb);
 		var alias = GetRagSharedAliasName(product);
 		using var command = CreateDbCommandAllHistoriePlusEntries(connection, type, alias);
 		// Data loading uses the long-running timeout setting because the join spans all imported
@@ -278,7 +278,7 @@ internal class HistoriePlusCache : MemoryTableBaseCache<HistoriePlusEntry>,
 		Parallel.ForEach(entries.Chunk(250), historiePlusEntries =>
 		{
 			using var dataAccess = DI.Resolve<IRagDataAccess>();
-			using var connection = dataAccess.GetNexusDbConnection(DbContextHelper.GetDefaultContext(), RagDbAliasType.Alias);
+			using var connection = dataAccess.GetNexusDbConnection(DbContextHelper.GetDefaultContext(), RagDbAliasType.MemoryShared);
 			InsertMailsChunkToTable(targetTableName, connection, historiePlusEntries);
 		});
 	}
@@ -347,7 +347,7 @@ internal class HistoriePlusCache : MemoryTableBaseCache<HistoriePlusEntry>,
 			Init();
 
 		using var dataAccess = DI.Resolve<IRagDataAccess>();
-		using var connection = dataAccess.GetNexusDbConnection(DbContextHelper.GetDefaultContext(), RagDbAliasType.Alias);
+		using var connection = dataAccess.GetNexusDbConnection(DbContextHelper.GetDefaultContext(), RagDbAliasType.MemoryShared);
 		var commandParameters = new[]
 		{
 			new RagRequestParam("Id", DbType.String, $"{autoRelHistoriePlus}-{dossier?.MasterArt ?? -1}"),
@@ -449,7 +449,7 @@ internal class HistoriePlusCache : MemoryTableBaseCache<HistoriePlusEntry>,
 			Init();
 
 		using var dataAccess = DI.Resolve<IRagDataAccess>();
-		using var connection = dataAccess.GetNexusDbConnection(DbContextHelper.GetDefaultContext(), RagDbAliasType.Alias);
+		using var connection = dataAccess.GetNexusDbConnection(DbContextHelper.GetDefaultContext(), RagDbAliasType.MemoryShared);
 		var commandParameters = new[]
 		{
 			new RagRequestParam("HistoriePlusAutoRel", DbType.Guid, historiePlusAutoRel),

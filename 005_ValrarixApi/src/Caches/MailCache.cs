@@ -17,7 +17,7 @@ using System.Diagnostics;
 
 namespace Valrarix.Api.Caches
 {
-    internal class MailCache : MemoryTableBaseCache<Mail>, IMailCacheAdmin
+    internal class MailCache : MemoryTableBaseCache<Mail>, IMailCacheAdmin, IMailCache
     {
         private const string MailCacheTableName = "MailCache";
         private static readonly bool AdvancedCacheLogging = AppSettingsReader.GetBoolValue("Caches:AdvancedLogging");
@@ -31,7 +31,7 @@ namespace Valrarix.Api.Caches
             _stopwatch.Start();
 
             using (var dataAccess = DI.Resolve<IRagDataAccess>())
-            using (var connection = dataAccess.GetNexusDbConnection(DbContextHelper.GetDefaultContext(), RagDbAliasType.Cache))
+            using (var connection = dataAccess.GetNexusDbConnection(DbContextHelper.GetDefaultContext(), RagDbAliasType.MemoryShared))
             {
                 // The table is rebuilt from scratch on every initialisation, so anything added
                 // earlier through Add is gone until it is reloaded from MailItem.
@@ -59,7 +59,7 @@ namespace Valrarix.Api.Caches
         public override void ClearCacheTable()
         {
             using (var dataAccess = DI.Resolve<IRagDataAccess>())
-            using (var connection = dataAccess.GetNexusDbConnection(DbContextHelper.GetDefaultContext(), RagDbAliasType.Cache))
+            using (var connection = dataAccess.GetNexusDbConnection(DbContextHelper.GetDefaultContext(), RagDbAliasType.MemoryShared))
             {
                 // Always clears the fixed MailCache table, even if InitializeCacheTable was called
                 // with another name.
@@ -92,10 +92,10 @@ namespace Valrarix.Api.Caches
             
             using (var dataAccess = DI.Resolve<IRagDataAccess>())
             using (var connection = dataAccess.GetNexusDbConnection(
-                       DbContextHelper.GetDefaultContext(), RagDbAliasType.Object))
+                       DbContextHelper.GetDefaultContext(), RagDbAliasType.RagShared))
             {
-                // Reads from the Object database alias, while the cache table lives under the
-                // Cache alias.
+                // Reads from the RagShared database, while the cache table lives under the
+                // MemoryShared alias.
                 var command = CreateDbCommandAllMails(connection);
                 command.CommandTimeout = AppSettingsReader.GetIntValue("Database:LongRunningCommandTimeoutMs");
 
@@ -178,7 +178,7 @@ namespace Valrarix.Api.Caches
             {
                 using (var dataAccess = DI.Resolve<IRagDataAccess>())
                 using (var connection = dataAccess.GetNexusDbConnection(
-                           DbContextHelper.GetDefaultContext(), RagDbAliasType.Cache))
+                           DbContextHelper.GetDefaultContext(), RagDbAliasType.MemoryShared))
                 {
                     InsertMailsChunkToTable(targetTableName, connection, mails);
                 }
@@ -263,7 +263,7 @@ namespace Valrarix.Api.Caches
             long count;
             using (var dataAccess = DI.Resolve<IRagDataAccess>())
             using (var connection = dataAccess.GetNexusDbConnection(
-                       DbContextHelper.GetDefaultContext(), RagDbAliasType.Cache))
+                       DbContextHelper.GetDefaultContext(), RagDbAliasType.MemoryShared))
             {
                 var parameters = new[] { new RagRequestParam("Hash", DbType.String, mailHash) };
 
@@ -332,7 +332,7 @@ namespace Valrarix.Api.Caches
 
             using (var dataAccess = DI.Resolve<IRagDataAccess>())
             using (var connection = dataAccess.GetNexusDbConnection(
-                       DbContextHelper.GetDefaultContext(), RagDbAliasType.Cache))
+                       DbContextHelper.GetDefaultContext(), RagDbAliasType.MemoryShared))
             {
                 var parameters = new[]
                 {
@@ -395,7 +395,7 @@ namespace Valrarix.Api.Caches
             Guid? autoRel;
             using (var dataAccess = DI.Resolve<IRagDataAccess>())
             using (var connection = dataAccess.GetNexusDbConnection(
-                       DbContextHelper.GetDefaultContext(), RagDbAliasType.Cache))
+                       DbContextHelper.GetDefaultContext(), RagDbAliasType.MemoryShared))
             {
  
 

@@ -12,7 +12,7 @@ using Valrarix.Api.Helpers;
 
 namespace Valrarix.Api.Caches;
 
-internal class MailImportHistoryCache : MemoryTableBaseCache<MailImportHistory>, IMailImportHistoryCacheAdmin
+internal class MailImportHistoryCache : MemoryTableBaseCache<MailImportHistory>, IMailImportHistoryCacheAdmin, IMailImportHistoryCache
 {
     private const string MailImportHistoryCacheTableName = "MailImportHistoryCache";
 
@@ -24,7 +24,7 @@ internal class MailImportHistoryCache : MemoryTableBaseCache<MailImportHistory>,
         // The table is dropped and recreated from scratch, so any rows cached before are lost. The
         // name is put straight into the SQL text, so it must be a valid identifier.
         using (var rag = DI.Resolve<IRagDataAccess>())
-        using (var connection = rag.GetNexusDbConnection(DbContextHelper.GetDefaultContext(), RagDbAliasType.Nexus_Cache))
+        using (var connection = rag.GetNexusDbConnection(DbContextHelper.GetDefaultContext(), RagDbAliasType.MemoryShared))
         {
             var sql = $"DROP TABLE IF EXISTS {tableName}";
             connection.ExecuteNonQuery(sql);
@@ -39,7 +39,7 @@ internal class MailImportHistoryCache : MemoryTableBaseCache<MailImportHistory>,
     public override void ClearCacheTable()
     {
         using (var rag = DI.Resolve<IRagDataAccess>())
-        using (var connection = rag.GetNexusDbConnection(DbContextHelper.GetDefaultContext(), RagDbAliasType.Nexus_Cache))
+        using (var connection = rag.GetNexusDbConnection(DbContextHelper.GetDefaultContext(), RagDbAliasType.MemoryShared))
         {
             // Clearing always targets the fixed cache table name. A table passed to
             // InitializeCacheTable or LoadDataFromDb under another name is not cleared here.
@@ -64,7 +64,7 @@ internal class MailImportHistoryCache : MemoryTableBaseCache<MailImportHistory>,
     {
         var historyEntries = new List<MailImportHistory>();
         using (var rag = DI.Resolve<IRagDataAccess>())
-        using (var connection = rag.GetNexusDbConnection(DbContextHelper.GetDefaultContext(), RagDbAliasType.Nexus))
+        using (var connection = rag.GetNexusDbConnection(DbContextHelper.GetDefaultContext(), RagDbAliasType.RagShared))
         {
             IDbCommand cmd = CreateDbCommandAllMailImportHistoryEntries(connection);
             // The setting is named in milliseconds but is assigned as-is to CommandTimeout, which
@@ -108,7 +108,7 @@ internal class MailImportHistoryCache : MemoryTableBaseCache<MailImportHistory>,
         System.Threading.Tasks.Parallel.ForEach(entries.Chunk(250), mails =>
         {
             using (var rag = DI.Resolve<IRagDataAccess>())
-            using (var connection = rag.GetNexusDbConnection(DbContextHelper.GetDefaultContext(), RagDbAliasType.Nexus_Cache))
+            using (var connection = rag.GetNexusDbConnection(DbContextHelper.GetDefaultContext(), RagDbAliasType.MemoryShared))
             {
                 InsertMailImportHistoryEntriesChunkToTable(targetTableName, connection, mails);
             }
@@ -168,7 +168,7 @@ internal class MailImportHistoryCache : MemoryTableBaseCache<MailImportHistory>,
     public DateTime? GetLastCheckedMailDate(User user)
     {
         using (var rag = DI.Resolve<IRagDataAccess>())
-        using (var connection = rag.GetNexusDbConnection(DbContextHelper.GetDefaultContext(), RagDbAliasType.Nexus_Cache))
+        using (var connection = rag.GetNexusDbConnection(DbContextHelper.GetDefaultContext(), RagDbAliasType.MemoryShared))
         {
             var queryParms = new[]
             {
@@ -229,7 +229,7 @@ internal class MailImportHistoryCache : MemoryTableBaseCache<MailImportHistory>,
 
         using (var rag = DI.Resolve<IRagDataAccess>())
         {
-            var connection = rag.GetNexusDbConnection(DbContextHelper.GetDefaultContext(), RagDbAliasType.Nexus_Cache);
+            var connection = rag.GetNexusDbConnection(DbContextHelper.GetDefaultContext(), RagDbAliasType.MemoryShared);
             var queryParms = new[]
             {
                 new RagRequestParam ("UserId", DbType.Guid, user.Id),
@@ -277,7 +277,7 @@ internal class MailImportHistoryCache : MemoryTableBaseCache<MailImportHistory>,
 
         using (var rag = DI.Resolve<IRagDataAccess>())
         {
-            var connection = rag.GetNexusDbConnection(DbContextHelper.GetDefaultContext(), RagDbAliasType.Nexus_Cache);
+            var connection = rag.GetNexusDbConnection(DbContextHelper.GetDefaultContext(), RagDbAliasType.MemoryShared);
             var queryParms = new[]
             {
                 new RagRequestParam ("UserId", DbType.Guid, user.Id),

@@ -37,7 +37,7 @@ namespace Valrarix.Api.Caches
         {
             _stopwatch.Start();
             using var dataAccess = DI.Resolve<IRagDataAccess>();
-            using var connection = dataAccess.GetNexusDbConnection(DbContextHelper.GetDefaultContext(), RagDbAliasType.Memory);
+            using var connection = dataAccess.GetNexusDbConnection(DbContextHelper.GetDefaultContext(), RagDbAliasType.MemoryShared);
             var command = $"DROP TABLE IF EXISTS {tableName}";
             connection.ExecuteNonQuery(command);
             command = $@"CREATE TABLE {tableName}
@@ -55,7 +55,7 @@ namespace Valrarix.Api.Caches
         public override void ClearCacheTable()
         {
             using var dataAccess = DI.Resolve<IRagDataAccess>();
-            using var connection = dataAccess.GetNexusDbConnection(DbContextHelper.GetDefaultContext(), RagDbAliasType.Memory);
+            using var connection = dataAccess.GetNexusDbConnection(DbContextHelper.GetDefaultContext(), RagDbAliasType.MemoryShared);
             // Clears the main cache table only, so the table's structure and index are kept and it
             // can be reloaded.
             connection.ExecuteNonQuery($"Delete from {MailImportInfoCacheTableName}");
@@ -67,7 +67,7 @@ namespace Valrarix.Api.Caches
         }
 
         /// <summary>
-        /// Reads every row from the registry database, then writes them into the target table,
+        /// Reads every row from the RagShared database, then writes them into the target table,
         /// which can be the staging table during a refresh.
         /// </summary>
         private void LoadAllMailImportInfos(string targetTableName)
@@ -85,7 +85,7 @@ namespace Valrarix.Api.Caches
             var mailImportInfos = new List<MailImportInfo>();
 
             using (var dataAccess = DI.Resolve<IRagDataAccess>())
-            using (var connection = dataAccess.GetNexusDbConnection(DbContextHelper.GetDefaultContext(), RagDbAliasType.Registry))
+            using (var connection = dataAccess.GetNexusDbConnection(DbContextHelper.GetDefaultContext(), RagDbAliasType.RagShared))
             using (var command = CreateDbCommandAllMailImportInfos(connection))
             {
                 // Loading every row can take long, so the long-running timeout from settings is
@@ -156,7 +156,7 @@ namespace Valrarix.Api.Caches
                 entries.Chunk(250), mailImportInfos =>
                 {
                     using var dataAccess = DI.Resolve<IRagDataAccess>();
-                    using var connectionExtId = dataAccess.GetNexusDbConnection(DbContextHelper.GetDefaultContext(), RagDbAliasType.Memory);
+                    using var connectionExtId = dataAccess.GetNexusDbConnection(DbContextHelper.GetDefaultContext(), RagDbAliasType.MemoryShared);
                     InsertMailImportInfosChunkToTable(targetTableName, connectionExtId, mailImportInfos);
                 });
         }
@@ -227,7 +227,7 @@ namespace Valrarix.Api.Caches
             }
 
             using var dataAccess = DI.Resolve<IRagDataAccess>();
-            using var connection = dataAccess.GetNexusDbConnection(DbContextHelper.GetDefaultContext(), RagDbAliasType.Memory);
+            using var connection = dataAccess.GetNexusDbConnection(DbContextHelper.GetDefaultContext(), RagDbAliasType.MemoryShared);
             var command = connection.CreateCommand(
                 $@"SELECT HistoriePlusAutoRel 
                       FROM {MailImportInfoCacheTableName};");
@@ -267,7 +267,7 @@ namespace Valrarix.Api.Caches
             }
 
             using var dataAccess = DI.Resolve<IRagDataAccess>();
-            using var connection = dataAccess.GetNexusDbConnection(DbContextHelper.GetDefaultContext(), RagDbAliasType.Memory);
+            using var connection = dataAccess.GetNexusDbConnection(DbContextHelper.GetDefaultContext(), RagDbAliasType.MemoryShared);
 
             var requestParams = new[]
             {
@@ -319,7 +319,7 @@ namespace Valrarix.Api.Caches
             }
 
             using var dataAccess = DI.Resolve<IRagDataAccess>();
-            using var connection = dataAccess.GetNexusDbConnection(DbContextHelper.GetDefaultContext(), RagDbAliasType.Memory);
+            using var connection = dataAccess.GetNexusDbConnection(DbContextHelper.GetDefaultContext(), RagDbAliasType.MemoryShared);
 
             var requestParams = new[]
             {

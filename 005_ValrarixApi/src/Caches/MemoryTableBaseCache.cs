@@ -79,7 +79,7 @@ namespace Valrarix.Api.Caches
             if (IsInitialized)
             {
                 using var dataAccess = DI.Resolve<IRagDataAccess>();
-                using var connection = dataAccess.GetNexusDbConnection(RagProduct.Nexus, RagDbAliasType.Memory);
+                using var connection = dataAccess.GetNexusDbConnection(RagProduct.Nexus, RagDbAliasType.MemoryShared);
                 using var command = connection.CreateCommand($"Select count(*) from {CacheTableName}");
                 IDbTransaction? transaction = null;
                 BeginRead();
@@ -123,7 +123,7 @@ namespace Valrarix.Api.Caches
                         InitializeCacheTable(stagingTableName, false);
                         LoadDataFromDb(stagingTableName);
                         using var dataAccess = DI.Resolve<IRagDataAccess>();
-                        using var connection = dataAccess.GetNexusDbConnection(RagProduct.Nexus, RagDbAliasType.Memory);
+                        using var connection = dataAccess.GetNexusDbConnection(RagProduct.Nexus, RagDbAliasType.MemoryShared);
                         var command = connection.CreateCommand($"Delete from {CacheTableName}; Insert into {CacheTableName} select * from {stagingTableName}; Drop table {stagingTableName}");
                         CacheLock.EnterWriteLock();
                         try

@@ -1,7 +1,6 @@
 using System.Data;
 using Microsoft.IdentityModel.Tokens;
 using Valrarix.Api.Helpers;
-using Valrarix.Api.Security;
 using Valrarix.Api.Util;
 using Valrarix.Components.DataAccess.Interfaces;
 using Valrarix.Components.DependencyInjection;
@@ -64,7 +63,7 @@ public static class NotaryPrefixCache
 
         //Read list with table NotariateStammdaten from Nexus DB.
         using var dataAccess = DI.Resolve<IRagDataAccess>();
-        using var connection = dataAccess.GetNexusDbConnection(RagProduct.Nexus, RagDbAliasType.Default);
+        using var connection = dataAccess.GetNexusDbConnection(RagProduct.Nexus, RagDbAliasType.AppDb);
         var commandString =
             @"SELECT NotariatNr
                                             FROM NotariateStammdaten;";

@@ -25,7 +25,7 @@ namespace Valrarix.Api.Caches
         {
             using (var dataAccess = DI.Resolve<IRagDataAccess>())
             {
-                var dbConnection = dataAccess.GetNexusDbConnection(DbContextHelper.GetDefaultContext(), RagDbAliasType.RenameTerms);
+                var dbConnection = dataAccess.GetNexusDbConnection(DbContextHelper.GetDefaultContext(), RagDbAliasType.MemoryShared);
                 // The table name is put straight into the SQL text and cannot be bound as a
                 // parameter, so it must come from code and not from user input.
                 var dropTableSql = $"DROP TABLE IF EXISTS {tableName}";
@@ -47,7 +47,7 @@ namespace Valrarix.Api.Caches
         {
             using (var dataAccess = DI.Resolve<IRagDataAccess>())
             {
-                var dbConnection = dataAccess.GetNexusDbConnection(DbContextHelper.GetDefaultContext(), RagDbAliasType.RenameTerms);
+                var dbConnection = dataAccess.GetNexusDbConnection(DbContextHelper.GetDefaultContext(), RagDbAliasType.MemoryShared);
                 dbConnection.ExecuteNonQuery("Delete from RenameTermsCache");
             }
         }
@@ -81,7 +81,7 @@ namespace Valrarix.Api.Caches
         private static Dictionary<string, string> GetAllTerms()
         {
             using var dataAccess = DI.Resolve<IRagDataAccess>();
-            IRagDbConnection dbConnection = dataAccess.GetNexusDbConnection(DbContextHelper.GetDefaultContext(), RagDbAliasType.PrimaryDna);
+            IRagDbConnection dbConnection = dataAccess.GetNexusDbConnection(DbContextHelper.GetDefaultContext(), RagDbAliasType.AppDb);
             IDbCommand dbCommand = CreateDbCommandAllTerms(dbConnection);
             // The read of all source terms is a long-running query, so it uses the long-running
             // timeout setting instead of the default.
@@ -126,7 +126,7 @@ namespace Valrarix.Api.Caches
             Parallel.ForEach(entries.Chunk(250), term =>
             {
                 using (var dataAccess = DI.Resolve<IRagDataAccess>())
-                using (var connection = dataAccess.GetNexusDbConnection(DbContextHelper.GetDefaultContext(), RagDbAliasType.RenameTerms))
+                using (var connection = dataAccess.GetNexusDbConnection(DbContextHelper.GetDefaultContext(), RagDbAliasType.MemoryShared))
                 {
                     InsertRenameTermsChunkToTable(targetTableName, connection, term);
                 }
@@ -183,7 +183,7 @@ namespace Valrarix.Api.Caches
         public Dictionary<string, string> GetAll()
         {
             using var dataAccess = DI.Resolve<IRagDataAccess>();
-            using var dbConnection = dataAccess.GetNexusDbConnection(DbContextHelper.GetDefaultContext(), RagDbAliasType.RenameTerms);
+            using var dbConnection = dataAccess.GetNexusDbConnection(DbContextHelper.GetDefaultContext(), RagDbAliasType.MemoryShared);
 
             using var command = dbConnection.CreateCommand(@"SELECT Key, Inhalt 
                        FROM RenameTermsCache;");
@@ -217,7 +217,7 @@ namespace Valrarix.Api.Caches
         public void Add(KeyValuePair<string, string> toAdd)
         {
             using var dataAccess = DI.Resolve<IRagDataAccess>();
-            var dbConnection = dataAccess.GetNexusDbConnection(DbContextHelper.GetDefaultContext(), RagDbAliasType.RenameTerms);
+            var dbConnection = dataAccess.GetNexusDbConnection(DbContextHelper.GetDefaultContext(), RagDbAliasType.MemoryShared);
             var parameters = new RagRequestParam[]
             {
                 new("Key", DbType.String, toAdd.Key),
@@ -256,7 +256,7 @@ namespace Valrarix.Api.Caches
         public bool KeyExists(string key)
         {
             using (var dataAccess = DI.Resolve<IRagDataAccess>())
-            using (var dbConnection = dataAccess.GetNexusDbConnection(DbContextHelper.GetDefaultContext(), RagDbAliasType.RenameTerms))
+            using (var dbConnection = dataAccess.GetNexusDbConnection(DbContextHelper.GetDefaultContext(), RagDbAliasType.MemoryShared))
             {
                 var parameters = new RagRequestParam[]
                 {
@@ -301,7 +301,7 @@ namespace Valrarix.Api.Caches
         public void Update(KeyValuePair<string, string> oldKeyValuePair, KeyValuePair<string, string> newKeyValuePair)
         {
             using var dataAccess = DI.Resolve<IRagDataAccess>();
-            var dbConnection = dataAccess.GetNexusDbConnection(DbContextHelper.GetDefaultContext(), RagDbAliasType.RenameTerms);
+            var dbConnection = dataAccess.GetNexusDbConnection(DbContextHelper.GetDefaultContext(), RagDbAliasType.MemoryShared);
 
             var parameters = new RagRequestParam[]
             {
@@ -344,7 +344,7 @@ namespace Valrarix.Api.Caches
         public void Remove(string key)
         {
             using var dataAccess = DI.Resolve<IRagDataAccess>();
-            var dbConnection = dataAccess.GetNexusDbConnection(DbContextHelper.GetDefaultContext(), RagDbAliasType.RenameTerms);
+            var dbConnection = dataAccess.GetNexusDbConnection(DbContextHelper.GetDefaultContext(), RagDbAliasType.MemoryShared);
             var parameters = new RagRequestParam[]
             {
                 new("Key", DbType.String, key)

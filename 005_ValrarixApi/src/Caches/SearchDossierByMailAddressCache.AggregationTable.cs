@@ -45,7 +45,7 @@ internal partial class SearchDossierByMailAddressCache
     public override void ClearCacheTable()
     {
         using var cDataaccess = DI.Resolve<IRagDataAccess>();
-        var connection = cDataaccess.GetNexusDbConnection(RagProduct.AllProducts, RagDbAliasType.Cache);
+        var connection = cDataaccess.GetNexusDbConnection(RagProduct.AllProducts, RagDbAliasType.MemoryShared);
         connection.ExecuteNonQuery("Delete from " + CacheTableName);
     }
 }

@@ -124,7 +124,7 @@ internal partial class SearchDossierByMailAddressCache
         
         // The connection context comes from the dossier type, so insolvency queries run against
         // the insolvency products.
-        using var connection = cDataAccess.GetNexusDbConnection(DossierTypeHelper.ContextForDossierType(type), RagDbAliasType.Productive);
+        using var connection = cDataAccess.GetNexusDbConnection(DossierTypeHelper.ContextForDossierType(type), RagDbAliasType.AppDb);
         using var command = connection.CreateParametrizedCommand(query, new RagRequestParam[]
         {
             new ("FromDate", DbType.DateTime, from),
@@ -223,7 +223,7 @@ internal partial class SearchDossierByMailAddressCache
         {
             using var cDataAccess = DI.Resolve<IRagDataAccess>();
             
-            using var connection = cDataAccess.GetNexusDbConnection(RagProduct.AllProducts, RagDbAliasType.Cache);
+            using var connection = cDataAccess.GetNexusDbConnection(RagProduct.AllProducts, RagDbAliasType.MemoryShared);
             // Delete, copy and drop go out as one batch so that they run back to back. SELECT *
             // relies on the side table having the same column order, which InitCacheTable
             // guarantees.
@@ -276,7 +276,7 @@ internal partial class SearchDossierByMailAddressCache
             _ => throw new ArgumentOutOfRangeException(nameof(type), type, null)
         };
         
-        LoadSingleDossierAddressesToTable(queryList, product, RagDbAliasType.Productive, targetTableName, dossierId);
+        LoadSingleDossierAddressesToTable(queryList, product, RagDbAliasType.AppDb, targetTableName, dossierId);
     }
     
     /// <summary>
@@ -337,7 +337,7 @@ internal partial class SearchDossierByMailAddressCache
     {
         using var cDataAccess = DI.Resolve<IRagDataAccess>();
         
-        using var connection = cDataAccess.GetNexusDbConnection(RagProduct.AllProducts, RagDbAliasType.Cache);
+        using var connection = cDataAccess.GetNexusDbConnection(RagProduct.AllProducts, RagDbAliasType.MemoryShared);
         using var command = CreateDeleteSingleDossierCommand(dossierId, type, connection);
         IDbTransaction? transaction = null;
         // The cache is marked as in use only around the delete, and the finally block always

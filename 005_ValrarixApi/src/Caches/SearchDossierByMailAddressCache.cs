@@ -53,7 +53,7 @@ internal partial class SearchDossierByMailAddressCache : MemoryTableBaseCache<Se
     private static void InitCacheTable(string tableName, bool withSearchIndices)
     {
         using var cDataAccess = DI.Resolve<IRagDataAccess>();
-        using var connection = cDataAccess.GetNexusDbConnection(RagProduct.AllProducts, RagDbAliasType.Cache);
+        using var connection = cDataAccess.GetNexusDbConnection(RagProduct.AllProducts, RagDbAliasType.MemoryShared);
         // Dropping first lets a rebuild reuse a table name left over from an earlier run without
         // failing on CREATE.
         var dropSql = "DROP TABLE IF EXISTS " + tableName;
@@ -144,7 +144,7 @@ internal partial class SearchDossierByMailAddressCache : MemoryTableBaseCache<Se
     private static void WriteEntriesToCache(IEnumerable<SearchDossierByMailItem> entries, string targetTableName)
     {
         using var dataAccess = DI.Resolve<IRagDataAccess>();
-        using var connection = dataAccess.GetNexusDbConnection(RagProduct.AllProducts, RagDbAliasType.Cache);
+        using var connection = dataAccess.GetNexusDbConnection(RagProduct.AllProducts, RagDbAliasType.MemoryShared);
         RagRequestParam[] sqlParams =
         [
             new RagRequestParam("Id", DbType.Guid, null),
@@ -264,7 +264,7 @@ internal partial class SearchDossierByMailAddressCache : MemoryTableBaseCache<Se
             Parallel.ForEach(entries.Chunk(750), (item) =>
                 {
                     using var dataAccess = DI.Resolve<IRagDataAccess>();
-                    using var connection = dataAccess.GetNexusDbConnection(RagProduct.AllProducts, RagDbAliasType.Cache);
+                    using var connection = dataAccess.GetNexusDbConnection(RagProduct.AllProducts, RagDbAliasType.MemoryShared);
                     var query = "";
                     for (var i = 0; i < item.Length; i++)
                     {
@@ -363,14 +363,14 @@ internal partial class SearchDossierByMailAddressCache : MemoryTableBaseCache<Se
             {
                 if (hasLawyerLicense)
                 {
-                    LoadQueriesToCache(SearchDossierByMailSqlStatements.GetLawyerQueriesDossiers(), RagProduct.AllProducts, RagDbAliasType.Productive, targetTableName); 
+                    LoadQueriesToCache(SearchDossierByMailSqlStatements.GetLawyerQueriesDossiers(), RagProduct.AllProducts, RagDbAliasType.AppDb, targetTableName); 
                 }
             },
             () =>
             {
                 if (hasNotaryLicense)
                 {
-                    LoadQueriesToCache(SearchDossierByMailSqlStatements.GetNotaryQueriesDossiers(), RagProduct.AllProducts, RagDbAliasType.Productive, targetTableName); 
+                    LoadQueriesToCache(SearchDossierByMailSqlStatements.GetNotaryQueriesDossiers(), RagProduct.AllProducts, RagDbAliasType.AppDb, targetTableName); 
                 }
             },
             () =>
@@ -379,7 +379,7 @@ internal partial class SearchDossierByMailAddressCache : MemoryTableBaseCache<Se
                 {
                     // Insolvency data uses the InsolvenzProdukte context, while lawyer and notary
                     // data use AllProducts.
-                    LoadQueriesToCache(SearchDossierByMailSqlStatements.GetInsolvencyQueriesAllDossiers(), RagProduct.InsolvenzProdukte, RagDbAliasType.Productive, targetTableName); 
+                    LoadQueriesToCache(SearchDossierByMailSqlStatements.GetInsolvencyQueriesAllDossiers(), RagProduct.InsolvenzProdukte, RagDbAliasType.AppDb, targetTableName); 
                 }
             }
         );

@@ -5,13 +5,13 @@ namespace Valrarix.Api.Helpers
     /// <summary>
     /// Maps dossier types to their main table and register number column.
     /// </summary>
-    internal class DossierDatabaseHelpers
+    internal static class DossierDatabaseHelpers
     {
         /// <summary>
         /// An unknown type yields an empty string, which produces invalid SQL if it is used as a
         /// table name.
         /// </summary>
-        public static string GetTableNameForDossier(DossierType type)
+        public static string GetTableNameForDossier(this DossierType type)
         {
             return type switch
             {
@@ -33,7 +33,7 @@ namespace Valrarix.Api.Helpers
             };
         }
 
-        public static CacheUpdateOperation GetOperationForStatusKz(byte statusKz)
+        public static CacheUpdateOperation GetOperationForStatusKz(this byte statusKz)
         {
             // A status of 0 is treated as a new row, and any higher value as a change to an
             // existing row.

@@ -14,7 +14,7 @@ public static class RagRequestParamHelper
     /// The SQL must contain "{0}"; it is replaced with ":Param0,:Param1,…" for an IN list. Three
     /// values yield ":Param0,:Param1,:Param2".
     /// </summary>
-    public static IDbCommand GetParametrizedCommand<T>(IRagDbConnection connection, string sqlCommand, IEnumerable<T> queryParams)
+    public static IDbCommand GetParametrizedCommand<T>(this IRagDbConnection connection, string sqlCommand, IEnumerable<T> queryParams)
     {
         try
         {

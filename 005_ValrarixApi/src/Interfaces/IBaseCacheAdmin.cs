@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using Valrarix.Api.Cache;
 
 namespace Valrarix.Api.Interfaces
 {

@@ -3,7 +3,7 @@ using System.Globalization;
 using System.Runtime;
 using Valrarix.Api;
 using Valrarix.Api.Caches;
-using Valrarix.Api.Exceptions;
+using Valrarix.Components.DataAccess;
 using Valrarix.Api.Helpers;
 using Valrarix.Api.Models.Mails;
 using Valrarix.Api.Util;

@@ -5,7 +5,6 @@ using Valrarix.Api.Util;
 using Valrarix.Api.Services;
 using Valrarix.Components.DependencyInjection;
 using Valrarix.Components.GlobalTypes;
-using Valrarix.Components.GlobalTypes.Common;
 using Valrarix.Components.GlobalTypes.Exceptions;
 
 namespace Valrarix.Api.Services;

@@ -66,7 +66,7 @@ public class DocumentCategoryHelper
         var documentCats = new List<DocumentCategory>();
         using var ragDataAccess = DI.Resolve<IRagDataAccess>();
         var dbConnection =
-            ragDataAccess.GetNexusDbConnection(DbContextHelper.GetDefaultContext(), RagDbAliasType.RagContex);
+            ragDataAccess.GetNexusDbConnection(DbContextHelper.GetDefaultContext(), RagDbAliasType.AppDb);
 
         using var transaction = dbConnection.BeginTransaction(IsolationLevel.Snapshot);
         

@@ -25,7 +25,7 @@ public class DossierImportHelper
     /// <summary>
     /// The default alias is used unless the internal constructor sets another one.
     /// </summary>
-    private readonly RagDbAliasType _ragDbAliasTypeDossierImport = RagDbAliasType.Default;
+    private readonly RagDbAliasType _ragDbAliasTypeDossierImport = RagDbAliasType.AppDb;
     /// <summary>
     /// Each of these characters is replaced by '_' so the reference number can serve as a folder
     /// name.
@@ -138,7 +138,7 @@ public class DossierImportHelper
         // A single timestamp is shared by the mail cache, the import-info cache and the history
         // entries for this import.
         var timeNow = DateTime.Now;
-        var mailImportInfo = DI.Resolve<IMailCacheAdmin>().Add(user, assignDto.Email, autoRelTime: timeNow);
+        var mailImportInfo = DI.Resolve<IMailCacheAdmin>().Add(user, assignDto.Email, dateTimeNow: timeNow);
         // This check runs after the documents and database rows have already been written.
         if (mailImportInfo.Item2 == null) throw new ArgumentNullException("Item2", "AutoRel of MailItem cannot be null.");
         if (assignDto.Dossiers.Any())
@@ -147,13 +147,13 @@ public class DossierImportHelper
             // dossiers, the e-mail's GroupId is used instead, with no dossier attached.
             foreach (var dossier in assignDto.Dossiers)
             {
-                DI.Resolve<IMailImportInfoCacheAdmin>().Add(user, mailImportInfo.Item2, dossier.HistoriePlusId, RagProduct.ScanMACS, autoRelTime: timeNow);
+                DI.Resolve<IMailImportInfoCacheAdmin>().Add(user, mailImportInfo.Item2, dossier.HistoriePlusId, RagProduct.ScanMACS, dateTimeNow: timeNow);
                 DI.Resolve<IHistoriePlusCacheAdmin>().Add(dossier.HistoriePlusId, dossier);
             }
         }
         else
         {
-            DI.Resolve<IMailImportInfoCacheAdmin>().Add(user, mailImportInfo.Item2, assignDto.Email.GroupId, RagProduct.ScanMACS, autoRelTime: timeNow);
+            DI.Resolve<IMailImportInfoCacheAdmin>().Add(user, mailImportInfo.Item2, assignDto.Email.GroupId, RagProduct.ScanMACS, dateTimeNow: timeNow);
             DI.Resolve<IHistoriePlusCacheAdmin>().Add(assignDto.Email.GroupId, null);
         }
 
@@ -161,12 +161,12 @@ public class DossierImportHelper
         {
             foreach (var dossier in assignDto.Dossiers)
             {
-                _mailImportHistoryHelper.CreateMailImportHistoryEntries(user, assignDto, RagProduct.ScanMACS, mailImportInfo, dossier.HistoriePlusId, autoRelTime: timeNow);
+                _mailImportHistoryHelper.CreateMailImportHistoryEntries(user, assignDto, RagProduct.ScanMACS, mailImportInfo, dossier.HistoriePlusId, timeNow: timeNow);
             }
         }
         else
         {
-            _mailImportHistoryHelper.CreateMailImportHistoryEntries(user, assignDto, RagProduct.ScanMACS, mailImportInfo, assignDto.Email.GroupId, autoRelTime: timeNow);
+            _mailImportHistoryHelper.CreateMailImportHistoryEntries(user, assignDto, RagProduct.ScanMACS, mailImportInfo, assignDto.Email.GroupId, timeNow: timeNow);
         }
     }
 
@@ -175,7 +175,7 @@ public class DossierImportHelper
         using var dataAccess = DI.Resolve<IRagDataAccess>();
         using var connection = dataAccess.GetNexusDbConnection(
             DossierTypeHelper.ContextForDossierType(
-                dossier.Type), RagDbAliasType.Default);
+                dossier.Type), RagDbAliasType.AppDb);
         using var transaction = connection.BeginTransaction();
 
         try
@@ -227,11 +227,11 @@ public class DossierImportHelper
         // The cache and history timestamp is taken here, separately from the timeNow used for the
         // database rows.
         var timeNow1 = DateTime.Now;
-        var mailImportInfo = DI.Resolve<IMailCacheAdmin>().Add(user, assignDto.Email, autoRelTime: timeNow1);
+        var mailImportInfo = DI.Resolve<IMailCacheAdmin>().Add(user, assignDto.Email, dateTimeNow: timeNow1);
         if (mailImportInfo.Item2 == null) throw new ArgumentNullException("Item2", "AutoRel of MailItem cannot be null.");
-        DI.Resolve<IMailImportInfoCacheAdmin>().Add(user, mailImportInfo.Item2, autoRelHistoriePlus, product, autoRelTime: timeNow1);
+        DI.Resolve<IMailImportInfoCacheAdmin>().Add(user, mailImportInfo.Item2, autoRelHistoriePlus, product, dateTimeNow: timeNow1);
         DI.Resolve<IHistoriePlusCacheAdmin>().Add(autoRelHistoriePlus, dossier);
-        _mailImportHistoryHelper.CreateMailImportHistoryEntries(user, assignDto, product, mailImportInfo, autoRelHistoriePlus, autoRelTime: timeNow1);
+        _mailImportHistoryHelper.CreateMailImportHistoryEntries(user, assignDto, product, mailImportInfo, autoRelHistoriePlus, timeNow: timeNow1);
     }
 
     private void SaveEmail(User user, AssignDto assignDto, Dossier dossier, RagProduct product, Guid autoRelHistoriePlus, DateTime? timeNow = null)
@@ -345,7 +345,7 @@ public class DossierImportHelper
         ConvertScanMacsAttachments(assignDto, fileDirPath, inputFilePath, outputFilePath, ghostScriptPath, attachmentData);
 
         using var dataAccess = DI.Resolve<IRagDataAccess>();
-        using var connection = dataAccess.GetNexusDbConnection(RagProduct.ScanMACS, RagDbAliasType.Default);
+        using var connection = dataAccess.GetNexusDbConnection(RagProduct.ScanMACS, RagDbAliasType.AppDb);
         using var transaction = connection.BeginTransaction();
 
         var importInfo = new ScanMacsDossierImportInfo
@@ -363,14 +363,14 @@ public class DossierImportHelper
                 if (assignDto.Dossiers.Any(x => x.Type is DossierType.WinMacsUsr or DossierType.WinMacsAdr))
                 {
                     importInfo.WinMacsDossiersConnection =
-                        dataAccess.GetNexusDbConnection(RagProduct.WinMACS, RagDbAliasType.Default);
+                        dataAccess.GetNexusDbConnection(RagProduct.WinMACS, RagDbAliasType.AppDb);
                     importInfo.WinMacsDossiersTransaction = importInfo.WinMacsDossiersConnection.BeginTransaction();
                 }
 
                 if (assignDto.Dossiers.Any(x => x.Type == DossierType.InsoMacs))
                 {
                     importInfo.InsoMacsDossiersConnection =
-                        dataAccess.GetNexusDbConnection(RagProduct.InsoMACS, RagDbAliasType.Default);
+                        dataAccess.GetNexusDbConnection(RagProduct.InsoMACS, RagDbAliasType.AppDb);
                     importInfo.InsoMacsDossiersTransaction = importInfo.InsoMacsDossiersConnection.BeginTransaction();
                 }
             }
@@ -406,7 +406,7 @@ public class DossierImportHelper
                 var groupId = assignDto.Email.Attachments.First(x => x == attachmentConversionData.Attachment).GroupId;
                 _scanMacsHelper.StoreScanMacsDocument(assignDto, user,
                     documentId,
-                    attachmentConversionData.Attachment.FileName, oleFileNames[attachmentConversionData.Attachment.FileName], isUnmodified: false, seitenDatenLinksInfo);
+                    attachmentConversionData.Attachment.FileName, oleFileNames[attachmentConversionData.Attachment.FileName], oleOnly: false, seitenDatenLinksInfo);
                 _scanMacsHelper.CreateMailboxDbEntries(assignDto, documentId);
 
                 if (importInfo.HasDossier)
@@ -457,7 +457,7 @@ public class DossierImportHelper
             {
                 _scanMacsHelper.StoreScanMacsDocument(assignDto, user,
                     attachment.DocumentId,
-                    attachment.FileName, oleFileNames[attachment.FileName], isUnmodified: true, seitenDatenLinksInfo);
+                    attachment.FileName, oleFileNames[attachment.FileName], oleOnly: true, seitenDatenLinksInfo);
                 _scanMacsHelper.CreateMailboxDbEntries(assignDto, attachment.DocumentId);
 
                 if (importInfo.HasDossier)
@@ -543,7 +543,7 @@ public class DossierImportHelper
         // attachment name. The TIFF name is derived from that saved name.
         var savedInputFileName =
             Valrarix.Aktenfinder.Tools.FileHelper.SaveByteArrayToFile(attachmentFileData,
-                Path.Combine(inputFilePath, Path.GetFileName(attachment.FileName)), overwriteExistingFile: false);
+                Path.Combine(inputFilePath, Path.GetFileName(attachment.FileName)), returnSavedPath: false);
         var tiffFileName = Path.ChangeExtension(savedInputFileName, ".tif");
         var fillInputFileName = Path.Combine(inputFilePath, savedInputFileName);
 

@@ -10,7 +10,7 @@ internal static class DossierTypeHelper
   /// </summary>
   /// <param name="masterArt">The dossier's master art just as it is stored in the respective MACS Classic product.</param>
   /// <returns>Internal representation of the specified master art.</returns>
-  public static DataTransfer.Enums.DossierType MasterArtToDossierType(int masterArt)
+  public static DataTransfer.Enums.DossierType MasterArtToDossierType(this int masterArt)
   {
     // Unknown master art values fall back to the enum default rather than throwing.
     return masterArt switch
@@ -27,7 +27,7 @@ internal static class DossierTypeHelper
   /// </summary>
   /// <param name="dossierType">DossierType to return the associated context to.</param>
   /// <returns>The database context that is associated with the specified dossier type.</returns>
-  public static RagProduct ContextForDossierType(DataTransfer.Enums.DossierType dossierType)
+  public static RagProduct ContextForDossierType(this DataTransfer.Enums.DossierType dossierType)
   {
     // Notary dossiers share the WinMACSLaw product, and unknown types also fall back to
     // WinMACSLaw.

@@ -28,7 +28,7 @@ public class MailImportHistoryHelper
   {
     using var dataAccess = DI.Resolve<IRagDataAccess>();
     using var connection =
-      dataAccess.GetNexusDbConnection(DbContextHelper.GetContext(product), RagDbAliasType.SecondaryOld);
+      dataAccess.GetNexusDbConnection(DbContextHelper.GetContext(product), RagDbAliasType.RagShared);
     using var trans = connection.BeginTransaction();
     try
     {
@@ -214,7 +214,7 @@ public class MailImportHistoryHelper
                                                           DateTime? lastCheckedMailDate)
   {
     using var dataAccess = DI.Resolve<IRagDataAccess>();
-    using var connection = dataAccess.GetNexusDbConnection(DbContextHelper.GetDefaultContext(), RagDbAliasType.SecondaryOld);
+    using var connection = dataAccess.GetNexusDbConnection(DbContextHelper.GetDefaultContext(), RagDbAliasType.RagShared);
     using var trans = connection.BeginTransaction();
     try
     {
@@ -246,7 +246,7 @@ public class MailImportHistoryHelper
                                                        DateTime? lastCheckedMailDate)
   {
     using var dataAccess = DI.Resolve<IRagDataAccess>();
-    using var connection = dataAccess.GetNexusDbConnection(DbContextHelper.GetDefaultContext(), RagDbAliasType.SecondaryOld);
+    using var connection = dataAccess.GetNexusDbConnection(DbContextHelper.GetDefaultContext(), RagDbAliasType.RagShared);
     using var trans = connection.BeginTransaction();
     try
     {

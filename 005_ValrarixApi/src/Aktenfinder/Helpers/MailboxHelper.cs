@@ -73,7 +73,7 @@ public class MailboxHelper
     {
       using var dataAccess = DI.Resolve<IRagDataAccess>();
       using var connection =
-        dataAccess.GetNexusDbConnection(Valrarix.Components.GlobalTypes.RagProduct.ScanMACS, RagDbAliasType.Primary);
+        dataAccess.GetNexusDbConnection(Valrarix.Components.GlobalTypes.RagProduct.ScanMACS, RagDbAliasType.AppDb);
       var command = CreateGetAllUsersCommand(connection);
       using var userTable = connection.LoadDataTable(command);
       for (var i = 0;

@@ -117,7 +117,7 @@ public static class RegisterNumberSeparatorService
         {
             var separators = new List<char>();
             using IRagDataAccess ragDataAccess = DI.Resolve<IRagDataAccess>();
-            using var connection = ragDataAccess.GetNexusDbConnection(DossierTypeHelper.ContextForDossierType(dossierType), RagDbAliasType.Local);
+            using var connection = ragDataAccess.GetNexusDbConnection(DossierTypeHelper.ContextForDossierType(dossierType), RagDbAliasType.AppDb);
             using IDbTransaction transaction = connection.BeginTransaction();
             var sql = $@"SELECT AktenNr_Trennzeichen1
                                        FROM {DossierTypeHelper.GetStammdatenTableNameForDossierType(dossierType)};";

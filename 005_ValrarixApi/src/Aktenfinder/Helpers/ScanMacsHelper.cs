@@ -42,7 +42,7 @@ public class ScanMacsHelper
     /// </summary>
     public ScanMacsHelper()
     {
-        _ragDbAliasType = RagDbAliasType.NexusDatabase;
+        _ragDbAliasType = RagDbAliasType.AppDb;
     }
     
     /// <summary>
@@ -576,9 +576,9 @@ public class ScanMacsHelper
         // Without the notary licence the prefix is empty and no query runs.
         if (licenseChecker.LicensedWinMacsNotaryDossiers)
         {
-            // Under unit tests the lookup always uses the NexusDatabase alias, regardless of the
+            // Under unit tests the lookup always uses the AppDb alias, regardless of the
             // alias this instance was built with.
-            var dbAlias = UnitTestDetector.IsUnitTest() ? RagDbAliasType.NexusDatabase : _ragDbAliasType;
+            var dbAlias = UnitTestDetector.IsUnitTest() ? RagDbAliasType.AppDb : _ragDbAliasType;
 
             using var ragDac = DI.Resolve<IRagDataAccess>();
             using var connection = ragDac.GetNexusDbConnection(RagProduct.Aktenfinder, dbAlias);

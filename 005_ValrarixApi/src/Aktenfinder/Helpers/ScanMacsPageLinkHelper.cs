@@ -59,7 +59,7 @@ public class ScanMacsPageLinkHelper
         try
         {
             using IRagDataAccess ragDac = DI.Resolve<IRagDataAccess>();
-            using IRagDbConnection connection = ragDac.GetNexusDbConnection(RagProduct.ImportExport, RagDbAliasType.NexusDatabase);
+            using IRagDbConnection connection = ragDac.GetNexusDbConnection(RagProduct.ImportExport, RagDbAliasType.AppDb);
 
             // Verify whether table_name exists
             long tableExists = connection.ExecuteScalar("SELECT COUNT(TABLE_NAME) FROM #TABLES WHERE TABLE_NAME = 'SeitenDatenLinks';");
@@ -85,7 +85,7 @@ public class ScanMacsPageLinkHelper
         {
             // get pid of SeitenDatenLinks table
             using IRagDataAccess ragDac = DI.Resolve<IRagDataAccess>();
-            using IRagDbConnection connection = ragDac.GetNexusDbConnection(RagProduct.ImportExport, RagDbAliasType.NexusDatabase);
+            using IRagDbConnection connection = ragDac.GetNexusDbConnection(RagProduct.ImportExport, RagDbAliasType.AppDb);
             using IDbTransaction transaction = connection.BeginTransaction();
             using IDbCommand command = connection.CreateCommand("SELECT PID FROM SeitenDatenTabs WHERE Current;");
             // The query runs without the transaction that was started.

@@ -24,6 +24,8 @@ namespace Valrarix.Api.Aktenfinder.SearchDossierByMail
         /// <summary>
         /// most important
         /// </summary>
-        Highest = 4
+        Highest = 4,
+
+        Low = Lowest
     }
 }

@@ -57,7 +57,7 @@ internal class SearchDossierByMailAddressClient : ISearchDossierByMailAddresses
     {
         using (var dataAccess = DI.Resolve<IRagDataAccess>())
         {
-            using (var dbConnection = dataAccess.GetNexusDbConnection(RagProduct.Aktenfinder, RagDbAliasType.NexusDbAdministration))
+            using (var dbConnection = dataAccess.GetNexusDbConnection(RagProduct.Aktenfinder, RagDbAliasType.MemoryShared))
             {
                 if (!dbConnection.TableExists(SearchDossierByMailAdressConsts.SearchByEmailTableName))
                 {
@@ -253,7 +253,7 @@ internal class SearchDossierByMailAddressClient : ISearchDossierByMailAddresses
         {
             using (var dataAccess = DI.Resolve<IRagDataAccess>())
             {
-                using (var dbConnection = dataAccess.GetNexusDbConnection(RagProduct.Aktenfinder, RagDbAliasType.NexusDbAdministration))
+                using (var dbConnection = dataAccess.GetNexusDbConnection(RagProduct.Aktenfinder, RagDbAliasType.MemoryShared))
                 {
                     // Snapshot isolation gives each query a consistent view while the cache table
                     // may be rewritten.
@@ -349,7 +349,7 @@ internal class SearchDossierByMailAddressClient : ISearchDossierByMailAddresses
         {
             using (var dataAccess = DI.Resolve<IRagDataAccess>())
             {
-                using (var dbConnection = dataAccess.GetNexusDbConnection(RagProduct.Aktenfinder, RagDbAliasType.NexusDbAdministration))
+                using (var dbConnection = dataAccess.GetNexusDbConnection(RagProduct.Aktenfinder, RagDbAliasType.MemoryShared))
                 {
                     using (var tc = dbConnection.BeginTransaction(IsolationLevel.Snapshot))
                     {

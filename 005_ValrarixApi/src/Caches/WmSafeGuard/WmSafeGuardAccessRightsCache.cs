@@ -34,7 +34,7 @@ internal class WmSafeGuardAccessRightsCache : MemoryTableBaseCache<WmSafeGuardAc
     public override void ClearCacheTable()
     {
         using var dataAccess = DI.Resolve<IRagDataAccess>();
-        var dbConnection = dataAccess.GetNexusDbConnection(RagProduct.Aktenfinder, RagDbAliasType.WmSafeGuard);
+        var dbConnection = dataAccess.GetNexusDbConnection(RagProduct.Aktenfinder, RagDbAliasType.MemoryShared);
         dbConnection.ExecuteNonQuery("Delete from " + SafeGuardAccessRightsCacheTableName);
     }
 
@@ -54,7 +54,7 @@ internal class WmSafeGuardAccessRightsCache : MemoryTableBaseCache<WmSafeGuardAc
     public override void InitializeCacheTable(string tableName, bool withSearchIndices)
     {
         using var dataAccess = DI.Resolve<IRagDataAccess>();
-        var dbConnection = dataAccess.GetNexusDbConnection(RagProduct.Aktenfinder, RagDbAliasType.WmSafeGuard);
+        var dbConnection = dataAccess.GetNexusDbConnection(RagProduct.Aktenfinder, RagDbAliasType.MemoryShared);
 
         var commandText = "DROP TABLE IF EXISTS " + tableName;
         dbConnection.ExecuteNonQuery(commandText);
@@ -93,7 +93,7 @@ internal class WmSafeGuardAccessRightsCache : MemoryTableBaseCache<WmSafeGuardAc
         Parallel.ForEach(safeGuardEntries.Chunk(250), entries =>
         {
             using var dataAccess = DI.Resolve<IRagDataAccess>();
-            using var connection = dataAccess.GetNexusDbConnection(RagProduct.Aktenfinder, RagDbAliasType.WmSafeGuard);
+            using var connection = dataAccess.GetNexusDbConnection(RagProduct.Aktenfinder, RagDbAliasType.MemoryShared);
             InsertSafeGuardChunkToTable(targetTableName, connection, entries);
         });
     }
@@ -152,7 +152,7 @@ internal class WmSafeGuardAccessRightsCache : MemoryTableBaseCache<WmSafeGuardAc
             {
                 // If there is no Aktenfinder context, nothing is read and an empty list is
                 // returned.
-                var dbConnection = dataAccess.GetNexusDbConnection(RagProduct.Aktenfinder, RagDbAliasType.Default);
+                var dbConnection = dataAccess.GetNexusDbConnection(RagProduct.Aktenfinder, RagDbAliasType.AppDb);
 
                 var command = CreateDbCommandAllSafeGuardAccessEntries(dbConnection);
                 // Loading the full rights table can be slow, so this uses the long-running timeout
@@ -204,7 +204,7 @@ internal class WmSafeGuardAccessRightsCache : MemoryTableBaseCache<WmSafeGuardAc
     private bool CheckUserAccess(Dossier dossier, User user)
     {
         using var dataAccess = DI.Resolve<IRagDataAccess>();
-        using var dbConnection = dataAccess.GetNexusDbConnection(RagProduct.Aktenfinder, RagDbAliasType.WmSafeGuard);        
+        using var dbConnection = dataAccess.GetNexusDbConnection(RagProduct.Aktenfinder, RagDbAliasType.MemoryShared);        
         using var command = dbConnection.CreateParametrizedCommand("Select count (DossierId) from SafeGuardAccessRightCache " +
                                                              "where DossierType = :DossierType and DossierId = :DossierId",
             [
@@ -274,7 +274,7 @@ internal class WmSafeGuardAccessRightsCache : MemoryTableBaseCache<WmSafeGuardAc
     private static long GetCurrentDbRowCount()
     {
         using var dataAccess = DI.Resolve<IRagDataAccess>();
-        using var dbConnection = dataAccess.GetNexusDbConnection(RagProduct.Aktenfinder, RagDbAliasType.Default);        
+        using var dbConnection = dataAccess.GetNexusDbConnection(RagProduct.Aktenfinder, RagDbAliasType.AppDb);        
         var command = dbConnection.CreateCommand("Select count(Autorel) from BenutzerZugriffsrechte");
         IDbTransaction transaction = null;
         try
@@ -295,7 +295,7 @@ internal class WmSafeGuardAccessRightsCache : MemoryTableBaseCache<WmSafeGuardAc
     {
         var safeGuardDossierInfos = new List<WmSafeGuardAccessRightDossierInfo>();
         using var dataAccess = DI.Resolve<IRagDataAccess>();
-        var dbConnection = dataAccess.GetNexusDbConnection(RagProduct.Aktenfinder, RagDbAliasType.Default);
+        var dbConnection = dataAccess.GetNexusDbConnection(RagProduct.Aktenfinder, RagDbAliasType.AppDb);
         // Both ends of the time frame are inclusive.
         var command = dbConnection.CreateParametrizedCommand("SELECT AutoRel as Id, UOID as UserId, RGUID as DossierRightId, MasterArt as DossierType, MasterLink as DossierId " +
                                                              "from BenutzerZugriffsrechte where LastChangeDate >= :fromDT and LastChangeDate <= :toDT",

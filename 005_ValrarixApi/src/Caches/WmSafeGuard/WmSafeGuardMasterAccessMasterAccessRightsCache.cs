@@ -26,7 +26,7 @@ internal class WmSafeGuardMasterAccessMasterAccessRightsCache : MemoryTableBaseC
     public override void ClearCacheTable()
     {
         using var rdb = DI.Resolve<IRagDataAccess>();
-        var connection = rdb.GetNexusDbConnection(RagProduct.Core, RagDbAliasType.CacheDb);
+        var connection = rdb.GetNexusDbConnection(RagProduct.Core, RagDbAliasType.MemoryShared);
         // Clears the rows but keeps the table and its indices.
         connection.ExecuteNonQuery("Delete from SafeGuardMasterCache");
     }
@@ -39,7 +39,7 @@ internal class WmSafeGuardMasterAccessMasterAccessRightsCache : MemoryTableBaseC
     public override void InitializeCacheTable(string tableName, bool withSearchIndices)
     {
         using var rdb = DI.Resolve<IRagDataAccess>();
-        using var connection = rdb.GetNexusDbConnection(RagProduct.Core, RagDbAliasType.CacheDb);
+        using var connection = rdb.GetNexusDbConnection(RagProduct.Core, RagDbAliasType.MemoryShared);
         // Recreating the table drops every existing row and index.
         var sql = "DROP TABLE IF EXISTS " + tableName;
         connection.ExecuteNonQuery(sql);
@@ -73,7 +73,7 @@ internal class WmSafeGuardMasterAccessMasterAccessRightsCache : MemoryTableBaseC
     private static long GetCurrentDbRowCount()
     {
         using var rdb = DI.Resolve<IRagDataAccess>();
-        using var connection = rdb.GetNexusDbConnection(RagProduct.Core, RagDbAliasType.Nexus);
+        using var connection = rdb.GetNexusDbConnection(RagProduct.Core, RagDbAliasType.AppDb);
         var sql = "Select count(Autorel) from BenutzerMasterZugriffsrechte";
 
         var cmd = connection.CreateCommand(sql);
@@ -124,7 +124,7 @@ internal class WmSafeGuardMasterAccessMasterAccessRightsCache : MemoryTableBaseC
         List<WmSafeGuardMasterDossierInfo> result = [];
 
         using var rdb = DI.Resolve<IRagDataAccess>();
-        using var connection = rdb.GetNexusDbConnection(RagProduct.Core, RagDbAliasType.Nexus);
+        using var connection = rdb.GetNexusDbConnection(RagProduct.Core, RagDbAliasType.AppDb);
         var cmd = CreateDbCommandAllSafeGuardMasterInfos(connection, type);
         IDbTransaction? trans = null;
         // The long-running timeout applies because the full-table query can be slow on large
@@ -183,7 +183,7 @@ internal class WmSafeGuardMasterAccessMasterAccessRightsCache : MemoryTableBaseC
         Parallel.ForEach(safeGuardEntries.Chunk(250), entries =>
         {
             using var rdb = DI.Resolve<IRagDataAccess>();
-            using var cache = rdb.GetNexusDbConnection(RagProduct.Core, RagDbAliasType.CacheDb);
+            using var cache = rdb.GetNexusDbConnection(RagProduct.Core, RagDbAliasType.MemoryShared);
             InsertSafeGuardChunkToTable(targetTableName, cache, entries);
         });
     }
@@ -280,7 +280,7 @@ internal class WmSafeGuardMasterAccessMasterAccessRightsCache : MemoryTableBaseC
         if (licenseInfo.LicensedWmSafeguard)
         {
             using var rdb = DI.Resolve<IRagDataAccess>();
-            using var connection = rdb.GetNexusDbConnection(RagProduct.Core, RagDbAliasType.Nexus);
+            using var connection = rdb.GetNexusDbConnection(RagProduct.Core, RagDbAliasType.AppDb);
             var cmd = CreateDbCommandSafeGuardMasterInfosWithinTimeFrame(connection, type, from, to);
             cmd.CommandTimeout = AppSettingsReader.GetIntValue("Database:LongRunningCommandTimeoutMs");
             IDbTransaction? trans = null;
@@ -326,7 +326,7 @@ internal class WmSafeGuardMasterAccessMasterAccessRightsCache : MemoryTableBaseC
         }
 
         using var rdb = DI.Resolve<IRagDataAccess>();
-        using var connection = rdb.GetNexusDbConnection(RagProduct.Core, RagDbAliasType.CacheDb);
+        using var connection = rdb.GetNexusDbConnection(RagProduct.Core, RagDbAliasType.MemoryShared);
         // A user with no entries at all in the cache gets the list back unfiltered; filtering
         // starts only once the user has at least one entry.
         if (this.HasAnySafeGuardEntries(userName, connection))

@@ -55,7 +55,7 @@ public class WmDokuController : ControllerBase
             List<string> emailAdresses = _mailboxHelper.GetAllMailboxes();
             return Ok(emailAdresses);
         }
-        catch (System.Exception e)
+        catch (Exception e)
         {
             DI.Resolve<NLog.ILogger>().Error(e);
             // The exception message is appended to the text returned to the client.
