@@ -53,7 +53,7 @@ namespace Valrarix.Aktenfinder.Mail
 		}
 
 		/// <summary>
-		/// Sets EncryptionStatus to PasswordProtectionDetected or NotEncrypted. It never reports an
+		/// Sets EncryptionStatus to Encrypted or NotEncrypted. It never reports an
 		/// unknown state, and failures count as not encrypted.
 		/// </summary>
 		public void CheckForPasswordProtection(EmailAttachment attachment)
@@ -71,7 +71,7 @@ namespace Valrarix.Aktenfinder.Mail
 				{
 					bool encrypted = IsPdfPasswordProtected(attachment);
 					attachment.EncryptionInfo.EncryptionStatus = encrypted
-							? EncryptionStatus.PasswordProtectionDetected
+							? EncryptionStatus.Encrypted
 							: EncryptionStatus.NotEncrypted;
 					return;
 				}
@@ -81,7 +81,7 @@ namespace Valrarix.Aktenfinder.Mail
 				{
 					bool encrypted = IsDocPasswordProtected(attachment);
 					attachment.EncryptionInfo.EncryptionStatus = encrypted
-							? EncryptionStatus.PasswordProtectionDetected
+							? EncryptionStatus.Encrypted
 							: EncryptionStatus.NotEncrypted;
 				}
 			}

@@ -37,7 +37,7 @@ namespace Valrarix.Aktenfinder.Mail
             switch (extension)
             {
                 case ".DOC":
-                    mailItem.SaveAs(filePath, Microsoft.Office.Interop.Outlook.OlSaveAsType.olDOC);
+                    mailItem.SaveAs(filePath, Microsoft.Office.Interop.Outlook.OlSaveAsType.olDoc);
                     break;
 
                 case ".MSG":

@@ -1,6 +1,7 @@
 using Newtonsoft.Json;
 using NLog;
 using Valrarix.Aktenfinder.Enums;
+using Valrarix.Aktenfinder.Models;
 using Valrarix.Aktenfinder.Outlook;
 using Valrarix.Aktenfinder.UI;
 using Valrarix.Aktenfinder.Views.Login;

@@ -7,7 +7,6 @@ using Valrarix.Aktenfinder.Outlook;
 using Valrarix.Aktenfinder.Properties;
 using Valrarix.Components.DependencyInjection;
 using Valrarix.DataTransfer.Enums;
-using Smartmail.rest.model;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;

@@ -1,6 +1,6 @@
 using Valrarix.Aktenfinder.Enums;
 using Valrarix.Aktenfinder.Models;
-using Valrarix.Aktenfinder.UI.ViewManager;
+using static Valrarix.Aktenfinder.UI.ViewManager;
 using Valrarix.Aktenfinder.Util;
 using System.Collections.Generic;
 using System.Net.Mime;

@@ -38,7 +38,7 @@ namespace Valrarix.Aktenfinder.MailImport
 		{
 			// Only Databax imports require a dossier, so a ScanMacs import with no dossiers passes
 			// this check.
-			return (mail.ImportInformation.TransferApp == TransferApp.Databax && !mail.ImportInformation.Dossiers.Any());
+			return (mail.ImportInformation.TransferApp == TransferApp.Fachanwendung && !mail.ImportInformation.Dossiers.Any());
 		}
 
 		/// <summary>

@@ -1,6 +1,5 @@
 using Valrarix.Aktenfinder.Api;
 using Valrarix.Aktenfinder.Models;
-using Valrarix.Aktenfinder.UI.ViewManager;
 using Valrarix.Aktenfinder.Util;
 using Valrarix.Components.DependencyInjection;
 using Valrarix.DataTransfer.Models;

@@ -1,6 +1,4 @@
 using Microsoft.Office.Interop.Outlook;
-using Valrarix.Aktenfinder.Extensions;
-using Valrarix.Aktenfinder.Services.Smartmail;
 using Valrarix.Components.DependencyInjection;
 
 namespace Valrarix.Aktenfinder.Models;

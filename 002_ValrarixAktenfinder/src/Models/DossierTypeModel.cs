@@ -1,4 +1,3 @@
-using Valrarix.Aktenfinder.ViewModels;
 
 namespace Valrarix.Aktenfinder.Models;
 

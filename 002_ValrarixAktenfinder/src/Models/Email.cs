@@ -14,7 +14,6 @@ using Valrarix.DataTransfer.Enums;
 using Valrarix.DataTransfer.Models;
 using NLog;
 using Valrarix.DataTransfer.Models.DTOs;
-using Valrarix.DataTransfer.Serialization;
 using Attachment = Microsoft.Office.Interop.Outlook.Attachment;
 
 namespace Valrarix.Aktenfinder.Models;
@@ -156,7 +155,7 @@ public class Email
         List<EmailAttachment> attachmentsAndMailAsFile = new() { MailAsFile };
         attachmentsAndMailAsFile.AddRange(GetAllAttachments());
         if (attachmentsAndMailAsFile.All(x => x.IsImportFinished))
-            return attachmentsAndMailAsFile.Any(x => x.ImportStatus == ImportStatus.Error) ? ImportStatus.Error : ImportStatus.Imported;
+            return attachmentsAndMailAsFile.Any(x => x.ImportStatus == ImportStatus.Error) ? ImportStatus.Error : ImportStatus.Success;
         
         return ImportStatus.NotImported;
     }

@@ -1,6 +1,4 @@
 using System.Windows;
-using Valrarix.Aktenfinder.Services.Smartmail;
-using Valrarix.Aktenfinder.ViewModels;
 using Valrarix.Aktenfinder.Views;
 using System.Windows.Controls;
 

@@ -2,13 +2,15 @@ using System;
 using System.Collections.Generic;
 using System.Windows;
 using System.Windows.Controls;
+using System.Windows.Input;
 using System.Windows.Media;
+using System.Windows.Threading;
 
 namespace Valrarix.Aktenfinder.UI
 {
 	internal static class UIHelper
 	{
-		public static T GetParentItem<T>(object child) where T : DependencyObject
+		public static T GetParentItem<T>(this object child) where T : DependencyObject
 		{
 			// A child that is not a DependencyObject, including null, throws instead of walking
 			// the tree.
@@ -42,7 +44,7 @@ namespace Valrarix.Aktenfinder.UI
 				}
 			}
 		}
-		public static List<T> FindVisualChild<T>(DependencyObject depObj) where T : DependencyObject
+		public static List<T> FindVisualChild<T>(this DependencyObject depObj) where T : DependencyObject
 		{
 			// Returns null for a null input, and also for an element with no visual children,
 			// because the list is created only inside the loop.
@@ -62,6 +64,25 @@ namespace Valrarix.Aktenfinder.UI
 					list.AddRange(childItems);
 			}
 			return list;
+		}
+
+		/// <summary>
+		/// Lets the dispatcher render the element now, before the caller goes on.
+		/// </summary>
+		public static void Refresh(this UIElement uiElement)
+		{
+			uiElement.Dispatcher.Invoke(DispatcherPriority.Render, new Action(() => { }));
+		}
+
+		/// <summary>
+		/// The letter (upper case) or digit of a key, null for any other key.
+		/// </summary>
+		public static char? GetChar(this Key key)
+		{
+			if (key >= Key.A && key <= Key.Z) return (char)('A' + (key - Key.A));
+			if (key >= Key.D0 && key <= Key.D9) return (char)('0' + (key - Key.D0));
+			if (key >= Key.NumPad0 && key <= Key.NumPad9) return (char)('0' + (key - Key.NumPad0));
+			return null;
 		}
 	}
 }

@@ -1,6 +1,6 @@
 using Microsoft.Office.Interop.Word;
 using NLog;
-using Valrarix.Aktenfinder.Models.FileConvert;
+using static Valrarix.Aktenfinder.Models.FileConvert;
 using Valrarix.Aktenfinder.Office;
 using Valrarix.Aktenfinder.Properties;
 using Valrarix.Aktenfinder.Tools;

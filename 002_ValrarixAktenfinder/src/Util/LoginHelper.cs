@@ -1,7 +1,6 @@
 using NLog;
 using Valrarix.Aktenfinder.Api;
 using Valrarix.Aktenfinder.Models;
-using Valrarix.Aktenfinder.Models.Settings;
 using Valrarix.Aktenfinder.Properties;
 using Valrarix.Aktenfinder.Tools;
 using Valrarix.Aktenfinder.UI;

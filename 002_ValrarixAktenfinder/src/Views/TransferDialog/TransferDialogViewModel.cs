@@ -14,6 +14,8 @@ using System.Windows.Media.Imaging;
 
 namespace Valrarix.Aktenfinder.Views.TransferDialog;
 
+using Settings = Valrarix.Aktenfinder.Properties.Settings;
+
 /// <summary>
 /// State behind the mail transfer dialog. Every setter raises PropertyChanged even when the new
 /// value equals the old one.
