@@ -1,12 +1,10 @@
 using NLog;
 using Valrarix.Aktenfinder.Api;
 using Valrarix.Aktenfinder.Enums;
-using Valrarix.Aktenfinder.Extensions;
 using Valrarix.Aktenfinder.Models;
 using Valrarix.Aktenfinder.Outlook;
 using Valrarix.Aktenfinder.Properties;
 using Valrarix.Aktenfinder.Tools;
-using Valrarix.Aktenfinder.Tools.Extensions;
 using Valrarix.Aktenfinder.UI;
 using Valrarix.Aktenfinder.Update;
 using Valrarix.Aktenfinder.Util;
@@ -25,6 +23,8 @@ using TextBox = System.Windows.Controls.TextBox;
 
 namespace Valrarix.Aktenfinder.Views.Settings
 {
+    using Settings = Valrarix.Aktenfinder.Properties.Settings;
+
     /// <summary>
     /// Interaktionslogik für SettingsView.xaml
     /// </summary>
