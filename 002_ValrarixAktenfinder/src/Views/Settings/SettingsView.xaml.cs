@@ -488,6 +488,11 @@ namespace Valrarix.Aktenfinder.Views.Settings
             }
         }
 
+        private void RenameTerms_Click(object sender, RoutedEventArgs e)
+        {
+            new CustomDialogs.RenameTermsDialogView().ShowDialog();
+        }
+
         private void ClickCancel(object sender, RoutedEventArgs e)
         {
             CloseView();
