@@ -48,7 +48,8 @@ namespace Valrarix.Aktenfinder.Views.CustomDialogs
                 var queuedItems = MailTransferDialogQueue.GetAll().ToList();
                 MailTransferDialogQueue.Clear();
 
-                var response = await Task.Run(() => MailService.GetMailItemsInFoldersByIds(folders, queuedItems));
+                // Outlook's objects are used on the thread that owns them.
+                var response = MailService.GetMailItemsInFoldersByIds(folders, queuedItems);
                 if (!response.IsSuccess)
                 {
                     notificationArea.ShowNotification(response.Error, NotificationType.Error);
