@@ -11,6 +11,7 @@ using Valrarix.Aktenfinder.Views.Login;
 using Valrarix.Components.DependencyInjection;
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using System.Net.Http;
 using System.Threading;
@@ -64,7 +65,13 @@ namespace Valrarix.Aktenfinder
 
             RefreshEventHandlersForMailMonitoring();
             _keepAliveTimer = new Timer(_ => KeepAlive(), null, KeepAliveInterval, KeepAliveInterval);
-            Task.Run(CheckForUpdates);
+
+            // Until the user's server connection is set up there is nothing to ask; the login in the
+            // settings view sets it up and checks for updates itself.
+            if (File.Exists(DirectoryHelper.GetUserSpecificBackendConfigFilePath()))
+            {
+                Task.Run(CheckForUpdates);
+            }
             DI.Resolve<ILogger>().Info("Add-in started.");
         }
 
