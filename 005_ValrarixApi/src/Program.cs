@@ -7,7 +7,7 @@ using Valrarix.Api.Services;
 Directory.SetCurrentDirectory(AppContext.BaseDirectory);
 AppContext.SetSwitch("System.Drawing.EnableUnixSupport", true);
 
-var builder = WebApplication.CreateBuilder(new WebApplicationOptions { Args = args, ContentRootPath = AppContext.BaseDirectory });
+var builder = WebApplication.CreateBuilder(args);
 
 // The client reads and writes its bodies with Newtonsoft.Json.
 builder.Services.AddControllers().AddNewtonsoftJson();
