@@ -9,7 +9,7 @@ CREATE SCHEMA IF NOT EXISTS InsoMACS;
 -- Dossiers
 CREATE TABLE IF NOT EXISTS InsoMACS.InsoAkte (
     AutoRel uuid,
-    SuchBegriff text,
+    SuchBegriff varchar(30),
     Sache text,
     wegen text,
     SBRA varchar(5),

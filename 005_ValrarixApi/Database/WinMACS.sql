@@ -9,7 +9,7 @@ CREATE SCHEMA IF NOT EXISTS WinMACS;
 -- Dossiers
 CREATE TABLE IF NOT EXISTS WinMACS.Akten (
     AutoRel uuid,
-    RegNr text,
+    RegNr varchar(30),
     Sache text,
     wegen text,
     SBRA varchar(5),
@@ -27,8 +27,8 @@ CREATE TABLE IF NOT EXISTS WinMACS.Akten (
 
 CREATE TABLE IF NOT EXISTS WinMACS.Notarakten (
     AutoRel uuid,
-    RegisterNr text,
-    NotariatNr text,
+    RegisterNr varchar(30),
+    NotariatNr varchar(1),
     Sache text,
     wegen text,
     SBRA varchar(5),
@@ -173,7 +173,7 @@ CREATE TABLE IF NOT EXISTS WinMACS.NotarCrossPtr (
 
 -- Master data: notary prefixes and register number separators
 CREATE TABLE IF NOT EXISTS WinMACS.NotariateStammdaten (
-    NotariatNr text,
+    NotariatNr varchar(1),
     AktenNr_Trennzeichen1 text
 );
 
