@@ -64,3 +64,6 @@ done
 
 # the RacSys folders the INI files name (documents, OLE)
 sed -n 's/^\(Documents\|OLE\)=//p' "$ROOT"/stubs/racsys/*.ini | tr -d '\r' | xargs -r mkdir -p
+# the RacSys settings folder that the back end's appsettings.json names (RacSys:Racsys.Path)
+mkdir -p /var/tmp/racsys
+cp -p "$ROOT"/stubs/racsys/*.ini "$ROOT"/stubs/racsys/gswin32c.exe /var/tmp/racsys/
