@@ -19,6 +19,11 @@ public readonly struct RagRequestParam
     {
     }
 
+    public RagRequestParam(string paramName, DbType paramType)
+        : this(paramName, paramType, null)
+    {
+    }
+
     /// <summary>
     /// A null paramType leaves the provider to infer the type from the value; a null value is
     /// stored as given.
