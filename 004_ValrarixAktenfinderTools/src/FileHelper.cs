@@ -47,7 +47,7 @@ namespace Valrarix.Aktenfinder.Tools
                 throw;
             }
 
-            return filePath.Split('\\').Last();
+            return Path.GetFileName(filePath);
         }
 
         public static string SaveByteArrayToFile(byte[] fileBytes, string filePath, bool returnSavedPath = false)
@@ -72,7 +72,7 @@ namespace Valrarix.Aktenfinder.Tools
                 throw;
             }
 
-            return returnSavedPath ? filePath : filePath.Split('\\').Last();
+            return returnSavedPath ? filePath : Path.GetFileName(filePath);
         }
 
         private static void SaveAsFile(string filePath, byte[] fileBytes)

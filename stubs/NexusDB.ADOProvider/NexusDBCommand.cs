@@ -62,6 +62,19 @@ namespace NexusDB.ADOProvider
             base.Dispose(disposing);
         }
 
-        private void Rewrite() => _inner.CommandText = NexusDBSql.ToPostgres(CommandText);
+        private void Rewrite()
+        {
+            _inner.CommandText = NexusDBSql.ToPostgres(CommandText);
+            // NexusDB takes an enum value for a number parameter as its number; Npgsql does not.
+            foreach (NpgsqlParameter parameter in _inner.Parameters)
+            {
+                if (parameter.Value is Enum value)
+                {
+                    parameter.Value = Convert.ChangeType(value, value.GetTypeCode());
+                }
+                // NexusDB takes a null value as NULL; Npgsql wants DBNull.
+                parameter.Value ??= DBNull.Value;
+            }
+        }
     }
 }

@@ -763,12 +763,13 @@ public class DossierImportHelper
             var refNum = dossier.ReferenceNumber;
             // Takes the first two characters as the parent folder. A reference number shorter than
             // two characters throws, and the catch below logs it and rethrows. For example,
-            // "AB-12/3" gives "AB" and "AB_12_3", so the result is "AB\AB_12_3" on Windows.
+            // "AB-12/3" gives "AB" and "AB_12_3", so the result is "AB\AB_12_3" (the form the
+            // RacSys programs and FileHelper read, on every system).
             var temp = refNum[..2];
             temp = SpecialCharsSubDir.Aggregate(temp, (current, c) => current.Replace(c, '_'));
             refNum = SpecialCharsSubDir.Aggregate(refNum, (current, c) => current.Replace(c, '_'));
 
-            var path = Path.Combine(temp, refNum);
+            var path = temp + "\\" + refNum;
             if (dossier.Type == DossierType.WinMacsUsr)
             {
                 // Only WinMacsUsr dossiers get a trailing backslash on the subdirectory.
