@@ -118,7 +118,8 @@ namespace Valrarix.Aktenfinder.Util
 			var loginRequest = new
 			{
 				UserName = userName,
-				Password = userPassword,
+				// The server compares the password hashed with the sent salt, as it hashes its own.
+				Password = string.IsNullOrWhiteSpace(userPassword) ? userPassword : HashingService.CreateHash(userPassword, CryptographyService.GetSalt(), 24, 100000),
 				Salt = string.IsNullOrWhiteSpace(userPassword) ? null : CryptographyService.GetSalt(),
 				VendorId = VendorIds.Valrarix,
 				ApplicationId = ApplicationIds.Smartmail
