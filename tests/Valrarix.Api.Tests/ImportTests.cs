@@ -2,6 +2,7 @@ using System.Diagnostics;
 using System.Drawing;
 using System.Drawing.Imaging;
 using System.Net;
+using System.Reflection;
 using System.Runtime.CompilerServices;
 using System.Text;
 using Newtonsoft.Json;
@@ -10,6 +11,8 @@ using UglyToad.PdfPig.Content;
 using UglyToad.PdfPig.Core;
 using UglyToad.PdfPig.Fonts.Standard14Fonts;
 using UglyToad.PdfPig.Writer;
+using Valrarix.Api.Aktenfinder.Helpers;
+using Valrarix.Api.Services;
 using Valrarix.DataTransfer.Enums;
 using Valrarix.DataTransfer.Models;
 using Valrarix.DataTransfer.Models.DTOs;
@@ -85,6 +88,111 @@ public class ImportTests(ApiFixture api)
         Assert.Equal(new[] { "", "IMPSC" }, (await Rows("SELECT DISTINCT Benutzer FROM scanmacs.Posteingang p JOIN scanmacs.DokumenteAkten a ON a.DokumentLink = p.DokumentLink WHERE a.AkteMasterLink = @id ORDER BY 1", ("id", lawyer.Id))).Select(r => r[0]));
         Assert.Equal(5, (await Rows("SELECT 1 FROM winmacs.HistoriePlus WHERE MasterLink = @id AND DateiType = @t", ("id", lawyer.Id), ("t", (int)RagHistoryType.ScanMACS))).Count);
         Assert.Equal(5, (await Rows("SELECT DISTINCT p.DokumentLink FROM scanmacs.Posteingang p JOIN scanmacs.DokumenteAkten a ON a.DokumentLink = p.DokumentLink WHERE a.AkteMasterLink = @id", ("id", lawyer.Id))).Count);
+    }
+
+    [Fact]
+    public async Task ImportHistoryTellsWhichMailsWereImportedAndWhere()
+    {
+        await ApiFixture.AddUser("IMPHI", "geheim", ApiFixture.SmartMailRight, ApiFixture.LawyerDossiersRight);
+        var client = await api.LoggedInClient("IMPHI", "geheim");
+        var lawyer = NewDossier(DossierType.Lawyer, "HI-" + Suffix() + "/26");
+        await ApiFixture.Sql("INSERT INTO winmacs.Akten (AutoRel, RegNr, Sache, wegen, SBRA, SBintern, StatusKz, LastChangeDate) VALUES (@id, @nr, 'Muster', 'Vertrag', 'RA', 'SB', 0, @t)",
+            ("id", lawyer.Id), ("nr", lawyer.ReferenceNumber), ("t", DateTime.Now));
+        typeof(CacheService).GetMethod("RefreshCaches", BindingFlags.NonPublic | BindingFlags.Static)!.Invoke(null, [true]);
+        var intoDossier = NewAssignDto(lawyer);
+        intoDossier.Email.Attachments.Clear();
+        var intoArchive = NewAssignDto();
+        intoArchive.ImportToScanMacs = true;
+        intoArchive.Email.EmailMsgFileName = "archiv" + Suffix() + ".msg";
+        intoArchive.Email.EmailTifFiles = [Tiff()];
+        intoArchive.Email.Attachments.Clear();
+        var notImported = Guid.NewGuid().ToString("N");
+        foreach (var dto in new[] { intoDossier, intoArchive })
+        {
+            var response = await ApiFixture.Post(client, "v1/wmsmartmail/dossiers/assign", dto);
+            Assert.True(response.IsSuccessStatusCode, await response.Content.ReadAsStringAsync());
+        }
+        var hashes = new List<string> { intoDossier.Email.Id, intoArchive.Email.Id, notImported };
+
+        var imported = await Read<Dictionary<string, bool>>(await ApiFixture.Post(client, "v1/wmsmartmail/dossiers/importhistory", hashes));
+        var detailed = await Read<Dictionary<string, ImportHistory>>(await ApiFixture.Post(client, "v1/wmsmartmail/dossiers/importhistorydetailed", hashes));
+
+        Assert.Equal(new[] { true, true, false }, hashes.Select(h => imported[h]));
+        Assert.Equal([lawyer.ReferenceNumber], detailed[intoDossier.Email.Id].ImportedToDossiers);
+        Assert.False(detailed[intoDossier.Email.Id].ImportedToScanMacsWithoutDossier);
+        Assert.True(detailed[intoArchive.Email.Id].ImportedToScanMacsWithoutDossier);
+        Assert.Empty(detailed[intoArchive.Email.Id].ImportedToDossiers);
+        Assert.False(detailed[notImported].HasBeenImportedBefore);
+    }
+
+    [Fact]
+    public async Task LastCheckedMailDateOnlyMovesForward()
+    {
+        var id = await ApiFixture.AddUser("IMPLD", "geheim", ApiFixture.SmartMailRight);
+        var client = await api.LoggedInClient("IMPLD", "geheim");
+        var first = new DateTime(2026, 4, 1, 8, 30, 0);
+
+        var none = await ApiFixture.Post(client, "v1/wmsmartmail/dossiers/getlastcheckedmaildate");
+        foreach (var date in new[] { first, first.AddDays(-1), first.AddHours(2) })
+        {
+            Assert.Equal(HttpStatusCode.OK, (await ApiFixture.Post(client, "v1/wmsmartmail/dossiers/updatelastcheckedmaildate", date)).StatusCode);
+        }
+
+        // With no date stored the answer is empty (204), which the client takes as no date.
+        Assert.Equal((HttpStatusCode.NoContent, ""), (none.StatusCode, await none.Content.ReadAsStringAsync()));
+        Assert.Equal(first.AddHours(2), await Read<DateTime?>(await ApiFixture.Post(client, "v1/wmsmartmail/dossiers/getlastcheckedmaildate")));
+        Assert.Equal([first.AddHours(2)], (await Rows("SELECT LastCheckedMailDate FROM ragshared.MailImportHistory WHERE UserId = @id", ("id", id))).Select(r => r[0]));
+    }
+
+    [Theory]
+    [InlineData(AttachmentFileType.Doc, RagHistoryType.DocWord)]
+    [InlineData(AttachmentFileType.Pdf, RagHistoryType.Pdf)]
+    [InlineData(AttachmentFileType.Msg, RagHistoryType.EmailFromAfaInfo)]
+    [InlineData(AttachmentFileType.Rtf, RagHistoryType.Rtf)]
+    [InlineData(AttachmentFileType.Xml, RagHistoryType.Fremddaten)]
+    [InlineData(AttachmentFileType.Jpg, RagHistoryType.Fremddaten)]
+    public void AttachmentTypeGivesTheHistoryType(AttachmentFileType fileType, RagHistoryType historyType)
+    {
+        var attachment = new EmailAttachmentDto { FileType = fileType, File = Encoding.UTF8.GetBytes("<Invoice><ID>1</ID></Invoice>") };
+
+        Assert.Equal(historyType, DossierImportHelper.GetHistoryTypeForFileType(fileType, attachment));
+    }
+
+    [Theory]
+    [InlineData(DossierType.Lawyer, "AB-12/3", "AB\\AB_12_3\\")]
+    [InlineData(DossierType.InsoMacs, "A:1 2", "A_\\A_1_2")]
+    public void DocumentSubfolderIsBuiltFromTheReferenceNumber(DossierType type, string referenceNumber, string subDir)
+    {
+        Assert.Equal(subDir, DossierImportHelper.GetSubDirForRefNumber(new Dossier { Type = type, ReferenceNumber = referenceNumber }));
+    }
+
+    [Fact]
+    public async Task ImportThatFailsPartWayAnswersWithItsError()
+    {
+        await ApiFixture.AddUser("IMPER", "geheim", ApiFixture.SmartMailRight);
+        var client = await api.LoggedInClient("IMPER", "geheim");
+        var dto = NewAssignDto();
+        dto.ImportToScanMacs = true;
+        dto.Email.EmailMsgFileName = "defekt" + Suffix() + ".msg";
+        dto.Email.EmailTifFiles = [Tiff()];
+        dto.Email.Attachments = [new EmailAttachmentDto { FileName = "anhang.pdf", DisplayName = "Anhang.pdf", FileType = AttachmentFileType.Pdf, File = Encoding.ASCII.GetBytes("no pdf") }];
+
+        var response = await ApiFixture.Post(client, "v1/wmsmartmail/dossiers/assign", dto);
+
+        Assert.Equal(HttpStatusCode.InternalServerError, response.StatusCode);
+        var answer = JsonConvert.DeserializeObject<AssignResponse>(await response.Content.ReadAsStringAsync());
+        Assert.StartsWith("Beim Importieren der E-Mail ist ein Fehler aufgetreten. Bei der Konvertierung der Datei 'Anhang.pdf' ist ein Fehler aufgetreten", answer.Error.Message);
+        // The mail itself was archived before the attachment failed; it is not recorded as imported.
+        Assert.Single(await Rows("SELECT 1 FROM scanmacs.Dokumente WHERE Suchbegriff = @s", ("s", Path.GetFileNameWithoutExtension(dto.Email.EmailMsgFileName))));
+        Assert.False((await Read<Dictionary<string, bool>>(await ApiFixture.Post(client, "v1/wmsmartmail/dossiers/importhistory", new List<string> { dto.Email.Id })))[dto.Email.Id]);
+    }
+
+    private static byte[] Tiff()
+    {
+        using var bitmap = new Bitmap(40, 30);
+        using var stream = new MemoryStream();
+        bitmap.Save(stream, ImageFormat.Tiff);
+        return stream.ToArray();
     }
 
     private static byte[] Pdf(int pages)
