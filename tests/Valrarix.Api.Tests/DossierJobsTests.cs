@@ -1,0 +1,212 @@
+using System.Net;
+using System.Reflection;
+using Newtonsoft.Json;
+using Valrarix.Api.Caches;
+using Valrarix.Api.Services;
+using Valrarix.DataTransfer.Enums;
+using Valrarix.DataTransfer.Models;
+using Valrarix.DataTransfer.Models.DTOs;
+using Valrarix.GlobalConstants;
+using Xunit;
+
+namespace Valrarix.Api.Tests;
+
+/// <summary>
+/// Log in, own password, propose, search, notary prefixes and separators (issue 7) on dossiers this class puts into
+/// the database once; the caches get them through the program's own refresh (CacheService's nightly full refresh and
+/// the notary prefix load of the cache start).
+/// </summary>
+[Collection("Api")]
+public class DossierJobsTests(ApiFixture api)
+{
+    private static readonly Guid Active1 = Guid.NewGuid();
+    private static readonly Guid Active2 = Guid.NewGuid();
+    private static readonly Guid Closed = Guid.NewGuid();
+    private static readonly Guid Notary = Guid.NewGuid();
+    private static Task _seeded;
+
+    private static Task Seed() => _seeded ??= SeedOnce();
+
+    private static async Task SeedOnce()
+    {
+        await ApiFixture.AddUser("P7ALL", "pw7", ApiFixture.SmartMailRight, ApiFixture.LawyerDossiersRight, ApiFixture.NotaryDossiersRight);
+        await ApiFixture.AddUser("P7LAW", "pw7", ApiFixture.SmartMailRight, ApiFixture.LawyerDossiersRight);
+        await AddDossier("Akten", "RegNr", Active1, "7701/24", "Pfeffer ./. Zimt", 0);
+        await AddDossier("Akten", "RegNr", Active2, "7702/24", "Pfeffer ./. Anis", 0);
+        await AddDossier("Akten", "RegNr", Closed, "7703/24", "Nelke ./. Anis", 1);
+        await AddDossier("Notarakten", "RegisterNr", Notary, "7704/24", "Muskat Grundstueck", 0);
+        await ApiFixture.Sql("UPDATE winmacs.Notarakten SET NotariatNr = 'P' WHERE AutoRel = @id", ("id", Notary));
+        await ApiFixture.Sql("INSERT INTO winmacs.UnteraktenMandanten (Aktenlink, Email, LastChangeDate) VALUES (@id, 'anis@mandant-p7.de', @t)", ("id", Active2), ("t", DateTime.Now));
+        await ApiFixture.Sql("INSERT INTO ragshared.Aktenzeichen (AutoRel, MasterArt, MasterLink, AZArt, AZ, LastChangeDate) VALUES (@a, 0, @id, 10, 'AG P7 C 1/24', @t)",
+            ("a", Guid.NewGuid()), ("id", Active1), ("t", DateTime.Now));
+        await ApiFixture.Sql("INSERT INTO winmacs.NotariateStammdaten (NotariatNr, AktenNr_Trennzeichen1) VALUES ('P', '-')");
+        await ApiFixture.Sql("INSERT INTO winmacs.Stammdaten (AktenNr_Trennzeichen1) VALUES ('/')");
+        await ApiFixture.Sql("INSERT INTO insomacs.Stammdaten (AktenNr_Trennzeichen1) VALUES ('.')");
+
+        typeof(CacheService).GetMethod("RefreshCaches", BindingFlags.NonPublic | BindingFlags.Static)!.Invoke(null, [true]);
+        NotaryPrefixCache.Init();
+    }
+
+    private static Task AddDossier(string table, string numberColumn, Guid id, string number, string sache, short statusKz) =>
+        ApiFixture.Sql($"INSERT INTO winmacs.{table} (AutoRel, {numberColumn}, Sache, wegen, SBRA, SBintern, StatusKz, LastChangeDate) VALUES (@id, @nr, @s, 'Vertrag', 'RA', 'SB', @st, @t)",
+            ("id", id), ("nr", number), ("s", sache), ("st", statusKz), ("t", DateTime.Now));
+
+    private async Task<T> Read<T>(string user, string route, object body = null)
+    {
+        await Seed();
+        var response = await ApiFixture.Post(await api.LoggedInClient(user, "pw7"), route, body);
+        Assert.Equal(HttpStatusCode.OK, response.StatusCode);
+        var text = await response.Content.ReadAsStringAsync();
+        return typeof(T) == typeof(string) ? (T)(object)text : JsonConvert.DeserializeObject<T>(text);
+    }
+
+    private static Guid[] Ids(IEnumerable<Dossier> dossiers) =>
+        dossiers.Select(d => d.Id).Where(id => id == Active1 || id == Active2 || id == Closed || id == Notary).Order().ToArray();
+
+    private static Guid[] Ids(params Guid[] ids) => ids.Order().ToArray();
+
+    [Fact]
+    public async Task WrongPasswordIsRefusedWith401()
+    {
+        await Seed();
+        var response = await ApiFixture.Post(api.Factory.CreateClient(), "v1/auth", ApiFixture.NewLogin("P7LAW", "falsch"));
+
+        Assert.Equal(HttpStatusCode.Unauthorized, response.StatusCode);
+    }
+
+    [Fact]
+    public async Task SmartMailNeedsTheLicenceAndTheRightDirectOrThroughAGroup()
+    {
+        await Seed();
+        var user = await ApiFixture.AddUser("P7GRP", "pw7");
+        var anonymous = api.Factory.CreateClient();
+        Assert.Equal(HttpStatusCode.Unauthorized, (await ApiFixture.Post(anonymous, "v1/auth", ApiFixture.NewLogin("P7GRP", "pw7"))).StatusCode);
+
+        var group = Guid.NewGuid();
+        await ApiFixture.Sql("INSERT INTO winmacs.Benutzer_Gruppen (Gruppelink, BenutzerLink) VALUES (@g, @u)", ("g", group), ("u", user));
+        await ApiFixture.Sql("INSERT INTO winmacs.Benutzer_Rechte (AutoRel, Benutzer, Recht) VALUES (@a, @g, @r)", ("a", Guid.NewGuid()), ("g", group), ("r", ApiFixture.SmartMailRight));
+        Assert.Equal(HttpStatusCode.OK, (await ApiFixture.Post(anonymous, "v1/auth", ApiFixture.NewLogin("P7GRP", "pw7"))).StatusCode);
+
+        api.License.LicensedSmartMail = false;
+        try
+        {
+            Assert.Equal(HttpStatusCode.Unauthorized, (await ApiFixture.Post(anonymous, "v1/auth", ApiFixture.NewLogin("P7GRP", "pw7"))).StatusCode);
+        }
+        finally
+        {
+            api.License.LicensedSmartMail = true;
+        }
+    }
+
+    [Fact]
+    public async Task AFullLicencePoolRefusesTheNextUser()
+    {
+        await Seed();
+        await api.LoggedInClient("P7ALL", "pw7");
+        var maxUsers = api.License.LicensedSmartMailMaxUsers;
+        api.License.LicensedSmartMailMaxUsers = 0;
+        try
+        {
+            var response = await ApiFixture.Post(api.Factory.CreateClient(), "v1/auth", ApiFixture.NewLogin("P7LAW", "pw7"));
+
+            Assert.Equal(HttpStatusCode.Unauthorized, response.StatusCode);
+            Assert.Contains("Lizenzpool ausgeschöpft", await response.Content.ReadAsStringAsync());
+        }
+        finally
+        {
+            api.License.LicensedSmartMailMaxUsers = maxUsers;
+        }
+    }
+
+    [Fact]
+    public async Task OwnDatabasePasswordIsHandedOutDecrypted()
+    {
+        Assert.Equal("pw7", await Read<string>("P7LAW", "v1/raguserpassword"));
+    }
+
+    [Fact]
+    public async Task ProposeFindsActiveDossiersByReferenceNumberExternalNumberAndSender()
+    {
+        var dossiers = await Read<List<Dossier>>("P7ALL", "v1/wmsmartmail/dossiers/propose", new ProposeDto
+        {
+            Direction = MailDirection.Incoming,
+            SenderAddress = "Anis@Mandant-P7.de",
+            ReferenceNumbers = ["7701/24", "7703/24"],
+            ExternalReferenceNumbers = ["AG P7 C 1/24"]
+        });
+
+        Assert.Equal(Ids(Active1, Active2), Ids(dossiers));
+        Assert.Equal(DossierMailTableLinkType.ReferenceNumber, dossiers.First(d => d.Id == Active1).MailTableLinkType);
+        Assert.Equal(DossierMailTableLinkType.UnteraktenMandanten_EMail, dossiers.First(d => d.Id == Active2).MailTableLinkType);
+    }
+
+    [Fact]
+    public void AddressHitsAreWeightedByTheKindOfTheirLink()
+    {
+        // Propose orders the address hits by this weighting; the party addresses the address cache reads all weigh least.
+        var weightingFor = typeof(CacheService).Assembly.GetType("Valrarix.Api.Aktenfinder.SearchDossierByMail.SearchDossierByMailUtils")!.GetMethod("WeightingFor")!;
+        int Weighting(DossierMailTableLinkType linkType) => (int)weightingFor.Invoke(null, [linkType])!;
+
+        Assert.True(Weighting(DossierMailTableLinkType.History2) > Weighting(DossierMailTableLinkType.Incomingmail));
+        Assert.True(Weighting(DossierMailTableLinkType.Incomingmail) > Weighting(DossierMailTableLinkType.History3));
+        Assert.True(Weighting(DossierMailTableLinkType.History3) > Weighting(DossierMailTableLinkType.UnteraktenMandanten_EMail));
+    }
+
+    [Fact]
+    public async Task ProposeAllFindsTheClosedDossierThatProposeLeavesOut()
+    {
+        var dto = new ProposeDto { Direction = MailDirection.Outgoing, ReferenceNumbers = ["7703/24"] };
+
+        Assert.Empty(Ids(await Read<List<Dossier>>("P7ALL", "v1/wmsmartmail/dossiers/propose", dto)));
+        Assert.Equal(Ids(Closed), Ids(await Read<List<Dossier>>("P7ALL", "v1/wmsmartmail/dossiers/propose-all", dto)));
+    }
+
+    [Fact]
+    public async Task SearchFindsByReferenceNumberCaseWordsAndAddressFragment()
+    {
+        Assert.Equal(Ids(Active1), Ids(await Read<List<Dossier>>("P7LAW", "v1/wmsmartmail/dossiers/search", "7701/24")));
+        Assert.Equal(Ids(Active2), Ids(await Read<List<Dossier>>("P7LAW", "v1/wmsmartmail/dossiers/search", "anis pfeffer")));
+        Assert.Equal(Ids(Active2), Ids(await Read<List<Dossier>>("P7LAW", "v1/wmsmartmail/dossiers/search", "@mandant-p7")));
+    }
+
+    [Fact]
+    public async Task SearchAllSearchesAllDossiersLive()
+    {
+        Assert.Equal(Ids(Closed), Ids(await Read<List<Dossier>>("P7LAW", "v1/wmsmartmail/dossiers/search-all", "7703/24")));
+        Assert.Equal(Ids(Active2, Closed), Ids(await Read<List<Dossier>>("P7LAW", "v1/wmsmartmail/dossiers/search-all", "anis")));
+    }
+
+    [Fact]
+    public async Task AnInvalidReferenceNumberPatternGivesTheSearchAllError()
+    {
+        await Seed();
+        var response = await ApiFixture.Post(await api.LoggedInClient("P7ALL", "pw7"), "v1/wmsmartmail/dossiers/search-all", "7704(1/24");
+
+        Assert.Equal(HttpStatusCode.InternalServerError, response.StatusCode);
+        var message = JsonConvert.DeserializeObject<Error>(await response.Content.ReadAsStringAsync()).Message;
+        Assert.StartsWith("Bei der manuellen Suche nach allen Akten ist ein Fehler aufgetreten.", message);
+        Assert.Contains("Invalid pattern", message);
+    }
+
+    [Fact]
+    public async Task NotaryDossiersNeedTheNotaryRightInTheToken()
+    {
+        Assert.Empty(Ids(await Read<List<Dossier>>("P7LAW", "v1/wmsmartmail/dossiers/search", "muskat")));
+        Assert.Empty(Ids(await Read<List<Dossier>>("P7LAW", "v1/wmsmartmail/dossiers/search-all", "muskat")));
+        var dossier = Assert.Single(await Read<List<Dossier>>("P7ALL", "v1/wmsmartmail/dossiers/search", "P7704/24"), d => d.Id == Notary);
+        Assert.Equal("P", dossier.NotaryPrefix);
+    }
+
+    [Fact]
+    public async Task NotaryPrefixesAreListedForTheNotaryLicence()
+    {
+        Assert.Contains("P", await Read<List<string>>("P7LAW", "v1/wmsmartmail/dossiers/notaryprefixes"));
+    }
+
+    [Fact]
+    public async Task RegisterNumberSeparatorsFollowTheDossierRights()
+    {
+        Assert.Equal(['/', '.'], await Read<List<char>>("P7LAW", "v1/wmsmartmail/dossiers/register-number-separators"));
+        Assert.Equal(['/', '-', '.'], await Read<List<char>>("P7ALL", "v1/wmsmartmail/dossiers/register-number-separators"));
+    }
+}
