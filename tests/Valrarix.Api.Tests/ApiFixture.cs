@@ -51,7 +51,7 @@ public class ApiFixture : IAsyncLifetime
         License.LicensedInsoMacs = true;
         License.LicensedScanMacs = true;
         License.LicensedSmartMail = true;
-        License.LicensedSmartMailMaxUsers = 10;
+        License.LicensedSmartMailMaxUsers = 100;
         var until = DateTime.Now.AddSeconds(120);
         while ((await client.GetAsync("/health")).StatusCode != HttpStatusCode.OK)
         {
