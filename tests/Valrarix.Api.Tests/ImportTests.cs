@@ -33,8 +33,7 @@ public class ImportTests(ApiFixture api)
     [Fact]
     public async Task MailAndAttachmentsGoIntoTheHistoryOfAWinMacsAndAnInsoMacsDossier()
     {
-        await ApiFixture.AddUser("IMPFA", "geheim", ApiFixture.SmartMailRight, ApiFixture.LawyerDossiersRight);
-        var client = await api.LoggedInClient("IMPFA", "geheim");
+        var client = await Importer();
         var node = Guid.NewGuid();
         var lawyer = NewDossier(DossierType.Lawyer, "FA-" + Suffix() + "/26", node);
         var inso = NewDossier(DossierType.InsoMacs, "IN-" + Suffix() + "/26");
@@ -62,12 +61,11 @@ public class ImportTests(ApiFixture api)
     [Fact]
     public async Task MailGoesIntoTheScanMacsArchiveWithItsPagesAsTiffsAndIntoTheMailboxes()
     {
-        await ApiFixture.AddUser("IMPSC", "geheim", ApiFixture.SmartMailRight, ApiFixture.LawyerDossiersRight);
-        var client = await api.LoggedInClient("IMPSC", "geheim");
+        var client = await Importer();
         var lawyer = NewDossier(DossierType.Lawyer, "SC-" + Suffix() + "/26");
         var dto = NewAssignDto(lawyer);
         dto.ImportToScanMacs = true;
-        dto.Mailboxes = ["Allgemeiner Posteingang", "IMPSC"];
+        dto.Mailboxes = ["Allgemeiner Posteingang", "IMP8"];
         dto.Email.EmailMsgFileName = "scan" + Suffix() + ".msg";
         dto.Email.EmailPdfFile = Pdf(2);
         dto.Email.Attachments[0].File = Pdf(1);
@@ -85,7 +83,7 @@ public class ImportTests(ApiFixture api)
         Assert.Equal(new[] { "bild:1:1:1", "brief:1:1:1", "rechnung:0:1:0", "scan:3:1:3", Path.GetFileNameWithoutExtension(dto.Email.EmailMsgFileName) + ":2:1:2" }.Order(),
             pages.Select(p => $"{p[0]}:{p[1]}:{p[2]}:{p[3]}").Order());
         Assert.All(pages, p => Assert.True(File.Exists((string)p[4]), (string)p[4]));
-        Assert.Equal(new[] { "", "IMPSC" }, (await Rows("SELECT DISTINCT Benutzer FROM scanmacs.Posteingang p JOIN scanmacs.DokumenteAkten a ON a.DokumentLink = p.DokumentLink WHERE a.AkteMasterLink = @id ORDER BY 1", ("id", lawyer.Id))).Select(r => r[0]));
+        Assert.Equal(new[] { "", "IMP8" }, (await Rows("SELECT DISTINCT Benutzer FROM scanmacs.Posteingang p JOIN scanmacs.DokumenteAkten a ON a.DokumentLink = p.DokumentLink WHERE a.AkteMasterLink = @id ORDER BY 1", ("id", lawyer.Id))).Select(r => r[0]));
         Assert.Equal(5, (await Rows("SELECT 1 FROM winmacs.HistoriePlus WHERE MasterLink = @id AND DateiType = @t", ("id", lawyer.Id), ("t", (int)RagHistoryType.ScanMACS))).Count);
         Assert.Equal(5, (await Rows("SELECT DISTINCT p.DokumentLink FROM scanmacs.Posteingang p JOIN scanmacs.DokumenteAkten a ON a.DokumentLink = p.DokumentLink WHERE a.AkteMasterLink = @id", ("id", lawyer.Id))).Count);
     }
@@ -93,8 +91,7 @@ public class ImportTests(ApiFixture api)
     [Fact]
     public async Task ImportHistoryTellsWhichMailsWereImportedAndWhere()
     {
-        await ApiFixture.AddUser("IMPHI", "geheim", ApiFixture.SmartMailRight, ApiFixture.LawyerDossiersRight);
-        var client = await api.LoggedInClient("IMPHI", "geheim");
+        var client = await Importer();
         var lawyer = NewDossier(DossierType.Lawyer, "HI-" + Suffix() + "/26");
         await ApiFixture.Sql("INSERT INTO winmacs.Akten (AutoRel, RegNr, Sache, wegen, SBRA, SBintern, StatusKz, LastChangeDate) VALUES (@id, @nr, 'Muster', 'Vertrag', 'RA', 'SB', 0, @t)",
             ("id", lawyer.Id), ("nr", lawyer.ReferenceNumber), ("t", DateTime.Now));
@@ -128,8 +125,8 @@ public class ImportTests(ApiFixture api)
     [Fact]
     public async Task LastCheckedMailDateOnlyMovesForward()
     {
-        var id = await ApiFixture.AddUser("IMPLD", "geheim", ApiFixture.SmartMailRight);
-        var client = await api.LoggedInClient("IMPLD", "geheim");
+        var id = await ApiFixture.AddUser("IMP8D", "geheim", ApiFixture.SmartMailRight);
+        var client = await api.LoggedInClient("IMP8D", "geheim");
         var first = new DateTime(2026, 4, 1, 8, 30, 0);
 
         var none = await ApiFixture.Post(client, "v1/wmsmartmail/dossiers/getlastcheckedmaildate");
@@ -169,8 +166,7 @@ public class ImportTests(ApiFixture api)
     [Fact]
     public async Task ImportThatFailsPartWayAnswersWithItsError()
     {
-        await ApiFixture.AddUser("IMPER", "geheim", ApiFixture.SmartMailRight);
-        var client = await api.LoggedInClient("IMPER", "geheim");
+        var client = await Importer();
         var dto = NewAssignDto();
         dto.ImportToScanMacs = true;
         dto.Email.EmailMsgFileName = "defekt" + Suffix() + ".msg";
@@ -225,6 +221,15 @@ public class ImportTests(ApiFixture api)
         var bytes = File.ReadAllBytes(Path.Combine(dir, "scan.tif"));
         Directory.Delete(dir, true);
         return bytes;
+    }
+
+    private static Task<Guid> _importer;
+
+    /// <summary>One user imports in all tests here: the licence pool of the tests is small.</summary>
+    private async Task<HttpClient> Importer()
+    {
+        await (_importer ??= ApiFixture.AddUser("IMP8", "geheim", ApiFixture.SmartMailRight, ApiFixture.LawyerDossiersRight));
+        return await api.LoggedInClient("IMP8", "geheim");
     }
 
     private static string Suffix() => Random.Shared.Next(1000, 9999).ToString();
