@@ -6,7 +6,11 @@ using System.Net;
 using System.Net.Http;
 using System.Threading.Tasks;
 using MailAnalyzer.Smartmail.ReferenceNumberDetector;
+using Ionic.Zip;
 using Microsoft.Office.Interop.Outlook;
+using Newtonsoft.Json;
+using NLog;
+using NLog.Targets;
 using UglyToad.PdfPig.Content;
 using UglyToad.PdfPig.Core;
 using UglyToad.PdfPig.Fonts.Standard14Fonts;
@@ -18,8 +22,11 @@ using Valrarix.Aktenfinder.MailImport;
 using Valrarix.Aktenfinder.Models;
 using Valrarix.Aktenfinder.Properties;
 using Valrarix.Aktenfinder.Tools;
+using Valrarix.Aktenfinder.Update;
 using Valrarix.Aktenfinder.Util;
 using Valrarix.Aktenfinder.Views.Login;
+using Valrarix.Aktenfinder.Views.Settings;
+using Valrarix.Components.DependencyInjection;
 using Valrarix.DataTransfer.Enums;
 using Valrarix.DataTransfer.Models;
 using Xunit;
@@ -124,6 +131,99 @@ namespace Valrarix.Aktenfinder.Tests
             await MailImportHistoryService.SetImportHistoryForMails(new List<Email> { mail });
             Assert.True(mail.ImportHistory.HasBeenImportedBefore);
             Assert.Contains(RunningBackend.LawyerReferenceNumber, string.Join(" ", mail.ImportHistory.ImportedToDossiers));
+        }
+
+        [Fact]
+        public async Task ASentMailQueuedByTheMonitoringIsCheckedAgainstTheImportHistoryAndTheLastCheckedDateIsUpdated()
+        {
+            await _backend.LogIn();
+            var outlook = new Application();
+            outlook.Session.AddStore(@"C:\Outlook\Kanzlei Adler.pst");
+            var account = new Account { DisplayName = "Kanzlei Adler", SmtpAddress = "anna.adler@kanzlei-adler.example", DeliveryStore = outlook.Session.Stores["Kanzlei Adler"] };
+            outlook.Session.Accounts.Add(account);
+            Settings.Default.MonitoredStores = JsonConvert.SerializeObject(new[] { new OutlookStore { DisplayName = "Kanzlei Adler", MonitorSetting = MonitorSetting.ThisDevice } });
+            var addIn = new ThisAddIn(outlook);
+            addIn.OnStartup();
+            MailTransferDialogQueue.Clear();
+            try
+            {
+                var imported = Send(outlook, account, "Kaufvertrag " + RunningBackend.LawyerReferenceNumber);
+                var notImported = Send(outlook, account, "Rechnung " + RunningBackend.LawyerReferenceNumber);
+                var importedMail = MailMapper.MailItemToModel(imported);
+                importedMail.ImportInformation.TransferApp = TransferApp.Fachanwendung;
+                importedMail.ImportInformation.Dossiers.Add(new Dossier { Id = Guid.Parse(RunningBackend.LawyerDossierId), Type = DossierType.Lawyer, ReferenceNumber = RunningBackend.LawyerReferenceNumber });
+                Assert.Equal(HttpStatusCode.OK, (await new ApiCall(new HttpClient()).Assign(TokenCache.GetJwt(), new ImportHelper().CreateAssignDto(importedMail, false))).Status);
+
+                // What the mail transfer dialog does with the queue once it opens.
+                var sentItems = new List<MAPIFolder> { outlook.Session.Stores["Kanzlei Adler"].GetDefaultFolder(OlDefaultFolders.olFolderSentMail) };
+                var queued = MailService.GetMailItemsInFoldersByIds(sentItems, MailTransferDialogQueue.GetAll().ToList());
+                var offered = await MailImportHistoryService.GetNotImportedMailItems(queued.Result);
+                var before = DateTime.Now.AddSeconds(-1);
+                await MailImportHistoryService.UpdateLastCheckedMailDate();
+
+                Assert.Equal(2, queued.Result.Count);
+                Assert.Same(notImported, Assert.Single(offered));
+                Assert.InRange((await MailImportHistoryService.GetLastCheckedMailDate()).Value, before, DateTime.Now);
+            }
+            finally
+            {
+                addIn.OnShutdown();
+                MailTransferDialogQueue.Clear();
+            }
+        }
+
+        [Fact]
+        public async Task AddsRenamesAndRemovesRenameTermsAndDownloadsTheLogs()
+        {
+            await _backend.LogIn();
+            var api = new ApiCall(new HttpClient());
+            var jwt = TokenCache.GetJwt();
+
+            await api.AddRenameTerm(jwt, new KeyValuePair<string, string>("Vollmacht", "VM"));
+            await api.AddRenameTerm(jwt, new KeyValuePair<string, string>("Rechnung", "RG"));
+            await api.RenameRenameTerm(jwt, new RenameTermUpdateRequest { OldKeyValuePair = new KeyValuePair<string, string>("Vollmacht", "VM"), NewKeyValuePair = new KeyValuePair<string, string>("Vollmachten", "VMs") });
+            await api.RemoveRenameTerm(jwt, "Rechnung");
+            var terms = await api.GetAllRenameTerms(jwt);
+            // The add-in's log file, as a logging configuration names one (the container sets up logging first).
+            var logger = DI.Resolve<ILogger>();
+            var logging = LogManager.Configuration;
+            logging.AddRuleForAllLevels(new FileTarget("addin") { FileName = Path.Combine(DirectoryHelper.GetAddinAppDataDir(), "Logs", "addin.log") });
+            LogManager.Configuration = logging;
+            logger.Info("Logs requested.");
+            var logs = await new LogDownloadService().GetLogFiles();
+            logging.RemoveTarget("addin");
+            LogManager.Configuration = logging;
+
+            Assert.Equal(new Dictionary<string, string> { { "Vollmachten", "VMs" } }, terms.Result);
+            Assert.True(logs.IsSuccess);
+            using (var zip = ZipFile.Read(new MemoryStream(logs.Result.Single(file => file.Item2 == "ZIP").Item1)))
+            {
+                Assert.Contains("WM Smartmail/addin.log", zip.EntryFileNames);
+            }
+        }
+
+        [Fact]
+        public async Task TheAddinIsUpToDateWithTheServersVersionAndItsUpdateGoesWhereTheAutoupdaterReadsIt()
+        {
+            var isUpToDate = await new UpdateService().CheckForUpdates();
+            var update = await new ApiCall(new HttpClient()).UpdateAddin();
+            var path = UpdateService.SaveAddinUpdate(update.Result);
+
+            Assert.True(isUpToDate);
+            Assert.Equal(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "WM Smartmail", "Files", "AddinUpdate", "1.0.0.0.zip"), path);
+            Assert.Equal(File.ReadAllBytes(_backend.AddinUpdateFile), File.ReadAllBytes(path));
+        }
+
+        private static MailItem Send(Application outlook, Account account, string subject)
+        {
+            var mailItem = (MailItem)outlook.CreateItem(OlItemType.olMailItem);
+            mailItem.Subject = subject;
+            mailItem.Body = "Anbei der Entwurf.";
+            mailItem.BodyFormat = OlBodyFormat.olFormatPlain;
+            mailItem.SendUsingAccount = account;
+            mailItem.Recipients.Add("bernd.berger@example.org");
+            mailItem.Send();
+            return mailItem;
         }
 
         private static MailItem NewMail(string subject, string body, string attachmentPath = null)
