@@ -4,11 +4,11 @@ using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Http;
+using System.Reflection;
 using System.Threading.Tasks;
 using MailAnalyzer.Smartmail.ReferenceNumberDetector;
 using Ionic.Zip;
 using Microsoft.Office.Interop.Outlook;
-using Newtonsoft.Json;
 using NLog;
 using NLog.Targets;
 using UglyToad.PdfPig.Content;
@@ -20,6 +20,7 @@ using Valrarix.Aktenfinder.Enums;
 using Valrarix.Aktenfinder.Mail;
 using Valrarix.Aktenfinder.MailImport;
 using Valrarix.Aktenfinder.Models;
+using Valrarix.Aktenfinder.Outlook;
 using Valrarix.Aktenfinder.Properties;
 using Valrarix.Aktenfinder.Tools;
 using Valrarix.Aktenfinder.Update;
@@ -141,9 +142,12 @@ namespace Valrarix.Aktenfinder.Tests
             outlook.Session.AddStore(@"C:\Outlook\Kanzlei Adler.pst");
             var account = new Account { DisplayName = "Kanzlei Adler", SmtpAddress = "anna.adler@kanzlei-adler.example", DeliveryStore = outlook.Session.Stores["Kanzlei Adler"] };
             outlook.Session.Accounts.Add(account);
-            Settings.Default.MonitoredStores = JsonConvert.SerializeObject(new[] { new OutlookStore { DisplayName = "Kanzlei Adler", MonitorSetting = MonitorSetting.ThisDevice } });
             var addIn = new ThisAddIn(outlook);
             addIn.OnStartup();
+            // The monitored store as the settings view saves it (the add-in keeps the stores it found first for
+            // the process, as Outlook starts it once).
+            SettingsService.SaveMonitoredStoresSettings(new List<OutlookStore> { new OutlookStore { DisplayName = "Kanzlei Adler", MonitorSetting = MonitorSetting.ThisDevice } });
+            addIn.RefreshEventHandlersForMailMonitoring();
             MailTransferDialogQueue.Clear();
             try
             {
@@ -169,6 +173,8 @@ namespace Valrarix.Aktenfinder.Tests
             {
                 addIn.OnShutdown();
                 MailTransferDialogQueue.Clear();
+                // The add-in's next start in this process finds its stores afresh.
+                typeof(OutlookStoreService).GetField("_outlookStores", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
             }
         }
 

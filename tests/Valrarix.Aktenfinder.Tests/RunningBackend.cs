@@ -42,6 +42,7 @@ namespace Valrarix.Aktenfinder.Tests
 
         private readonly string _configHome = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
         private readonly string _previousConfigHome = Environment.GetEnvironmentVariable("XDG_CONFIG_HOME");
+        private readonly string _previousDataHome = Environment.GetEnvironmentVariable("XDG_DATA_HOME");
         private readonly Process _host;
         private readonly List<string> _hostOutput = new List<string>();
 
@@ -75,8 +76,9 @@ namespace Valrarix.Aktenfinder.Tests
             _host.BeginErrorReadLine();
             WaitUntilHealthy(port);
 
-            // Mono takes %AppData% from XDG_CONFIG_HOME.
+            // Mono takes %AppData% from XDG_CONFIG_HOME, and keeps the saved settings below XDG_DATA_HOME.
             Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", _configHome);
+            Environment.SetEnvironmentVariable("XDG_DATA_HOME", _configHome);
             EncryptionService.CreateAesKeyAndIv(DirectoryHelper.GetEncryptionDir());
             CryptographyService.SaveSalt(HashingService.CreateSalt(16));
             File.WriteAllText(DirectoryHelper.GetUserSpecificBackendConfigFilePath(),
@@ -117,8 +119,10 @@ namespace Valrarix.Aktenfinder.Tests
             File.Delete(AddinUpdateFile);
             TokenCache.DeleteJwt();
             LoginViewModel.Instance.IsLoggedIn = false;
-            Settings.Default.Reload();
+            // The saved login goes; under Mono the settings may be kept in the user's own folder.
+            Settings.Default.Reset();
             Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", _previousConfigHome);
+            Environment.SetEnvironmentVariable("XDG_DATA_HOME", _previousDataHome);
             Directory.Delete(_configHome, true);
         }
 
