@@ -22,7 +22,6 @@ using Valrarix.Aktenfinder.MailImport;
 using Valrarix.Aktenfinder.Models;
 using Valrarix.Aktenfinder.Outlook;
 using Valrarix.Aktenfinder.Properties;
-using Valrarix.Aktenfinder.Tools;
 using Valrarix.Aktenfinder.Update;
 using Valrarix.Aktenfinder.Util;
 using Valrarix.Aktenfinder.Views.Login;
