@@ -1,7 +1,7 @@
 namespace Valrarix.GlobalConstants
 {
     /// <summary>
-    /// Codes start at 1 and run without gaps to 51; values are likely stored, so never renumber,
+    /// Codes start at 1 and run without gaps to 94; values are likely stored, so never renumber,
     /// only append.
     /// </summary>
     public enum DossierMailTableLinkType

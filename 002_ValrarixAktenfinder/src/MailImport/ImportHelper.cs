@@ -36,7 +36,7 @@ namespace Valrarix.Aktenfinder.MailImport
 		/// <returns>Bool</returns>
 		public static bool NoDossierSelectedIfNecessary(Email mail)
 		{
-			// Only Databax imports require a dossier, so a ScanMacs import with no dossiers passes
+			// Only Fachanwendung imports require a dossier, so a ScanMacs import with no dossiers passes
 			// this check.
 			return (mail.ImportInformation.TransferApp == TransferApp.Fachanwendung && !mail.ImportInformation.Dossiers.Any());
 		}
