@@ -22,7 +22,7 @@ namespace Microsoft.Office.Interop.Outlook
 
     public enum OlFlagIcon { olNoFlagIcon = 0, olBlueFlagIcon = 5 }
 
-    public enum OlDefaultFolders { olFolderDeletedItems = 3, olFolderSentMail = 5, olFolderInbox = 6 }
+    public enum OlDefaultFolders { olFolderDeletedItems = 3, olFolderSentMail = 5 }
 
     public enum OlCategoryColor { olCategoryColorBlue = 8, olCategoryColorDarkBlue = 23 }
 
@@ -46,9 +46,6 @@ namespace Microsoft.Office.Interop.Outlook
 
     public class Application
     {
-        private Inspector _activeInspector;
-        private readonly Explorer _explorer = new Explorer();
-
         public Application()
         {
             Session = new NameSpace(this);
@@ -67,12 +64,6 @@ namespace Microsoft.Office.Interop.Outlook
 
         public object CreateItem(OlItemType ItemType) => new MailItem { Application = this };
 
-        public Explorer ActiveExplorer() => _explorer;
-
-        public Inspector ActiveInspector() => _activeInspector;
-
-        internal void Display(MailItem mailItem) => _activeInspector = new Inspector { CurrentItem = mailItem };
-
         internal bool RaiseItemSend(MailItem mailItem)
         {
             bool cancel = false;
@@ -84,10 +75,6 @@ namespace Microsoft.Office.Interop.Outlook
     public class Explorer
     {
         public Selection Selection { get; } = new Selection();
-
-        public void AddToSelection(object Item) => Selection.Add(Item);
-
-        public void ClearSelection() => Selection.Clear();
     }
 
     public class Inspector
@@ -347,8 +334,6 @@ namespace Microsoft.Office.Interop.Outlook
 
         public string FlagRequest { get; set; }
 
-        public bool Saved { get; private set; }
-
         public Recipients Recipients { get; } = new Recipients();
 
         public Attachments Attachments { get; } = new Attachments();
@@ -364,9 +349,9 @@ namespace Microsoft.Office.Interop.Outlook
 
         public string CC => RecipientNames(OlMailRecipientType.olCC);
 
-        public void Save() => Saved = true;
-
-        public void Display() => Application.Display(this);
+        public void Save()
+        {
+        }
 
         /// <summary>Moves the mail into the folder, which raises the folder's ItemAdd.</summary>
         public MailItem Move(MAPIFolder DestFldr)
@@ -606,8 +591,6 @@ namespace Microsoft.Office.Interop.Outlook
     {
         public const string TransportMessageHeaders = "http://schemas.microsoft.com/mapi/proptag/0x007D001E";
         public const string InternetMessageId = "http://schemas.microsoft.com/mapi/proptag/0x1035001F";
-        public const string SenderSmtpAddress = "http://schemas.microsoft.com/mapi/proptag/0x5D0A001F";
-        public const string RecipientSmtpAddress = "http://schemas.microsoft.com/mapi/proptag/0x39FE001F";
         public const string AttachMethod = "http://schemas.microsoft.com/mapi/proptag/0x37140003";
 
         private readonly Dictionary<string, object> _properties = new Dictionary<string, object>(StringComparer.OrdinalIgnoreCase);

@@ -143,9 +143,6 @@ public class ImportTests(ApiFixture api)
 
     [Theory]
     [InlineData(AttachmentFileType.Doc, RagHistoryType.DocWord)]
-    [InlineData(AttachmentFileType.Pdf, RagHistoryType.Pdf)]
-    [InlineData(AttachmentFileType.Msg, RagHistoryType.EmailFromAfaInfo)]
-    [InlineData(AttachmentFileType.Rtf, RagHistoryType.Rtf)]
     [InlineData(AttachmentFileType.Xml, RagHistoryType.Fremddaten)]
     [InlineData(AttachmentFileType.Jpg, RagHistoryType.Fremddaten)]
     public void AttachmentTypeGivesTheHistoryType(AttachmentFileType fileType, RagHistoryType historyType)

@@ -1,5 +1,6 @@
 using NLog;
 using Valrarix.Aktenfinder.Api;
+using Valrarix.Aktenfinder.Tools;
 using Valrarix.Aktenfinder.Util;
 using Valrarix.Components.DependencyInjection;
 using System;
@@ -102,10 +103,7 @@ namespace Valrarix.Aktenfinder.Update
         /// </summary>
         internal static string SaveAddinUpdate(AddinUpdate addinUpdate)
         {
-            var updateDir = GetAddinUpdateDir();
-            Directory.CreateDirectory(updateDir);
-            var path = Path.Combine(updateDir, Path.GetFileName(addinUpdate.FileName));
-            File.WriteAllBytes(path, addinUpdate.Data);
+            var path = FileHelper.SaveByteArrayToFile(addinUpdate.Data, Path.Combine(GetAddinUpdateDir(), Path.GetFileName(addinUpdate.FileName)), returnSavedPath: true);
             DI.Resolve<ILogger>().Info($"Add-in update {addinUpdate.Version} saved to '{path}'.");
             return path;
         }
@@ -121,8 +119,7 @@ namespace Valrarix.Aktenfinder.Update
         /// </summary>
         private static string GetAutoupdaterExePath()
         {
-            var addinDir = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location);
-            return Path.Combine(Path.GetDirectoryName(addinDir), "Autoupdater", AutoupdaterExeName);
+            return Path.Combine(Path.GetDirectoryName(DirectoryHelper.GetAddinDir()), "Autoupdater", AutoupdaterExeName);
         }
 
         private static void ShowMessage(string message)

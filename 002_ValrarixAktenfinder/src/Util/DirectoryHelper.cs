@@ -67,7 +67,7 @@ namespace Valrarix.Aktenfinder.Util
 		/// <summary>
 		/// The folder the add-in was installed to; CodeBase, as Office may load a shadow copy.
 		/// </summary>
-		private static string GetAddinDir()
+		internal static string GetAddinDir()
 		{
 			return Path.GetDirectoryName(new Uri(typeof(DirectoryHelper).Assembly.CodeBase).LocalPath);
 		}
