@@ -37,7 +37,12 @@ public class ImportTests(ApiFixture api)
         var node = Guid.NewGuid();
         var lawyer = NewDossier(DossierType.Lawyer, "FA-" + Suffix() + "/26", node);
         var inso = NewDossier(DossierType.InsoMacs, "IN-" + Suffix() + "/26");
+        await Open(lawyer, inso);
         var dto = NewAssignDto(lawyer, inso);
+        // The lawyer dossier's folder holds a brief.pdf already; the insolvency dossier's does not.
+        var lawyerDir = Path.Combine(Documents, "FA", lawyer.ReferenceNumber.Replace('-', '_').Replace('/', '_'));
+        Directory.CreateDirectory(lawyerDir);
+        File.WriteAllBytes(Path.Combine(lawyerDir, "brief.pdf"), []);
 
         var response = await ApiFixture.Post(client, "v1/wmsmartmail/dossiers/assign", dto);
 
@@ -47,15 +52,15 @@ public class ImportTests(ApiFixture api)
         Assert.Equal(new object[] { (int)RagHistoryType.Pdf, (int)RagHistoryType.EmailFromAfaInfo, (int)RagHistoryType.XInvoice, (int)RagHistoryType.Fremddaten }, rows.Select(r => r[0]));
         var subDir = lawyer.ReferenceNumber[..2] + "\\" + lawyer.ReferenceNumber.Replace('-', '_').Replace('/', '_') + "\\";
         Assert.All(rows, r => Assert.Equal(subDir, r[2]));
-        Assert.Equal(new[] { "brief.pdf", "mail.msg", "rechnung.xml", "bild.png" }, rows.Select(r => r[1]));
-        Assert.True(File.Exists(Path.Combine(Documents, "FA", lawyer.ReferenceNumber.Replace('-', '_').Replace('/', '_'), "mail.msg")));
+        Assert.Equal(new[] { "brief_1.pdf", "mail.msg", "rechnung.xml", "bild.png" }, rows.Select(r => r[1]));
+        Assert.True(File.Exists(Path.Combine(lawyerDir, "mail.msg")));
         Assert.Equal(4, (await Rows("SELECT 1 FROM winmacs.HistorieBaumCrossPtr WHERE MasterMasterLink = @id AND NodeLink = @n", ("id", lawyer.Id), ("n", node))).Count);
-        Assert.Equal(4, (await Rows("SELECT 1 FROM insomacs.HistoriePlus WHERE MasterLink = @id", ("id", inso.Id))).Count);
+        Assert.Equal(new[] { "brief.pdf", "mail.msg", "rechnung.xml", "bild.png" }, (await Rows("SELECT DateiName FROM insomacs.HistoriePlus WHERE MasterLink = @id ORDER BY DateiType", ("id", inso.Id))).Select(r => r[0]));
         Assert.True(File.Exists(Path.Combine(InsoDocuments, "IN", inso.ReferenceNumber.Replace('-', '_').Replace('/', '_'), "rechnung.xml")));
-        // The dossiers are imported in parallel; MailCache.Add tells of two such imports each making the mail's row.
+        Assert.Single(await Rows("SELECT 1 FROM ragshared.MailItem WHERE Hash = @h", ("h", dto.Email.Id)));
         Assert.Equal(2, (await Rows("SELECT DISTINCT i.AutoRel FROM ragshared.MailItemImportInfo i JOIN ragshared.MailItem m ON m.AutoRel = i.MailItemAutoRel WHERE m.Hash = @h", ("h", dto.Email.Id))).Count);
-        var imported = await Read<Dictionary<string, bool>>(await ApiFixture.Post(client, "v1/wmsmartmail/dossiers/importhistory", new List<string> { dto.Email.Id }));
-        Assert.True(imported[dto.Email.Id]);
+        var detailed = await Read<Dictionary<string, ImportHistory>>(await ApiFixture.Post(client, "v1/wmsmartmail/dossiers/importhistorydetailed", new List<string> { dto.Email.Id }));
+        Assert.Equal(new[] { inso.ReferenceNumber, lawyer.ReferenceNumber }.Order(), detailed[dto.Email.Id].ImportedToDossiers.Order());
     }
 
     [Fact]
@@ -93,9 +98,7 @@ public class ImportTests(ApiFixture api)
     {
         var client = await Importer();
         var lawyer = NewDossier(DossierType.Lawyer, "HI-" + Suffix() + "/26");
-        await ApiFixture.Sql("INSERT INTO winmacs.Akten (AutoRel, RegNr, Sache, wegen, SBRA, SBintern, StatusKz, LastChangeDate) VALUES (@id, @nr, 'Muster', 'Vertrag', 'RA', 'SB', 0, @t)",
-            ("id", lawyer.Id), ("nr", lawyer.ReferenceNumber), ("t", DateTime.Now));
-        typeof(CacheService).GetMethod("RefreshCaches", BindingFlags.NonPublic | BindingFlags.Static)!.Invoke(null, [true]);
+        await Open(lawyer);
         var intoDossier = NewAssignDto(lawyer);
         intoDossier.Email.Attachments.Clear();
         var intoArchive = NewAssignDto();
@@ -178,6 +181,18 @@ public class ImportTests(ApiFixture api)
         // The mail itself was archived before the attachment failed; it is not recorded as imported.
         Assert.Single(await Rows("SELECT 1 FROM scanmacs.Dokumente WHERE Suchbegriff = @s", ("s", Path.GetFileNameWithoutExtension(dto.Email.EmailMsgFileName))));
         Assert.False((await Read<Dictionary<string, bool>>(await ApiFixture.Post(client, "v1/wmsmartmail/dossiers/importhistory", new List<string> { dto.Email.Id })))[dto.Email.Id]);
+    }
+
+    /// <summary>Files the dossiers as open ones of their product and refreshes the caches.</summary>
+    private static async Task Open(params Dossier[] dossiers)
+    {
+        foreach (var dossier in dossiers)
+        {
+            var (table, number) = dossier.Type == DossierType.Lawyer ? ("winmacs.Akten", "RegNr") : ("insomacs.InsoAkte", "SuchBegriff");
+            await ApiFixture.Sql($"INSERT INTO {table} (AutoRel, {number}, Sache, wegen, SBRA, SBintern, StatusKz, LastChangeDate) VALUES (@id, @nr, 'Muster', 'Vertrag', 'RA', 'SB', 0, @t)",
+                ("id", dossier.Id), ("nr", dossier.ReferenceNumber), ("t", DateTime.Now));
+        }
+        typeof(CacheService).GetMethod("RefreshCaches", BindingFlags.NonPublic | BindingFlags.Static)!.Invoke(null, [true]);
     }
 
     private static byte[] Tiff()

@@ -156,6 +156,11 @@ public class ServiceJobsTests(ApiFixture api)
         await ApiFixture.Sql("UPDATE winmacs.Akten SET RegNr = @nr, LastChangeDate = @t WHERE AutoRel = @id", ("id", id), ("nr", Run + "2/26"), ("t", DateTime.Now));
         Refresh();
         Assert.Equal(id, Assert.Single(await Propose(client, Run + "2/26")).Id);
+
+        // A closed dossier (StatusKz 1) leaves the cache.
+        await ApiFixture.Sql("UPDATE winmacs.Akten SET StatusKz = 1, LastChangeDate = @t WHERE AutoRel = @id", ("id", id), ("t", DateTime.Now));
+        Refresh();
+        Assert.Empty(await Propose(client, Run + "2/26"));
     }
 
     [Fact]

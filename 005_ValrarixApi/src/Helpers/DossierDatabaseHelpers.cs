@@ -35,9 +35,9 @@ namespace Valrarix.Api.Helpers
 
         public static CacheUpdateOperation GetOperationForStatusKz(this byte statusKz)
         {
-            // A status of 0 is treated as a new row, and any higher value as a change to an
-            // existing row.
-            return statusKz <= 0 ? CacheUpdateOperation.Insert : CacheUpdateOperation.Update;
+            // A status of 0 is an open dossier, refreshed in the caches; any higher value is a
+            // closed one, which leaves them.
+            return statusKz <= 0 ? CacheUpdateOperation.Insert : CacheUpdateOperation.Delete;
         }
     }
 }

@@ -199,13 +199,18 @@ public class DossierImportHelper
 
     public virtual void SaveEmailToFachanwendung(User user, AssignDto assignDto, DateTime? timeNow = null)
     {
-        // Each dossier is imported concurrently with its own connection and transaction. A failure
-        // in one dossier does not roll back the others.
-        Parallel.ForEach(assignDto.Dossiers, dossier =>
+        // The dossiers are imported one after the other, each with its own connection and
+        // transaction and with the mail's and the attachments' own file names. A failure in one
+        // dossier does not roll back the others.
+        var emailMsgFileName = assignDto.Email.EmailMsgFileName;
+        var attachmentFileNames = assignDto.Email.Attachments?.Select(attachment => (attachment, attachment.FileName)).ToList() ?? [];
+        foreach (var dossier in assignDto.Dossiers)
         {
+            assignDto.Email.EmailMsgFileName = emailMsgFileName;
+            attachmentFileNames.ForEach(entry => entry.attachment.FileName = entry.FileName);
             var product = DossierTypeHelper.ContextForDossierType(dossier.Type);
             ImportMailToDossier(user, assignDto, dossier, product, timeNow: timeNow);
-        });
+        }
     }
 
     private void ImportMailToDossier(User user, AssignDto assignDto, Dossier dossier, RagProduct product, DateTime? timeNow = null)
