@@ -185,9 +185,9 @@ namespace Valrarix.Aktenfinder.Tests
             var jwt = TokenCache.GetJwt();
 
             await api.AddRenameTerm(jwt, new KeyValuePair<string, string>("Vollmacht", "VM"));
-            await api.AddRenameTerm(jwt, new KeyValuePair<string, string>("Rechnung", "RG"));
-            await api.RenameRenameTerm(jwt, new RenameTermUpdateRequest { OldKeyValuePair = new KeyValuePair<string, string>("Vollmacht", "VM"), NewKeyValuePair = new KeyValuePair<string, string>("Vollmachten", "VMs") });
-            await api.RemoveRenameTerm(jwt, "Rechnung");
+            var added = await api.AddRenameTerm(jwt, new KeyValuePair<string, string>("Rechnung", "RG"));
+            var renamed = await api.RenameRenameTerm(jwt, new RenameTermUpdateRequest { OldKeyValuePair = new KeyValuePair<string, string>("Vollmacht", "VM"), NewKeyValuePair = new KeyValuePair<string, string>("Vollmachten", "VMs") });
+            var removed = await api.RemoveRenameTerm(jwt, "Rechnung");
             var terms = await api.GetAllRenameTerms(jwt);
             // The add-in's log file, as a logging configuration names one (the container sets up logging first).
             var logger = DI.Resolve<ILogger>();
@@ -200,6 +200,9 @@ namespace Valrarix.Aktenfinder.Tests
             LogManager.Configuration = logging;
 
             Assert.Equal(new Dictionary<string, string> { { "Vollmachten", "VMs" } }, terms.Result);
+            // The terms the rename terms dialog lists after each change.
+            Assert.Equal(new[] { new Dictionary<string, string> { { "Vollmacht", "VM" }, { "Rechnung", "RG" } }, new Dictionary<string, string> { { "Vollmachten", "VMs" }, { "Rechnung", "RG" } }, terms.Result },
+                new[] { added.Result, renamed.Result, removed.Result });
             Assert.True(logs.IsSuccess);
             using (var zip = ZipFile.Read(new MemoryStream(logs.Result.Single(file => file.Item2 == "ZIP").Item1)))
             {

@@ -589,7 +589,7 @@ namespace Valrarix.Aktenfinder.Api
 
             var response = await _responseService.GetResponse<RenameTermsResponse>(httpResponse, typeof(RenameTermsResponse), typeof(Dictionary<string, string>));
 
-            return response;
+            return response.Status == HttpStatusCode.OK ? await GetAllRenameTerms(jwt) : response;
         }
 
         /// <summary>
@@ -613,7 +613,7 @@ namespace Valrarix.Aktenfinder.Api
 
             var response = await _responseService.GetResponse<RenameTermsResponse>(httpResponse, typeof(RenameTermsResponse), typeof(Dictionary<string, string>));
 
-            return response;
+            return response.Status == HttpStatusCode.OK ? await GetAllRenameTerms(jwt) : response;
         }
         
         /// <summary>
@@ -637,7 +637,7 @@ namespace Valrarix.Aktenfinder.Api
 
             var response = await _responseService.GetResponse<RenameTermsResponse>(httpResponse, typeof(RenameTermsResponse), typeof(Dictionary<string, string>));
 
-            return response;
+            return response.Status == HttpStatusCode.OK ? await GetAllRenameTerms(jwt) : response;
         }
 
         #endregion

@@ -12,4 +12,6 @@ public class DossierProposal
     public bool HasCheckbox { get; set; }
     public List<Dossier> Dossiers { get; set; }
     public int Index { get; set; }
+
+    public override string ToString() => Name;
 }

@@ -1738,6 +1738,7 @@ namespace Valrarix.Aktenfinder.Views.TransferDialog
                     return;
                 }
                 _transferDialogViewModel.Mailboxes = MetaInformationHelper.GetMailboxesForMailboxResponse(response);
+                SetMailboxesForMails(_transferDialogViewModel.TransferredMails, _transferDialogViewModel.Mailboxes);
                 // Without a dossier, only the own-mailbox autoselection applies.
                 ApplyAutoselectionToMailboxes();
             }
