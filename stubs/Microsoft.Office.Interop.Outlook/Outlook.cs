@@ -20,15 +20,15 @@ namespace Microsoft.Office.Interop.Outlook
 {
     public enum OlSaveAsType { olMSG = 3, olDoc = 4 }
 
-    public enum OlFlagIcon { olNoFlagIcon = 0, olBlueFlagIcon = 5 }
+    public enum OlFlagIcon { olBlueFlagIcon = 5 }
 
     public enum OlDefaultFolders { olFolderDeletedItems = 3, olFolderSentMail = 5 }
 
     public enum OlCategoryColor { olCategoryColorBlue = 8, olCategoryColorDarkBlue = 23 }
 
-    public enum OlMailRecipientType { olOriginator = 0, olTo = 1, olCC = 2, olBCC = 3 }
+    public enum OlMailRecipientType { olTo = 1, olCC = 2, olBCC = 3 }
 
-    public enum OlBodyFormat { olFormatUnspecified = 0, olFormatPlain = 1, olFormatHTML = 2, olFormatRichText = 3 }
+    public enum OlBodyFormat { olFormatPlain = 1, olFormatHTML = 2, olFormatRichText = 3 }
 
     public enum OlUserPropertyType { olText = 1, olInteger = 20 }
 
@@ -36,7 +36,7 @@ namespace Microsoft.Office.Interop.Outlook
 
     public enum OlFormatInteger { olFormatIntegerPlain = 1 }
 
-    public enum OlExchangeStoreType { olPrimaryExchangeMailbox = 0, olExchangeMailbox = 1, olExchangePublicFolder = 2, olNotExchange = 3, olAdditionalExchangeMailbox = 4 }
+    public enum OlExchangeStoreType { olNotExchange = 3 }
 
     public enum OlItemType { olMailItem = 0 }
 
@@ -104,8 +104,6 @@ namespace Microsoft.Office.Interop.Outlook
 
         internal bool Remove(T item) => List.Remove(item);
 
-        internal void Clear() => List.Clear();
-
         protected virtual string NameOf(T item) => null;
     }
 
@@ -144,17 +142,17 @@ namespace Microsoft.Office.Interop.Outlook
     {
         private readonly Dictionary<OlDefaultFolders, Folder> _defaultFolders = new Dictionary<OlDefaultFolders, Folder>();
 
-        public Store(string displayName, OlExchangeStoreType exchangeStoreType = OlExchangeStoreType.olNotExchange)
+        public Store(string displayName)
         {
             DisplayName = displayName;
-            ExchangeStoreType = exchangeStoreType;
         }
 
         public string StoreID { get; } = Guid.NewGuid().ToString("N").ToUpperInvariant();
 
         public string DisplayName { get; }
 
-        public OlExchangeStoreType ExchangeStoreType { get; }
+        /// <summary>A store here is a local one (a .pst in Outlook), never an Exchange mailbox.</summary>
+        public OlExchangeStoreType ExchangeStoreType => OlExchangeStoreType.olNotExchange;
 
         public MAPIFolder GetDefaultFolder(OlDefaultFolders FolderType)
         {
@@ -196,7 +194,7 @@ namespace Microsoft.Office.Interop.Outlook
     {
         public Category Add(string Name, object Color = null, object ShortcutKey = null)
         {
-            var category = new Category { Name = Name, Color = Color is OlCategoryColor color ? color : OlCategoryColor.olCategoryColorBlue };
+            var category = new Category { Name = Name };
             base.Add(category);
             return category;
         }
@@ -207,8 +205,6 @@ namespace Microsoft.Office.Interop.Outlook
     public class Category
     {
         public string Name { get; internal set; }
-
-        public OlCategoryColor Color { get; internal set; }
     }
 
     public class MAPIFolder
@@ -589,7 +585,6 @@ namespace Microsoft.Office.Interop.Outlook
     /// <summary>MAPI properties by their proptag schema name.</summary>
     public class PropertyAccessor
     {
-        public const string TransportMessageHeaders = "http://schemas.microsoft.com/mapi/proptag/0x007D001E";
         public const string InternetMessageId = "http://schemas.microsoft.com/mapi/proptag/0x1035001F";
         public const string AttachMethod = "http://schemas.microsoft.com/mapi/proptag/0x37140003";
 

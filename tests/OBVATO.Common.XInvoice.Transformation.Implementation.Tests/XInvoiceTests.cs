@@ -34,7 +34,7 @@ namespace OBVATO.Common.XInvoice.Transformation.Implementation.Tests
 
         static XInvoiceTests()
         {
-            // Die Stylesheets werden in einen eigenen Ordner geschrieben, nicht in den des Benutzers
+            // The stylesheets are written to a folder of their own, not to the user's
             Environment.SetEnvironmentVariable("XDG_DATA_HOME", Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "xinvoice-" + Guid.NewGuid().ToString("N"))).FullName);
         }
 

@@ -6,8 +6,8 @@ using Xunit;
 
 namespace Valrarix.Aktenfinder.Autoupdater.Tests
 {
-    // Startet die gebaute Autoupdater.exe unter Mono in einem temporären Verzeichnis:
-    // <temp>/WM Smartmail/bin/<exe>  ->  Installationsverzeichnis <temp>/WM Smartmail/Addin
+    // Runs the built Autoupdater.exe under Mono in a temporary folder:
+    // <temp>/WM Smartmail/bin/<exe>  ->  installation folder <temp>/WM Smartmail/Addin
     // HOME/XDG_CONFIG_HOME -> <temp>/home  ->  ApplicationData = <temp>/home/.config
     public class AutoupdaterTests : IDisposable
     {
@@ -96,11 +96,11 @@ namespace Valrarix.Aktenfinder.Autoupdater.Tests
 
             using (var process = Process.Start(startInfo))
             {
-                // Kein Benutzer am Terminal: Console.ReadKey endet am Ende der Eingabe
+                // No user at the terminal: Console.ReadKey ends at the end of the input
                 process.StandardInput.Close();
                 var stderr = process.StandardError.ReadToEndAsync();
                 var output = process.StandardOutput.ReadToEnd();
-                Assert.True(process.WaitForExit(60000), "Autoupdater beendet sich nicht");
+                Assert.True(process.WaitForExit(60000), "the autoupdater does not end");
                 return (process.ExitCode, output + stderr.Result);
             }
         }

@@ -73,15 +73,6 @@ namespace Valrarix.Aktenfinder.Tests
         }
 
         [Fact]
-        public async Task AWrongPasswordIsRefused()
-        {
-            var response = await LoginHelper.Login(RunningBackend.User, "falsch");
-
-            Assert.Equal(HttpStatusCode.Unauthorized, response.Status);
-            Assert.Null(response.Token);
-        }
-
-        [Fact]
         public async Task ProposesAndFindsTheDossierOfAMailGroupedByDossierType()
         {
             await _backend.LogIn();

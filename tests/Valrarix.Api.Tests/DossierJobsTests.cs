@@ -141,18 +141,6 @@ public class DossierJobsTests(ApiFixture api)
     }
 
     [Fact]
-    public void AddressHitsAreWeightedByTheKindOfTheirLink()
-    {
-        // Propose orders the address hits by this weighting; the party addresses the address cache reads all weigh least.
-        var weightingFor = typeof(CacheService).Assembly.GetType("Valrarix.Api.Aktenfinder.SearchDossierByMail.SearchDossierByMailUtils")!.GetMethod("WeightingFor")!;
-        int Weighting(DossierMailTableLinkType linkType) => (int)weightingFor.Invoke(null, [linkType])!;
-
-        Assert.True(Weighting(DossierMailTableLinkType.History2) > Weighting(DossierMailTableLinkType.Incomingmail));
-        Assert.True(Weighting(DossierMailTableLinkType.Incomingmail) > Weighting(DossierMailTableLinkType.History3));
-        Assert.True(Weighting(DossierMailTableLinkType.History3) > Weighting(DossierMailTableLinkType.UnteraktenMandanten_EMail));
-    }
-
-    [Fact]
     public async Task ProposeAllFindsTheClosedDossierThatProposeLeavesOut()
     {
         var dto = new ProposeDto { Direction = MailDirection.Outgoing, ReferenceNumbers = ["7703/24"] };

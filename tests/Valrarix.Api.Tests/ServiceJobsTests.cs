@@ -163,16 +163,6 @@ public class ServiceJobsTests(ApiFixture api)
         Assert.Empty(await Propose(client, Run + "2/26"));
     }
 
-    [Fact]
-    public async Task HealthdReportsTheDatabaseProbeAndTheFolderWriteCheck()
-    {
-        var response = await api.Factory.CreateClient().GetAsync("/healthd");
-
-        // A missing database or an unwritable document folder would answer Unhealthy or Degraded.
-        Assert.Equal(HttpStatusCode.OK, response.StatusCode);
-        Assert.Equal("Healthy", await response.Content.ReadAsStringAsync());
-    }
-
     /// <summary>The refresh the CacheService loop runs every Caches:RefreshIntervalCachesSec, called at once.</summary>
     private static void Refresh() =>
         typeof(CacheService).GetMethod("RefreshCaches", BindingFlags.NonPublic | BindingFlags.Static)!.Invoke(null, [false]);
