@@ -4,9 +4,11 @@ using System.Text;
 using Microsoft.AspNetCore.Mvc.Testing;
 using Newtonsoft.Json;
 using Npgsql;
+using System.Reflection;
 using Valrarix.Aktenfinder.Tools;
 using Valrarix.Api.Interfaces;
 using Valrarix.Api.Models.Authentication;
+using Valrarix.Api.Services;
 using Valrarix.Components.DependencyInjection;
 using Valrarix.GlobalConstants;
 using Xunit;
@@ -90,6 +92,17 @@ public class ApiFixture : IAsyncLifetime
         }
         return id;
     }
+
+    /// <summary>Inserts a dossier into a case table such as winmacs.Akten, changed now.</summary>
+    public static Task AddDossier(string table, string numberColumn, Guid id, string number, string sache, short statusKz) =>
+        Sql($"INSERT INTO {table} (AutoRel, {numberColumn}, Sache, wegen, SBRA, SBintern, StatusKz, LastChangeDate) VALUES (@id, @nr, @s, 'Vertrag', 'RA', 'SB', @st, @t)",
+            ("id", id), ("nr", number), ("s", sache), ("st", statusKz), ("t", DateTime.Now));
+
+    /// <summary>
+    /// The refresh the CacheService loop runs every Caches:RefreshIntervalCachesSec (forced: its full refresh), called at once.
+    /// </summary>
+    public static void RefreshCaches(bool forceRefresh) =>
+        typeof(CacheService).GetMethod("RefreshCaches", BindingFlags.NonPublic | BindingFlags.Static)!.Invoke(null, [forceRefresh]);
 
     /// <summary>The login the client sends: the password hashed with a salt of its own.</summary>
     public static UserLogin NewLogin(string name, string password)

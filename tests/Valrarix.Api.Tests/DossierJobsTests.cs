@@ -1,8 +1,6 @@
 using System.Net;
-using System.Reflection;
 using Newtonsoft.Json;
 using Valrarix.Api.Caches;
-using Valrarix.Api.Services;
 using Valrarix.DataTransfer.Enums;
 using Valrarix.DataTransfer.Models;
 using Valrarix.DataTransfer.Models.DTOs;
@@ -31,10 +29,10 @@ public class DossierJobsTests(ApiFixture api)
     {
         await ApiFixture.AddUser("P7ALL", "pw7", ApiFixture.SmartMailRight, ApiFixture.LawyerDossiersRight, ApiFixture.NotaryDossiersRight);
         await ApiFixture.AddUser("P7LAW", "pw7", ApiFixture.SmartMailRight, ApiFixture.LawyerDossiersRight);
-        await AddDossier("Akten", "RegNr", Active1, "7701/24", "Pfeffer ./. Zimt", 0);
-        await AddDossier("Akten", "RegNr", Active2, "7702/24", "Pfeffer ./. Anis", 0);
-        await AddDossier("Akten", "RegNr", Closed, "7703/24", "Nelke ./. Anis", 1);
-        await AddDossier("Notarakten", "RegisterNr", Notary, "7704/24", "Muskat Grundstueck", 0);
+        await ApiFixture.AddDossier("winmacs.Akten", "RegNr", Active1, "7701/24", "Pfeffer ./. Zimt", 0);
+        await ApiFixture.AddDossier("winmacs.Akten", "RegNr", Active2, "7702/24", "Pfeffer ./. Anis", 0);
+        await ApiFixture.AddDossier("winmacs.Akten", "RegNr", Closed, "7703/24", "Nelke ./. Anis", 1);
+        await ApiFixture.AddDossier("winmacs.Notarakten", "RegisterNr", Notary, "7704/24", "Muskat Grundstueck", 0);
         await ApiFixture.Sql("UPDATE winmacs.Notarakten SET NotariatNr = 'P' WHERE AutoRel = @id", ("id", Notary));
         await ApiFixture.Sql("INSERT INTO winmacs.UnteraktenMandanten (Aktenlink, Email, LastChangeDate) VALUES (@id, 'anis@mandant-p7.de', @t)", ("id", Active2), ("t", DateTime.Now));
         await ApiFixture.Sql("INSERT INTO ragshared.Aktenzeichen (AutoRel, MasterArt, MasterLink, AZArt, AZ, LastChangeDate) VALUES (@a, 0, @id, 10, 'AG P7 C 1/24', @t)",
@@ -43,13 +41,9 @@ public class DossierJobsTests(ApiFixture api)
         await ApiFixture.Sql("INSERT INTO winmacs.Stammdaten (AktenNr_Trennzeichen1) VALUES ('/')");
         await ApiFixture.Sql("INSERT INTO insomacs.Stammdaten (AktenNr_Trennzeichen1) VALUES ('.')");
 
-        typeof(CacheService).GetMethod("RefreshCaches", BindingFlags.NonPublic | BindingFlags.Static)!.Invoke(null, [true]);
+        ApiFixture.RefreshCaches(true);
         NotaryPrefixCache.Init();
     }
-
-    private static Task AddDossier(string table, string numberColumn, Guid id, string number, string sache, short statusKz) =>
-        ApiFixture.Sql($"INSERT INTO winmacs.{table} (AutoRel, {numberColumn}, Sache, wegen, SBRA, SBintern, StatusKz, LastChangeDate) VALUES (@id, @nr, @s, 'Vertrag', 'RA', 'SB', @st, @t)",
-            ("id", id), ("nr", number), ("s", sache), ("st", statusKz), ("t", DateTime.Now));
 
     private async Task<T> Read<T>(string user, string route, object body = null)
     {

@@ -2,7 +2,6 @@ using System.Diagnostics;
 using System.Drawing;
 using System.Drawing.Imaging;
 using System.Net;
-using System.Reflection;
 using System.Runtime.CompilerServices;
 using System.Text;
 using Newtonsoft.Json;
@@ -12,7 +11,6 @@ using UglyToad.PdfPig.Core;
 using UglyToad.PdfPig.Fonts.Standard14Fonts;
 using UglyToad.PdfPig.Writer;
 using Valrarix.Api.Aktenfinder.Helpers;
-using Valrarix.Api.Services;
 using Valrarix.DataTransfer.Enums;
 using Valrarix.DataTransfer.Models;
 using Valrarix.DataTransfer.Models.DTOs;
@@ -189,10 +187,9 @@ public class ImportTests(ApiFixture api)
         foreach (var dossier in dossiers)
         {
             var (table, number) = dossier.Type == DossierType.Lawyer ? ("winmacs.Akten", "RegNr") : ("insomacs.InsoAkte", "SuchBegriff");
-            await ApiFixture.Sql($"INSERT INTO {table} (AutoRel, {number}, Sache, wegen, SBRA, SBintern, StatusKz, LastChangeDate) VALUES (@id, @nr, 'Muster', 'Vertrag', 'RA', 'SB', 0, @t)",
-                ("id", dossier.Id), ("nr", dossier.ReferenceNumber), ("t", DateTime.Now));
+            await ApiFixture.AddDossier(table, number, dossier.Id, dossier.ReferenceNumber, "Muster", 0);
         }
-        typeof(CacheService).GetMethod("RefreshCaches", BindingFlags.NonPublic | BindingFlags.Static)!.Invoke(null, [true]);
+        ApiFixture.RefreshCaches(true);
     }
 
     private static byte[] Tiff()

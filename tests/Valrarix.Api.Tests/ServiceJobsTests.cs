@@ -1,9 +1,7 @@
 using System.Net;
-using System.Reflection;
 using Ionic.Zip;
 using Newtonsoft.Json;
 using Npgsql;
-using Valrarix.Api.Services;
 using Valrarix.DataTransfer.Enums;
 using Valrarix.DataTransfer.Models;
 using Valrarix.DataTransfer.Models.DTOs;
@@ -146,26 +144,21 @@ public class ServiceJobsTests(ApiFixture api)
         await ApiFixture.AddUser("J9DOS", "pw9", ApiFixture.SmartMailRight, ApiFixture.LawyerDossiersRight);
         var client = await api.LoggedInClient("J9DOS", "pw9");
         var id = Guid.NewGuid();
-        await ApiFixture.Sql("INSERT INTO winmacs.Akten (AutoRel, RegNr, Sache, wegen, SBRA, SBintern, StatusKz, LastChangeDate) VALUES (@id, @nr, 'Huber ./. Berg', 'Kauf', 'RA', 'SB', 0, @t)",
-            ("id", id), ("nr", Run + "1/26"), ("t", DateTime.Now));
+        await ApiFixture.AddDossier("winmacs.Akten", "RegNr", id, Run + "1/26", "Huber ./. Berg", 0);
         Assert.Empty(await Propose(client, Run + "1/26"));
 
-        Refresh();
+        ApiFixture.RefreshCaches(false);
         Assert.Equal(id, Assert.Single(await Propose(client, Run + "1/26")).Id);
 
         await ApiFixture.Sql("UPDATE winmacs.Akten SET RegNr = @nr, LastChangeDate = @t WHERE AutoRel = @id", ("id", id), ("nr", Run + "2/26"), ("t", DateTime.Now));
-        Refresh();
+        ApiFixture.RefreshCaches(false);
         Assert.Equal(id, Assert.Single(await Propose(client, Run + "2/26")).Id);
 
         // A closed dossier (StatusKz 1) leaves the cache.
         await ApiFixture.Sql("UPDATE winmacs.Akten SET StatusKz = 1, LastChangeDate = @t WHERE AutoRel = @id", ("id", id), ("t", DateTime.Now));
-        Refresh();
+        ApiFixture.RefreshCaches(false);
         Assert.Empty(await Propose(client, Run + "2/26"));
     }
-
-    /// <summary>The refresh the CacheService loop runs every Caches:RefreshIntervalCachesSec, called at once.</summary>
-    private static void Refresh() =>
-        typeof(CacheService).GetMethod("RefreshCaches", BindingFlags.NonPublic | BindingFlags.Static)!.Invoke(null, [false]);
 
     private static async Task<List<Dossier>> Propose(HttpClient client, string referenceNumber) =>
         await Read<List<Dossier>>(client, "v1/wmsmartmail/dossiers/propose", new ProposeDto { Direction = MailDirection.Incoming, SenderAddress = "j9@example.org", ReferenceNumbers = [referenceNumber] });
