@@ -67,10 +67,15 @@ namespace Valrarix.Aktenfinder.Api
             {
                 try
                 {
-                    // Non-OK bodies are tried as AssignResponse JSON first. Only a parse exception
-                    // falls back to the HTTP status code and reason phrase.
+                    // Non-OK bodies are tried as AssignResponse JSON first. A parse exception or an
+                    // empty body falls back to the HTTP status code and reason phrase.
                     var responseString = await httpResponse.Content.ReadAsStringAsync().ConfigureAwait(false);
-                    response = Newtonsoft.Json.JsonConvert.DeserializeObject<AssignResponse>(responseString);
+                    var parsed = Newtonsoft.Json.JsonConvert.DeserializeObject<AssignResponse>(responseString);
+                    if (parsed == null)
+                    {
+                        throw new Newtonsoft.Json.JsonSerializationException("Empty response body.");
+                    }
+                    response = parsed;
                 }
                 catch
                 {
