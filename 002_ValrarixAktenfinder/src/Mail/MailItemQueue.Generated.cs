@@ -38,7 +38,7 @@ namespace Valrarix.Aktenfinder.Mail
         {
             lock (Lock)
             {
-                return QueuedMailItems;
+                return new List<Microsoft.Office.Interop.Outlook.MailItem>(QueuedMailItems);
             }
         }
     }
