@@ -31,8 +31,8 @@ namespace Valrarix.Aktenfinder.Tests
 
             Assert.Equal("anna@example.org", mail.SenderAddress);
             Assert.Equal(MailDirection.Outgoing, mail.Direction);
-            // The To list holds every recipient; CC and BCC hold only their own type.
-            Assert.Equal(new[] { "bernd@example.org", "carla@example.org" }, mail.Recipients.Select(recipient => recipient.EmailAddress));
+            // To, CC and BCC each hold only their own type.
+            Assert.Equal("bernd@example.org", mail.Recipients.Single().EmailAddress);
             Assert.Equal("carla@example.org", mail.CC.Single().EmailAddress);
             Assert.Empty(mail.BCC);
             var attachment = mail.RealAttachments.Single();

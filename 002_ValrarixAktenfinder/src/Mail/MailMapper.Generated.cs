@@ -169,8 +169,8 @@ namespace Valrarix.Aktenfinder.Mail
         }
 
         /// <summary>
-        /// The Outlook Recipients collection is 1-based, hence 1..Count. The CC and BCC branches
-        /// keep only recipients of the matching type.
+        /// The Outlook Recipients collection is 1-based, hence 1..Count. Each branch keeps only
+        /// recipients of the matching type.
         /// </summary>
         public static List<EmailRecipient> RecipientsToModel(Microsoft.Office.Interop.Outlook.MailItem mailItem, string emailId, RecipientType type)
         {
@@ -181,7 +181,10 @@ namespace Valrarix.Aktenfinder.Mail
                 switch (type)
                 {
                     case RecipientType.To:
-                        recipientList.Add(RecipientToModel(mailItem.Recipients[i], emailId));
+                        if (mailItem.Recipients[i].Type == 1)
+                        {
+                            recipientList.Add(RecipientToModel(mailItem.Recipients[i], emailId));
+                        }
                         break;
 
                     case RecipientType.CC:
