@@ -33,7 +33,7 @@ namespace Valrarix.Aktenfinder.Mail
         /// position, plus trailing closing brackets; the match is case-insensitive because
         /// TrimOutlookPrefixes passes IgnoreCase.
         /// </summary>
-        private const string RegexMailSubjectPrefixes = @"([\[\(] *)?(AW|RE|FWD|FW|WG?) *([-:;)\]][ :;\])-]*|$)|\]+ *$";
+        private const string RegexMailSubjectPrefixes = @"([\[\(] *)?\b(AW|RE|FWD|FW|WG?) *([-:;)\]][ :;\])-]*|$)|\]+ *$";
 
         /// <summary>
         /// Gets embedded attachments from a specific mail item, because those are not handled like real attachments, see #62
@@ -230,7 +230,7 @@ namespace Valrarix.Aktenfinder.Mail
         {
             // Set before the category is registered and again in finally. The mail ends up tagged
             // even if registering the category in the session throws.
-            mailItem.Categories = "Imported";
+            mailItem.Categories = AppendCategory(mailItem.Categories, "Imported");
             //Call AddMailCatgegory (due to problems with Outlook 2010)
             try
             {
@@ -242,8 +242,22 @@ namespace Valrarix.Aktenfinder.Mail
             }
             finally
             {
-                mailItem.Categories = "Imported";
+                mailItem.Categories = AppendCategory(mailItem.Categories, "Imported");
             }
+        }
+
+        private static string AppendCategory(string categories, string categoryName)
+        {
+            string separator = System.Globalization.CultureInfo.CurrentCulture.TextInfo.ListSeparator;
+            if (string.IsNullOrWhiteSpace(categories))
+            {
+                return categoryName;
+            }
+            if (categories.Split(new[] { separator }, StringSplitOptions.RemoveEmptyEntries).Any(c => c.Trim() == categoryName))
+            {
+                return categories;
+            }
+            return categories + separator + " " + categoryName;
         }
 
         /// <summary>
