@@ -48,14 +48,14 @@ namespace Valrarix.Aktenfinder.Mail
 		}
 
 		/// <summary>
-		/// Returns the live list, not a copy. Reading it after the lock is released can overlap
+		/// Returns a copy of the list taken under the lock, so reading it cannot overlap
 		/// with Add or Clear.
 		/// </summary>
 		public static List<MailTransferQueueItem> GetAll()
 		{
 			lock (Lock)
 			{
-				return QueuedItems;
+				return new List<MailTransferQueueItem>(QueuedItems);
 			}
 		}
 	}
