@@ -32,9 +32,9 @@ internal static class AssignDtoCache
     {
         lock (Lock)
         {
-            // Returns the live list itself, so callers that enumerate it outside the lock can race
+            // Returns a snapshot copy, so callers can enumerate it outside the lock without racing
             // with Add or Clear.
-            return CachedDtos;
+            return CachedDtos.ToList();
         }
     }
 
