@@ -125,9 +125,8 @@ namespace Valrarix.Aktenfinder.Outlook
                 return true;
             }
 
-            // If both the sender address and the store address are null, this comparison is true
-            // and the mail counts as matching.
-            if (mailItem.SenderEmailAddress == store.CurrentUserExAddress)
+            // The null check on the sender stops two null addresses from counting as a match.
+            if (mailItem.SenderEmailAddress != null && mailItem.SenderEmailAddress == store.CurrentUserExAddress)
             {
                 // We register mails from the requesting user because we need the additional licensing for ValrarixApp.
                 return true;
