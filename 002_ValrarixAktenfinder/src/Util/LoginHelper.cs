@@ -81,9 +81,9 @@ namespace Valrarix.Aktenfinder.Util
 			// at the same time.
 			lock (LoginViewModel.Lock)
 			{
-				// Blocks on the async login; on a thread with a synchronization context that waits
-				// for itself this can deadlock.
-				var result = LoginWithSavedCredentials().Result;
+				// Blocks on the async login, which runs on the thread pool so its continuations do not
+				// need the calling thread's synchronization context.
+				var result = Task.Run(() => LoginWithSavedCredentials()).Result;
 				if (result.Status == HttpStatusCode.OK)
 				{
 					TokenCache.SetJwt(result.Token);
