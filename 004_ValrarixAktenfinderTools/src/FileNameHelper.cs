@@ -33,7 +33,8 @@ namespace Valrarix.Aktenfinder.Tools
 
         private static string GetNextFilename(string path, bool hasExtension)
         {
-            var pattern = path.Insert(hasExtension ? path.LastIndexOf(Path.GetExtension(path), StringComparison.CurrentCulture) : path.Length, CountPattern);
+            var index = hasExtension ? path.LastIndexOf(Path.GetExtension(path), StringComparison.CurrentCulture) : path.Length;
+            var pattern = path.Substring(0, index).Replace("{", "{{").Replace("}", "}}") + CountPattern + path.Substring(index).Replace("{", "{{").Replace("}", "}}");
             var tmp = string.Format(pattern, 1);
 
             if (tmp == pattern)
