@@ -68,11 +68,11 @@ namespace Valrarix.Aktenfinder.Tools
                 }
                 var dir = filePath.Substring(0, lastIndex);
                 var trimme = Path.Combine(dir, filename);
-                if ((dir + "\\1").Length > length)
+                if ((dir + "\\1" + extension).Length > length)
                 {
                     throw new InvalidOperationException("Path too long.");
                 }
-                return TrimStringToLength(trimme, length) + extension;
+                return TrimStringToLength(trimme, length - extension.Length) + extension;
             }
             catch
             {
