@@ -319,7 +319,7 @@ public class DossierControllerHelper
         {
             // A missing notary number becomes an empty string, so NotaryPrefix is never null for
             // notary dossiers.
-            dossier.NotaryPrefix = dtRow.Field<string>("NotariatNr") ?? string.Empty;
+            dossier.NotaryPrefix = dtRow.Table.Columns.Contains("NotariatNr") ? dtRow.Field<string>("NotariatNr") ?? string.Empty : string.Empty;
         }
             
         return dossier;
