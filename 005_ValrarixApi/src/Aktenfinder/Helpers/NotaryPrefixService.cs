@@ -43,7 +43,8 @@ public class NotaryPrefixService
     {
       foreach (var refNumber in refNumbers)
       {
-        if (NotaryPrefixCache.GetNotaryPrefixes()
+        if (refNumber.Length > 0 &&
+            NotaryPrefixCache.GetNotaryPrefixes()
                              .Contains(refNumber[0].ToString()))
         {
           refNumbersWithoutPrefixes.Add(refNumber[1..]);
