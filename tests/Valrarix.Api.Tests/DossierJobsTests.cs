@@ -159,15 +159,9 @@ public class DossierJobsTests(ApiFixture api)
     }
 
     [Fact]
-    public async Task AnInvalidReferenceNumberPatternGivesTheSearchAllError()
+    public async Task AReferenceNumberWithRegexCharactersIsSearchedLiterally()
     {
-        await Seed();
-        var response = await ApiFixture.Post(await api.LoggedInClient("P7ALL", "pw7"), "v1/wmsmartmail/dossiers/search-all", "7704(1/24");
-
-        Assert.Equal(HttpStatusCode.InternalServerError, response.StatusCode);
-        var message = JsonConvert.DeserializeObject<Error>(await response.Content.ReadAsStringAsync()).Message;
-        Assert.StartsWith("Bei der manuellen Suche nach allen Akten ist ein Fehler aufgetreten.", message);
-        Assert.Contains("Invalid pattern", message);
+        Assert.Empty(Ids(await Read<List<Dossier>>("P7ALL", "v1/wmsmartmail/dossiers/search-all", "7704(1/24")));
     }
 
     [Fact]

@@ -34,18 +34,17 @@ public sealed class RegexHelper
         }
       }
 
-      // Other numbers are used as a raw pattern, so special characters in them act as regex
-      // syntax.
-      return new Regex(refNumber);
+      // Other numbers are matched literally, so special characters in them carry no regex
+      // meaning.
+      return new Regex(Regex.Escape(refNumber));
     }
     catch (Exception ex)
     {
       DI.Resolve<ILogger>()
         .Error(ex,
                $"Error getting regex pattern for reference number '{refNumber}'.");
-      // The same raw pattern is built again here, so an invalid pattern throws from inside the
-      // catch.
-      return new Regex(refNumber);
+      // The number is matched literally here.
+      return new Regex(Regex.Escape(refNumber));
     }
   }
   
