@@ -26,9 +26,17 @@ public class RenameTermsControllerHelper
         // An existing key is ignored silently, so Add never overwrites a stored value.
         if (DI.Resolve<IRenameTermsCacheAdmin>().KeyExists(toAdd.Key)) return;
         DI.Resolve<IRenameTermsCacheAdmin>().Add(toAdd);
-        // If the insert throws, the cache already holds the new term and the exception reaches the
-        // caller.
-        AddRenameTermToDb(toAdd);
+        // If the insert throws, the new term is taken out of the cache again and the exception
+        // reaches the caller.
+        try
+        {
+            AddRenameTermToDb(toAdd);
+        }
+        catch
+        {
+            DI.Resolve<IRenameTermsCacheAdmin>().Remove(toAdd.Key);
+            throw;
+        }
     }
 
     private static void AddRenameTermToDb(KeyValuePair<string, string> toAdd)
@@ -68,7 +76,15 @@ public class RenameTermsControllerHelper
         if (!DI.Resolve<IRenameTermsCacheAdmin>().KeyExists(renameTermUpdateRequest.OldKeyValuePair.Key))
         {
             DI.Resolve<IRenameTermsCacheAdmin>().Add(renameTermUpdateRequest.NewKeyValuePair);
-            AddRenameTermToDb(renameTermUpdateRequest.NewKeyValuePair);
+            try
+            {
+                AddRenameTermToDb(renameTermUpdateRequest.NewKeyValuePair);
+            }
+            catch
+            {
+                DI.Resolve<IRenameTermsCacheAdmin>().Remove(renameTermUpdateRequest.NewKeyValuePair.Key);
+                throw;
+            }
             return;
         }
 
