@@ -132,6 +132,10 @@ public class DossierJobsTests(ApiFixture api)
         Assert.Equal(Ids(Active1, Active2), Ids(dossiers));
         Assert.Equal(DossierMailTableLinkType.ReferenceNumber, dossiers.First(d => d.Id == Active1).MailTableLinkType);
         Assert.Equal(DossierMailTableLinkType.UnteraktenMandanten_EMail, dossiers.First(d => d.Id == Active2).MailTableLinkType);
+
+        // An incoming mail without a sender address is still proposed by its reference number.
+        var withoutSender = await Read<List<Dossier>>("P7ALL", "v1/wmsmartmail/dossiers/propose", new ProposeDto { Direction = MailDirection.Incoming, ReferenceNumbers = ["7701/24"] });
+        Assert.Equal(Ids(Active1), Ids(withoutSender));
     }
 
     [Fact]

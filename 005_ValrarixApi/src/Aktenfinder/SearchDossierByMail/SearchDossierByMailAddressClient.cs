@@ -199,8 +199,8 @@ internal class SearchDossierByMailAddressClient : ISearchDossierByMailAddresses
             }
         }
 
-        // Null entries from the DTO lists or sender are not removed here.
-        return DeleteOwnMailAddresses(mailAdresses);
+        // Null entries from the DTO lists or sender are removed here.
+        return DeleteOwnMailAddresses(mailAdresses.OfType<string>().ToList());
     }
 
     private static List<string> DeleteOwnMailAddresses(List<string> addresses)
@@ -376,7 +376,7 @@ internal class SearchDossierByMailAddressClient : ISearchDossierByMailAddresses
         }
         else
         {
-            return list.Select(x => x.Trim().ToUpper()).ToList();
+            return list.Where(x => x != null).Select(x => x.Trim().ToUpper()).ToList();
         }
     }
 }
