@@ -51,13 +51,17 @@ internal class AuthenticationTokenValidator
 
             if ((DateTime.Now - cacheEntry.LastCheck).TotalMinutes > TokenRecheckTimeInMinutes)
             {
-                cacheEntry.LastCheck = DateTime.Now;
-
                 var tokenReader = new TokenReader();
                 var cachedUser = tokenReader.JwtToUser(cacheEntry.Token);
                 var helper = DI.Resolve<IAuthenticationControllerHelper>();
                 cachedUser = helper.GetRights(cachedUser);
-                return HasDifferentRights(convertedTokenUser, cachedUser);
+                var rightsChanged = HasDifferentRights(convertedTokenUser, cachedUser);
+                if (!rightsChanged)
+                {
+                    cacheEntry.LastCheck = DateTime.Now;
+                }
+
+                return rightsChanged;
             }
 
             return false;
