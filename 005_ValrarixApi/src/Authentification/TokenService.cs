@@ -39,6 +39,9 @@ public class TokenService
     public TokenService(IConfiguration config)
     {
         _config = config;
+        _jwtKey = GetJwtKey();
+        _jwtIssuer = _config[JwtIssuerPath];
+        _jwtAudience = _config[JwtAudiencePath];
         _tokenHandler = new JwtSecurityTokenHandler();
     }
 
