@@ -35,8 +35,8 @@ public class DossierJobsTests(ApiFixture api)
         await ApiFixture.AddDossier("winmacs.Notarakten", "RegisterNr", Notary, "7704/24", "Muskat Grundstueck", 0);
         await ApiFixture.Sql("UPDATE winmacs.Notarakten SET NotariatNr = 'P' WHERE AutoRel = @id", ("id", Notary));
         await ApiFixture.Sql("INSERT INTO winmacs.UnteraktenMandanten (Aktenlink, Email, LastChangeDate) VALUES (@id, 'anis@mandant-p7.de', @t)", ("id", Active2), ("t", DateTime.Now));
-        await ApiFixture.Sql("INSERT INTO ragshared.Aktenzeichen (AutoRel, MasterArt, MasterLink, AZArt, AZ, LastChangeDate) VALUES (@a, 0, @id, 10, 'AG P7 C 1/24', @t)",
-            ("a", Guid.NewGuid()), ("id", Active1), ("t", DateTime.Now));
+        await ApiFixture.Sql("INSERT INTO ragshared.Aktenzeichen (AutoRel, MasterArt, MasterLink, AZArt, AZ, LastChangeDate) VALUES (@a, 0, @id, 10, 'AG P7 C 1/24', @t), (@b, 1, @n, 10, 'AG P7 N 2/24', @t)",
+            ("a", Guid.NewGuid()), ("id", Active1), ("b", Guid.NewGuid()), ("n", Notary), ("t", DateTime.Now));
         await ApiFixture.Sql("INSERT INTO winmacs.NotariateStammdaten (NotariatNr, AktenNr_Trennzeichen1) VALUES ('P', '-')");
         await ApiFixture.Sql("INSERT INTO winmacs.Stammdaten (AktenNr_Trennzeichen1) VALUES ('/')");
         await ApiFixture.Sql("INSERT INTO insomacs.Stammdaten (AktenNr_Trennzeichen1) VALUES ('.')");
@@ -173,6 +173,8 @@ public class DossierJobsTests(ApiFixture api)
     {
         Assert.Empty(Ids(await Read<List<Dossier>>("P7LAW", "v1/wmsmartmail/dossiers/search", "muskat")));
         Assert.Empty(Ids(await Read<List<Dossier>>("P7LAW", "v1/wmsmartmail/dossiers/search-all", "muskat")));
+        Assert.Empty(Ids(await Read<List<Dossier>>("P7LAW", "v1/wmsmartmail/dossiers/search", "AG P7 N 2/24")));
+        Assert.Equal(Ids(Notary), Ids(await Read<List<Dossier>>("P7ALL", "v1/wmsmartmail/dossiers/search", "AG P7 N 2/24")));
         var dossier = Assert.Single(await Read<List<Dossier>>("P7ALL", "v1/wmsmartmail/dossiers/search", "P7704/24"), d => d.Id == Notary);
         Assert.Equal("P", dossier.NotaryPrefix);
     }

@@ -262,7 +262,7 @@ namespace Valrarix.Api.Caches
                     {
                         Id = dr.Field<Guid>("AutoRel"),
                         DossierId = dr.Field<Guid>("MasterLink"),
-                        DossierType = (DossierType)dr.Field<int>("MasterArt"),
+                        DossierType = DossierTypeHelper.MasterArtToDossierType(dr.Field<int>("MasterArt")),
                         Type = dr.Field<int>("AZArt"),
                         ReferenceNumber = dr.Field<string>("AZ")
                     };
@@ -341,7 +341,7 @@ namespace Valrarix.Api.Caches
             var requestParams = new RagRequestParam[]
             {
                 new RagRequestParam("AutoRel", DbType.Guid, exRefNr.Id),
-                new RagRequestParam("MasterArt", DbType.Int32, exRefNr.DossierType),
+                new RagRequestParam("MasterArt", DbType.Int32, DossierTypeHelper.DossierTypeToMasterArt(exRefNr.DossierType)),
                 new RagRequestParam("MasterLink", DbType.Guid, exRefNr.DossierId),
                 new RagRequestParam("AZArt", DbType.Int32, exRefNr.Type),
                 new RagRequestParam("AZ", DbType.String, exRefNr.ReferenceNumber)
@@ -434,9 +434,9 @@ namespace Valrarix.Api.Caches
                     }
 
                     // Rows are turned into DossierInfo only after the lock is released, keeping
-                    // the locked section short. The query does not filter by the accessible
-                    // dossier types.
-                    dossierInfos.AddRange(dataTable.Rows.Cast<DataRow>().Select(dr => DataRowToDossierInfo(dr)));
+                    // the locked section short. Only the user's accessible dossier types are kept.
+                    dossierInfos.AddRange(dataTable.Rows.Cast<DataRow>().Select(dr => DataRowToDossierInfo(dr))
+                        .Where(info => dossierTypes.Contains(info.Type)));
                 }
                 
                 return dossierInfos;
