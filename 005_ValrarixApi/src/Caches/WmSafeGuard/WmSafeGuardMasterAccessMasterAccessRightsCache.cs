@@ -50,9 +50,9 @@ internal class WmSafeGuardMasterAccessMasterAccessRightsCache : MemoryTableBaseC
 
         if (withSearchIndices)
         {
-            // With search indices, a second entry for the same user, type and dossier also fails
-            // its insert.
-            sql += $"Create UNIQUE Index IX_{tableName}_Search_UserNameDossier on {tableName} (UserName, DossierType, DossierId); ";
+            // With search indices, lookups by user, type and dossier use a second index that allows
+            // several entries for the same combination.
+            sql += $"Create Index IX_{tableName}_Search_UserNameDossier on {tableName} (UserName, DossierType, DossierId); ";
         }
 
         connection.ExecuteNonQuery(sql);
