@@ -206,8 +206,8 @@ namespace Valrarix.Api.Controllers.Authentication.v1
             catch (Exception ex)
             {
                 DI.Resolve<NLog.ILogger>().Error(ex.ToString());
-                // The exception message is appended to the response text returned to the caller.
-                Error error = new Error { Message = "Bei Laden des RagUser-Passworts ist ein Fehler aufgetreten. " + ex.Message };
+                // The exception details are only logged; the caller gets a generic response text.
+                Error error = new Error { Message = "Bei Laden des RagUser-Passworts ist ein Fehler aufgetreten." };
                 return StatusCode(500, error);
             }
         }
