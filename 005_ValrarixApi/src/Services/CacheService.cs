@@ -57,12 +57,13 @@ public class CacheService : BackgroundService
                     if (NexusDbService.HasNexusDbConnection)
                     {
                         lastForcedRefresh = DateTime.Now;
+                        var initStartTime = lastForcedRefresh;
                         await TryInitializeCache();
                         if (CacheIsInitialized)
                         {
-                            // The first incremental window starts when initialization finishes.
-                            // Changes made while the caches were loading fall before this point.
-                            _lastCacheCheckTime = DateTime.Now;
+                            // The first incremental window starts when initialization began.
+                            // Changes made while the caches were loading fall inside this window.
+                            _lastCacheCheckTime = initStartTime;
                             DI.Resolve<ILogger>().Info("[OK] Cache is initialized.");
                         }
                         else
