@@ -606,9 +606,9 @@ namespace Valrarix.Components.DataAccess
 
             if (returnValue != null && returnValue != DBNull.Value)
             {
-                // Unboxing needs the scalar to be a boxed 64-bit integer; any other type throws
-                // InvalidCastException. Null and DBNull give 0.
-                retVal = (long)returnValue;
+                // The scalar is converted to a 64-bit integer, whatever numeric type it was
+                // returned as. Null and DBNull give 0.
+                retVal = Convert.ToInt64(returnValue);
             }
 
             return retVal;
