@@ -45,13 +45,13 @@ namespace Valrarix.Components.IniFileAccess
         public void DeleteKey(string key, string section = null)
         {
             // Writing a null value through the profile API removes the key.
-            Write(key, null, section ?? EMPTY);
+            WritePrivateProfileString(section ?? EMPTY, key ?? EMPTY, null, Path);
         }
 
         public void DeleteSection(string section)
         {
             // A null key makes the profile API remove the whole section.
-            Write(null, null, section);
+            WritePrivateProfileString(section ?? EMPTY, null, null, Path);
         }
 
         /// <summary>
