@@ -99,7 +99,7 @@ namespace Valrarix.Components.IniFileAccess
                     throw new RagIniFileException("Configuration Error: App.Config: Racsys.Path: Could not evaluate Product from Inifile");
                 }
 
-                var directoryName = Path.GetDirectoryName(_rootIniFilePath) ?? "";
+                var directoryName = Path.GetDirectoryName(Path.GetFullPath(_rootIniFilePath)) ?? "";
                 foreach (RagProduct product1 in Enum.GetValues(typeof(RagProduct)))
                 {
                     if (!_iniFiles.ContainsKey(product1))
