@@ -101,9 +101,10 @@ namespace Valrarix.Components.TIFFEncoder
             // Prozess starten und auf Exit warten
             using (var process = new Process { StartInfo = startInfo })
             {
-                // Stderr is redirected but only read after the exit. If Ghostscript writes more
-                // than the pipe buffer holds, it can block until the timeout.
+                // Stderr is read in the background while Ghostscript runs, so a full pipe
+                // buffer cannot block the process.
                 process.Start();
+                var errorOutput = process.StandardError.ReadToEndAsync();
                 // Warten bis der Prozess beendet ist aber max für 10 Minuten
                 if (!process.WaitForExit(GsTimeoutMsec))
                 {
@@ -112,7 +113,7 @@ namespace Valrarix.Components.TIFFEncoder
                     throw new Exception("Bei der Konvertierung der Datei '" + displayName + "' ist ein Fehler aufgetreten: Timeout.");
                 }
                 // Fehler behandeln
-                HandleGhostScriptErrors(process, displayName);
+                HandleGhostScriptErrors(process, displayName, errorOutput.Result);
             }
         }
 
@@ -151,6 +152,7 @@ namespace Valrarix.Components.TIFFEncoder
                 // The original is replaced only after HandleGhostScriptErrors passes; if that
                 // method throws, the protected file stays as it was.
                 process.Start();
+                var errorOutput = process.StandardError.ReadToEndAsync();
                 // Warten bis der Prozess beendet ist aber max für 10 Minuten
                 if (!process.WaitForExit(GsTimeoutMsec))
                 {
@@ -158,7 +160,7 @@ namespace Valrarix.Components.TIFFEncoder
                     throw new Exception("Fehler beim Entfernen des Passwortschutzes der Datei '" + displayName + "': Timeout.");
                 }
                 // Fehler behandeln
-                HandleGhostScriptErrors(process, displayName);
+                HandleGhostScriptErrors(process, displayName, errorOutput.Result);
 
                 // Original PDF mit Passwortschutz löschen
                 File.Delete(filePath);
@@ -176,11 +178,9 @@ namespace Valrarix.Components.TIFFEncoder
         /// </summary>
         /// <param name="process">Der Prozess der den Ghostscript-Prozess gestartet hat</param>
         /// <param name="displayName">Die Orginal-Dateiname für die Meldung</param>
-        private static void HandleGhostScriptErrors(Process process, string displayName)
+        /// <param name="message">Die Meldung von Ghostscript auf stderr</param>
+        private static void HandleGhostScriptErrors(Process process, string displayName, string message)
         {
-            // Meldung von Ghostscript holen
-            var message = process.StandardError.ReadToEnd();
-
             // A wrong password is checked before the exit code, so it is reported as an encryption
             // error even if Ghostscript exits with 0.
             if (message.Contains("Password did not work."))
