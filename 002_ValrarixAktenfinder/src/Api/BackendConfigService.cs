@@ -64,8 +64,7 @@ namespace Valrarix.Aktenfinder.Api {
             try {
                 lock (_configLock) {
                     var configContent = File.ReadAllText(DirectoryHelper.GetUserSpecificBackendConfigFilePath());
-                    var config = JsonConvert.DeserializeObject<BackendConfig>(configContent);
-                    return config;
+                    return JsonConvert.DeserializeObject<BackendConfig>(configContent);
                 }
             } catch (Exception ex) {
                 DI.Resolve<NLog.ILogger>().Warn(ex, "Error getting user specific backendconfig.");
@@ -80,8 +79,7 @@ namespace Valrarix.Aktenfinder.Api {
         private string GetDefaultBackendConfig() {
             try {
                 lock (_configLock) {
-                    var configContent = File.ReadAllText(DirectoryHelper.GetDefaultBackendConfigFilePath());
-                    return configContent;
+                    return File.ReadAllText(DirectoryHelper.GetDefaultBackendConfigFilePath());
                 }
             } catch (Exception ex) {
                 DI.Resolve<NLog.ILogger>().Error(ex, "Error getting default backend config.");
@@ -129,8 +127,7 @@ namespace Valrarix.Aktenfinder.Api {
             };
             // The cached _config is not refreshed here. A new BackendConfigService or UrlBuilder
             // picks up the saved values on its next read.
-            bool result = SaveBackendConfigToFile(config);
-            return result;
+            return SaveBackendConfigToFile(config);
         }
 
         /// <summary>

@@ -27,8 +27,7 @@ namespace Valrarix.Aktenfinder.Mail
 			// Unique string combines several properties of a mail item to create a unique string used
 			// in the hash creation process. 
 			string uniqueString = GenerateUniqueString(mailItem);
-			string hash = GenerateSha256Hash(uniqueString);
-			return hash;
+			return GenerateSha256Hash(uniqueString);
 		}
 
 		/// <summary>

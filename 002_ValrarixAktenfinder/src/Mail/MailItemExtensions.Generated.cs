@@ -17,8 +17,7 @@ namespace Valrarix.Aktenfinder.Mail
     public static class MailItemExtensions
     {
         /// <summary>
-        /// AddImportedCategory appends the same text as a literal, so both must stay identical for
-        /// the Contains check to hold.
+        /// AddImportedCategory appends this text, and its Contains check looks for the same text.
         /// </summary>
         private const string SmartmailCategory = "Importiert mit WM Smartmail";
 
@@ -192,7 +191,7 @@ namespace Valrarix.Aktenfinder.Mail
                 }
                 else if (!mailItem.Categories.Contains(SmartmailCategory))
                 {
-                    mailItem.Categories = mailItem.Categories = mailItem.Categories + ", Importiert mit WM Smartmail";
+                    mailItem.Categories = mailItem.Categories + ", " + SmartmailCategory;
                     mailItem.Save();
                 }
             }

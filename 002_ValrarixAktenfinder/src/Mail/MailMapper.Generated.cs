@@ -181,21 +181,21 @@ namespace Valrarix.Aktenfinder.Mail
                 switch (type)
                 {
                     case RecipientType.To:
-                        if (mailItem.Recipients[i].Type == 1)
+                        if (mailItem.Recipients[i].Type == (int)RecipientType.To)
                         {
                             recipientList.Add(RecipientToModel(mailItem.Recipients[i], emailId));
                         }
                         break;
 
                     case RecipientType.CC:
-                        if (mailItem.Recipients[i].Type == 2)
+                        if (mailItem.Recipients[i].Type == (int)RecipientType.CC)
                         {
                             recipientList.Add(RecipientToModel(mailItem.Recipients[i], emailId));
                         }
                         break;
 
                     case RecipientType.BCC:
-                        if (mailItem.Recipients[i].Type == 3)
+                        if (mailItem.Recipients[i].Type == (int)RecipientType.BCC)
                         {
                             recipientList.Add(RecipientToModel(mailItem.Recipients[i], emailId));
                         }

@@ -95,7 +95,7 @@ namespace Valrarix.Aktenfinder.Mail
                         return;
                     }
 
-                    // Mails that have been sent from this device are added as hashing with smartmail client id, so that the transfer dialog can find them before Outlook can send(!) them for AllDevices case, see #807
+                    // Mails that have been sent from this device are added as hashing with smartmail client id, so that the transfer dialog can find them before Outlook can send(!) them for AllDevices case
                     if (isMonitoredForAllDevices)
                     {
                         MailTransferQueueItem queueItem = new MailTransferQueueItem

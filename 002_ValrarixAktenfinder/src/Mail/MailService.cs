@@ -36,7 +36,7 @@ namespace Valrarix.Aktenfinder.Mail
         private const string RegexMailSubjectPrefixes = @"([\[\(] *)?\b(AW|RE|FWD|FW|WG?) *([-:;)\]][ :;\])-]*|$)|\]+ *$";
 
         /// <summary>
-        /// Gets embedded attachments from a specific mail item, because those are not handled like real attachments, see #62
+        /// Gets embedded attachments from a specific mail item, because those are not handled like real attachments
         /// </summary>
         public static List<Attachment> GetEmbeddedMailAttachments(MailItem mailItem)
         {
@@ -56,7 +56,7 @@ namespace Valrarix.Aktenfinder.Mail
         }
 
         /// <summary>
-        /// Gets the mail attachments using the body of the mailItem. Preferably for a large amount of mailitems (#25)
+        /// Gets the mail attachments using the body of the mailItem. Preferably for a large amount of mailitems
         /// </summary>
         /// <param name="mailItem">Mailitem to get attachments from</param>
         /// <returns>List of attachments that are not embedded</returns>
@@ -368,7 +368,7 @@ namespace Valrarix.Aktenfinder.Mail
                     date = mail.DateSent;
                     break;
             }
-            // Fallback, in case of unrealistic data set by mail client, set the date to now (See #283)
+            // Fallback, in case of unrealistic data set by mail client, set the date to now
             if (date < System.DateTime.Now.AddYears(-20))
             {
                 date = DateTime.Now;
@@ -451,17 +451,17 @@ namespace Valrarix.Aktenfinder.Mail
                     {
                         break;
                     }
-                    Items items2 = folder.Items.Restrict(filter);
+                    Items folderItems = folder.Items.Restrict(filter);
                     // Walks backwards, so the newest items are checked first on the usual
                     // creation-order sort.
-                    for (int i = items2.Count; i > 0; i--)
+                    for (int i = folderItems.Count; i > 0; i--)
                     {
                         if (mailItems.Count == items.Count)
                         {
                             break;
                         }
-                        object item2 = items2[i];
-                        if (item2 is MailItem mailItem)
+                        object folderItem = folderItems[i];
+                        if (folderItem is MailItem mailItem)
                         {
                             string mailItemIdentifier = MailItemExtensions.GetMailItemIdentifier(mailItem);
                             string smartmailId = MailItemExtensions.GetSmartmailId(mailItem);
@@ -528,10 +528,10 @@ namespace Valrarix.Aktenfinder.Mail
         /// </summary>
         public static List<string> GetMailIdsForMailItemsInFolder(Microsoft.Office.Interop.Outlook.MAPIFolder folder, DateTime? from, DateTime to)
         {
-            List<string> mailItems = new List<string>();
+            List<string> mailIds = new List<string>();
             if (from == null)
             {
-                return mailItems;
+                return mailIds;
             }
             // Both bounds are inclusive and formatted at minute precision with the current
             // culture's "g" pattern.
@@ -546,17 +546,17 @@ namespace Valrarix.Aktenfinder.Mail
                     MailItem mailitem = items[i] as MailItem;
                     if (mailitem != null)
                     {
-                        mailItems.Add(MailItemExtensions.GetMailItemIdentifier(mailitem));
+                        mailIds.Add(MailItemExtensions.GetMailItemIdentifier(mailitem));
                     }
                 }
-                return mailItems;
+                return mailIds;
             }
             catch (Exception e)
             {
                 DI.Resolve<ILogger>().Error(e, $"Error getting mailIds for folder '{folder.FolderPath}'.");
             }
             // After an error, the ids collected before the failure are returned.
-            return mailItems;
+            return mailIds;
         }
 
         /// <summary>

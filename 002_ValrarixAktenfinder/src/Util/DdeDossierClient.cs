@@ -71,8 +71,8 @@ namespace Valrarix.Aktenfinder.Util
                 // If the app is not running, we have to start it via command line interface and enter dossiers as arguments.
                 if (!ProcessExists(pathToExe))
                 {
-                    string cmdArgsWinMacs = GetCommandArgs(user, pwEncoded, dossiers, false);
-                    result = CreateProcess(pathToExe, cmdArgsWinMacs, false);
+                    string cmdArgsStart = GetCommandArgs(user, pwEncoded, dossiers, false);
+                    result = CreateProcess(pathToExe, cmdArgsStart, false);
                 }
                 // If the app is already running, we have to call the DdeCaller.
                 else

@@ -137,7 +137,7 @@ namespace Valrarix.Aktenfinder.Util
 			{
 				CheckParameters(filePath, outputDir);
 
-				var rag = new RagGhostScriptWrapper(DirectoryHelper.GetGhostScriptExePath());
+				var ghostScriptWrapper = new RagGhostScriptWrapper(DirectoryHelper.GetGhostScriptExePath());
 				FileConvertPreset preset = SettingsService.GetFileConvertPreset();
 
 				// Device and resolution come from the configured preset, e.g. a 300 dpi preset
@@ -146,11 +146,11 @@ namespace Valrarix.Aktenfinder.Util
 
 				if (!string.IsNullOrWhiteSpace(filePassword))
 				{
-					rag.ConvertPdfToTiff(filePath, displayName, outputDir, filePassword, ghostScriptArguments);
+					ghostScriptWrapper.ConvertPdfToTiff(filePath, displayName, outputDir, filePassword, ghostScriptArguments);
 				}
 				else
 				{
-					rag.ConvertPdfToTiff(filePath, displayName, outputDir, null, ghostScriptArguments);
+					ghostScriptWrapper.ConvertPdfToTiff(filePath, displayName, outputDir, null, ghostScriptArguments);
 				}
 			}
 			catch (Exception e)

@@ -41,8 +41,7 @@ namespace Valrarix.Aktenfinder.Util
 			// files must exist otherwise.
 			savedUserPassword = string.IsNullOrWhiteSpace(savedUserPassword) ? string.Empty : EncryptionService.Decrypt(savedUserPassword, CryptographyService.GetKey(), CryptographyService.GetIv());
 
-			var response = await Login(savedUserName, savedUserPassword);
-			return response;
+			return await Login(savedUserName, savedUserPassword);
 		}
 
 		public static bool CheckLogin()

@@ -139,7 +139,7 @@ namespace Valrarix.Aktenfinder.Util
         {
             // -1 marks "not chosen yet". A stored choice is never overwritten. Otherwise the value
             // becomes 1 with a ScanMacs licence and 0 without one.
-            if (Properties.Settings.Default.TransferApp != -1)
+            if (Properties.Settings.Default.TransferApp != (int)TransferApp.NotSet)
                 return;
 
             Properties.Settings.Default.TransferApp = Properties.Settings.Default.ScanMacsLicense ? 1 : 0;
@@ -196,9 +196,7 @@ namespace Valrarix.Aktenfinder.Util
             try
             {
                 // Errors are logged and then rethrown to the caller.
-                List<OutlookStore> outlookStores = JsonConvert.DeserializeObject<List<OutlookStore>>(Properties.Settings.Default.MonitoredStores);
-                
-                return outlookStores;
+                return JsonConvert.DeserializeObject<List<OutlookStore>>(Properties.Settings.Default.MonitoredStores);
             }
             catch (Exception e)
             {

@@ -1712,7 +1712,7 @@ namespace Valrarix.Aktenfinder.Views.TransferDialog
             // A setting value of 1 means TransferApp.ScanMacs, and any other value means
             // Fachanwendung. Checking the radio buttons fires their handlers, so every transferred
             // mail gets this target, including mails set differently by hand.
-            _transferDialogViewModel.TransferToScanMacs = Properties.Settings.Default.TransferApp == 1;
+            _transferDialogViewModel.TransferToScanMacs = Properties.Settings.Default.TransferApp == (int)TransferApp.ScanMacs;
             Dispatcher.Invoke(() =>
             {
                 chkWmDoku.IsChecked = _transferDialogViewModel.TransferToScanMacs;
@@ -1926,7 +1926,7 @@ namespace Valrarix.Aktenfinder.Views.TransferDialog
                 var openInApp = false;
 
                 // prompt
-                if (Properties.Settings.Default.OpenInApp == 1)
+                if (Properties.Settings.Default.OpenInApp == (int)OpenInApp.UponRequest)
                 {
                     var dialog = MessageBox.Show("Möchten Sie die Akte(n) in der Fachanwendung öffnen?",
                         "WM Smartmail",
@@ -1939,7 +1939,7 @@ namespace Valrarix.Aktenfinder.Views.TransferDialog
                 }
 
                 // always
-                if (Properties.Settings.Default.OpenInApp == 2)
+                if (Properties.Settings.Default.OpenInApp == (int)OpenInApp.Always)
                 {
                     openInApp = true;
                 }
