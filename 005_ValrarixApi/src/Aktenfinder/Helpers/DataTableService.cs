@@ -92,7 +92,7 @@ public static class DataTableService
         {
             // Field<int> and Field<bool> throw if AktenArt or Postempfaenger is DBNull, so the
             // query must return non-null values.
-            var registerNode = new DossierClerk
+            var dossierClerk = new DossierClerk
             {
                 Id =  dt.Rows[i].Field<Guid>("AutoRel"),
                 DossierId =  dt.Rows[i].Field<Guid>("Aktenlink"),
@@ -100,7 +100,7 @@ public static class DataTableService
                 Name =  dt.Rows[i].Field<string>("SBKuerzel"),
                 IsMailboxRecipient = dt.Rows[i].Field<bool>("Postempfaenger")
             };
-            dossierClerks.Add(registerNode);
+            dossierClerks.Add(dossierClerk);
         }
 
         return dossierClerks;
@@ -219,7 +219,7 @@ public static class DataTableService
             var mailImportHistory = new MailImportHistory()
             {
                 UserId = dt.Rows[i].Field<Guid>("UserId"),
-                LastCheckedMailDate = dt.Rows[i].Field<DateTime?>("LastCheckedMailDate") ?? null
+                LastCheckedMailDate = dt.Rows[i].Field<DateTime?>("LastCheckedMailDate")
             };
 
             entries.Add(mailImportHistory);

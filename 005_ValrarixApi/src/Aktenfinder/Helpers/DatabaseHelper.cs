@@ -19,11 +19,11 @@ namespace Valrarix.Api.Aktenfinder.Helpers
             // Splits only on semicolons that are followed by another "key=" part, so a semicolon
             // inside a value stays in it; for example "Description=a;b;ID=x" gives
             // "Description=a;b" and "ID=x".
-            var command = Regex.Split(input, ";(?=[^;]+=)");
+            var parts = Regex.Split(input, ";(?=[^;]+=)");
 
             DocumentCategory documentCategory = new DocumentCategory();
 
-            foreach (var item in command)
+            foreach (var item in parts)
             {
                 // Contains also matches the key inside another part's text, and Split("=")[1]
                 // keeps only the text up to a second "=" in the value.

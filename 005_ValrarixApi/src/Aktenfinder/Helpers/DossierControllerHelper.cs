@@ -256,8 +256,7 @@ public class DossierControllerHelper
             using var transaction = nexusConnection.BeginTransaction();
             using var toBeFilteredDt = nexusConnection.LoadDataTable(selectCmd, transaction);
             transaction.Commit();
-            var resultDossiers = DtToDossiersByRegexFilterForRefNrs(toBeFilteredDt, refNumbers, dossierType);
-            return resultDossiers;
+            return DtToDossiersByRegexFilterForRefNrs(toBeFilteredDt, refNumbers, dossierType);
         }
          catch (Exception e)
          {
@@ -440,7 +439,7 @@ public class DossierControllerHelper
             else
             {
                 var whereCauseRefSpecificPropertyFound = false;
-                var regex = $"SELECT {IdColumnName}, Coalesce({refNumberColumn},'') as ReferenceNumber{notaryPrefixAddition}, \r\n" +
+                var queryString = $"SELECT {IdColumnName}, Coalesce({refNumberColumn},'') as ReferenceNumber{notaryPrefixAddition}, \r\n" +
                 $"                                Cast(Coalesce(Sache, '') as nvarchar(100)) as Sache, cast(Coalesce(wegen, '') as nvarchar(100)) as Cause, \r\n" +
                 $"                                SBRA as Lawyer, SBintern as Clerk \r\n" +
                 $"                            FROM {tableName}\r\n" +
@@ -454,7 +453,7 @@ public class DossierControllerHelper
                 {
                     var refNumberDelimiter = toSearchWithoutPrefix.Where(c => !char.IsDigit(c)).FirstOrDefault('/');
                     var parts = toSearchWithoutPrefix.Split(refNumberDelimiter);
-                    regex += $" LIKE '{EscapeSqlLiteral(string.Join(refNumberDelimiter,parts.Select(x => "%" + x + "%")))}'";
+                    queryString += $" LIKE '{EscapeSqlLiteral(string.Join(refNumberDelimiter,parts.Select(x => "%" + x + "%")))}'";
                     whereCauseRefSpecificPropertyFound = true;
                     isReferenceNumberSearch = true;
                 }
@@ -468,11 +467,11 @@ public class DossierControllerHelper
                     
                     if (whereCauseRefSpecificPropertyFound)
                     {
-                        regex += $" OR {refNumberColumn} LIKE '{EscapeSqlLiteral(string.Join(refNumberDelimiter,parts.Select(x => "%" + x + "%")))}'";
+                        queryString += $" OR {refNumberColumn} LIKE '{EscapeSqlLiteral(string.Join(refNumberDelimiter,parts.Select(x => "%" + x + "%")))}'";
                     }
                     else
                     {
-                        regex += $" LIKE '{EscapeSqlLiteral(string.Join(refNumberDelimiter,parts.Select(x => "%" + x + "%")))}'";
+                        queryString += $" LIKE '{EscapeSqlLiteral(string.Join(refNumberDelimiter,parts.Select(x => "%" + x + "%")))}'";
                     }
                     isReferenceNumberSearch = true;
                 }
@@ -481,7 +480,7 @@ public class DossierControllerHelper
                 // selectCmd stays null and is never used below.
                 if (isReferenceNumberSearch)
                 {
-                    selectCmd = nexusConnection.CreateCommand(regex);
+                    selectCmd = nexusConnection.CreateCommand(queryString);
                 }
             }
 

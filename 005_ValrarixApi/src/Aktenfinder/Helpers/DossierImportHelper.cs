@@ -231,12 +231,12 @@ public class DossierImportHelper
 
         // The cache and history timestamp is taken here, separately from the timeNow used for the
         // database rows.
-        var timeNow1 = DateTime.Now;
-        var mailImportInfo = DI.Resolve<IMailCacheAdmin>().Add(user, assignDto.Email, dateTimeNow: timeNow1);
+        var cacheTimestamp = DateTime.Now;
+        var mailImportInfo = DI.Resolve<IMailCacheAdmin>().Add(user, assignDto.Email, dateTimeNow: cacheTimestamp);
         if (mailImportInfo.Item2 == null) throw new ArgumentNullException("Item2", "AutoRel of MailItem cannot be null.");
-        DI.Resolve<IMailImportInfoCacheAdmin>().Add(user, mailImportInfo.Item2, autoRelHistoriePlus, product, dateTimeNow: timeNow1);
+        DI.Resolve<IMailImportInfoCacheAdmin>().Add(user, mailImportInfo.Item2, autoRelHistoriePlus, product, dateTimeNow: cacheTimestamp);
         DI.Resolve<IHistoriePlusCacheAdmin>().Add(autoRelHistoriePlus, dossier);
-        _mailImportHistoryHelper.CreateMailImportHistoryEntries(user, assignDto, product, mailImportInfo, autoRelHistoriePlus, timeNow: timeNow1);
+        _mailImportHistoryHelper.CreateMailImportHistoryEntries(user, assignDto, product, mailImportInfo, autoRelHistoriePlus, timeNow: cacheTimestamp);
     }
 
     private void SaveEmail(User user, AssignDto assignDto, Dossier dossier, RagProduct product, Guid autoRelHistoriePlus, DateTime? timeNow = null)
@@ -550,7 +550,7 @@ public class DossierImportHelper
             Valrarix.Aktenfinder.Tools.FileHelper.SaveByteArrayToFile(attachmentFileData,
                 Path.Combine(inputFilePath, Path.GetFileName(attachment.FileName)), returnSavedPath: false);
         var tiffFileName = Path.ChangeExtension(savedInputFileName, ".tif");
-        var fillInputFileName = Path.Combine(inputFilePath, savedInputFileName);
+        var fullInputFileName = Path.Combine(inputFilePath, savedInputFileName);
 
         var wrapper = new RagGhostScriptWrapper(pathToGhostScript);
 
@@ -562,11 +562,11 @@ public class DossierImportHelper
             case AttachmentFileType.Gif:
             case AttachmentFileType.Jpg:
             case AttachmentFileType.Png:
-                RagTiffEncoder.ConvertImageToTiff(fillInputFileName, Path.Combine(outputFilePath, tiffFileName));
+                RagTiffEncoder.ConvertImageToTiff(fullInputFileName, Path.Combine(outputFilePath, tiffFileName));
                 isFileConvertedToTiff = true;
                 break;
             case AttachmentFileType.Tiff:
-                ScanMacsHelper.SplitMultipageTiffFileToDirectory(fillInputFileName, outputFilePath);
+                ScanMacsHelper.SplitMultipageTiffFileToDirectory(fullInputFileName, outputFilePath);
                 isFileConvertedToTiff = true;
                 break;
             case AttachmentFileType.Doc:
@@ -576,11 +576,11 @@ public class DossierImportHelper
             case AttachmentFileType.Txt:
                 if (attachment.TifFiles != null)
                 {
-                    SaveTifSinglePages(fillInputFileName, outputFilePath, attachment.TifFiles);
+                    SaveTifSinglePages(fullInputFileName, outputFilePath, attachment.TifFiles);
                 }
                 else
                 {
-                    wrapper.ConvertPdfToTiff(fillInputFileName, attachment.DisplayName, outputFilePath, null, null);
+                    wrapper.ConvertPdfToTiff(fullInputFileName, attachment.DisplayName, outputFilePath, null, null);
                 }
                 isFileConvertedToTiff = true;
                 break;
@@ -594,13 +594,13 @@ public class DossierImportHelper
 
     private static void SaveTifSinglePages(string inputFileFullPath, string outputFilePath, List<byte[]> tifFiles)
     {
-        var filename = Path.GetFileNameWithoutExtension(inputFileFullPath);
+        var baseFileName = Path.GetFileNameWithoutExtension(inputFileFullPath);
         for (int i = 0; i < tifFiles.Count; i++)
         {
             // Output names are built from the input name without its extension plus a 1-based page
             // suffix. For example, "mail.pdf" with two pages gives "mail_Tif1.tif" and
             // "mail_Tif2.tif". An existing file with the same name is replaced.
-            var fileName = Path.Combine(outputFilePath, filename) + $"_Tif{i + 1}.tif";
+            var fileName = Path.Combine(outputFilePath, baseFileName) + $"_Tif{i + 1}.tif";
             if (File.Exists(fileName))
                 File.Delete(fileName);
             File.WriteAllBytes(fileName, tifFiles[i]);
@@ -770,11 +770,11 @@ public class DossierImportHelper
             // two characters throws, and the catch below logs it and rethrows. For example,
             // "AB-12/3" gives "AB" and "AB_12_3", so the result is "AB\AB_12_3" (the form the
             // RacSys programs and FileHelper read, on every system).
-            var temp = refNum[..2];
-            temp = SpecialCharsSubDir.Aggregate(temp, (current, c) => current.Replace(c, '_'));
+            var parentFolder = refNum[..2];
+            parentFolder = SpecialCharsSubDir.Aggregate(parentFolder, (current, c) => current.Replace(c, '_'));
             refNum = SpecialCharsSubDir.Aggregate(refNum, (current, c) => current.Replace(c, '_'));
 
-            var path = temp + "\\" + refNum;
+            var path = parentFolder + "\\" + refNum;
             if (dossier.Type == DossierType.WinMacsUsr)
             {
                 // Only WinMacsUsr dossiers get a trailing backslash on the subdirectory.

@@ -156,9 +156,8 @@ public class MailImportHistoryHelper
   {
     try
     {
-      var result = DI.Resolve<IHistoriePlusCacheAdmin>()
+      return DI.Resolve<IHistoriePlusCacheAdmin>()
                      .GetImportHistoryForMails(mailHashes);
-      return result;
     }
     catch (Exception e)
     {

@@ -212,20 +212,20 @@ internal class SearchDossierByMailAddressClient : ISearchDossierByMailAddresses
                 var ergebnis = new List<string>();
                 foreach (var address in addresses)
                 {
-                    // Despite its name, true means the address is not an own domain and is kept.
-                    var foundOwnDomain = true;
+                    // True means the address is not an own domain and is kept.
+                    var keepAddress = true;
                     foreach (var ownDomain in OwnDomains)
                     {
                         // A plain suffix test, so a domain entry also matches any address whose
                         // text merely ends in it.
                         if (address.EndsWith(ownDomain, StringComparison.OrdinalIgnoreCase))
                         {
-                            foundOwnDomain = false;
+                            keepAddress = false;
                             break;
                         }
                     }
 
-                    if (foundOwnDomain)
+                    if (keepAddress)
                     {
                         ergebnis.Add(address);
                     }
