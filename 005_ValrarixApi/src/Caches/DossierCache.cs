@@ -614,11 +614,11 @@ internal class DossierCache : MemoryTableBaseCache<Dossier>, IDossierCacheAdmin,
                 //Retrieve query
                 var regexStartingSeperator =
                     refNumber.Where(c => !char.IsDigit(c)).FirstOrDefault('/');
-                var suchergebnisse = refNumber.Split(regexStartingSeperator);
+                var searchableParts = refNumber.Split(regexStartingSeperator);
 
                 var query = baseQuery +
                             @"and (ReferenceNumber like '" + EscapeSqlLiteral(string.Join(regexStartingSeperator,
-                                suchergebnisse.Select(x => @"%" + x + "%"))) + @"') " +
+                                searchableParts.Select(x => @"%" + x + "%"))) + @"') " +
                             @"order by DossierCaseSearch";
 
                 using var dataAccess = DI.Resolve<IRagDataAccess>();
@@ -717,9 +717,9 @@ internal class DossierCache : MemoryTableBaseCache<Dossier>, IDossierCacheAdmin,
                 // down is skipped.
                 if (toSearch.Contains('@'))
                 {
-                    var separators = new List<string>();
-                    separators.AddRange(toSearch.Split(';'));
-                    return DI.Resolve<ISearchDossierByMailAddresses>().SearchDossiersForAddressFragments(user, separators);
+                    var addressFragments = new List<string>();
+                    addressFragments.AddRange(toSearch.Split(';'));
+                    return DI.Resolve<ISearchDossierByMailAddresses>().SearchDossiersForAddressFragments(user, addressFragments);
                 }
 
                 // Input containing spaces becomes an AND over all parts. Each word must occur
@@ -1005,10 +1005,9 @@ internal class DossierCache : MemoryTableBaseCache<Dossier>, IDossierCacheAdmin,
     {
         try
         {
-            var command = connection.GetParametrizedCommand(@"SELECT ReferenceNumber
+            return connection.GetParametrizedCommand(@"SELECT ReferenceNumber
                                             FROM DossierCache
                                             WHERE Id IN ({0});", dossierIds);
-            return command;
         }
         catch (Exception e)
         {

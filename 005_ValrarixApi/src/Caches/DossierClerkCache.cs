@@ -159,10 +159,9 @@ namespace Valrarix.Api.Caches
         {
             // Postempfaenger is coalesced to false so rows without a value map to a non-recipient
             // instead of null.
-            var command = connection.CreateCommand($@"SELECT {Common.COLUMN_AUTOREL}, Aktenlink, AktenArt, SBKuerzel, Coalesce(Postempfaenger, false) As Postempfaenger
+            return connection.CreateCommand($@"SELECT {Common.COLUMN_AUTOREL}, Aktenlink, AktenArt, SBKuerzel, Coalesce(Postempfaenger, false) As Postempfaenger
                    FROM {Common.TABLE_SACHBEARBEITERZUAKTE}  
                    WHERE AktenArt = {GetAktenArtForDossierType(type)}");
-            return command;
         }
 
         /// <summary>
@@ -258,7 +257,7 @@ namespace Valrarix.Api.Caches
                 new RagRequestParam("DossierId", DbType.Guid, dossier.Id)
             ];
 
-            using var txn = connection.CreateParametrizedCommand(@"SELECT * 
+            using var command = connection.CreateParametrizedCommand(@"SELECT * 
                            FROM DossierClerkCache
                            WHERE (DossierType = :Masterart AND DossierId = :DossierId AND IsMailboxRecipient = True);",
                 reqParams);
@@ -269,7 +268,7 @@ namespace Valrarix.Api.Caches
             BeginRead();
             try
             {
-                var dtClerks = connection.LoadDataTable(txn, transaction);
+                var dtClerks = connection.LoadDataTable(command, transaction);
                 transaction?.Commit();
 
                 res.AddRange(dtClerks.Rows.Cast<DataRow>().Select(dr =>

@@ -215,9 +215,9 @@ namespace Valrarix.Api.Caches
             {
                 var dossierInfos = GetDossierInfoForExRefNumbers(user, exRefNumbers);
                 
-                var dossierIds =
+                var dossiers =
                     DI.Resolve<IDossierCacheAdmin>().GetDossiersByDossierInfo(dossierInfos);
-                return dossierIds;
+                return dossiers;
             }
             catch (Exception ex)
             {
@@ -454,13 +454,12 @@ namespace Valrarix.Api.Caches
         /// </summary>
         private static DossierInfo DataRowToDossierInfo(DataRow dtRow)
         {
-            var dossierInfo = new DossierInfo()
+            return new DossierInfo()
             {
                 Id = dtRow.Field<Guid>("MasterLink"),
                 Type = DossierTypeHelper.MasterArtToDossierType(dtRow.Field<int>("MasterArt")),
                 ExRefNrType = (GlobalConstants.ExternalReferenceNumberType)dtRow.Field<int>("AZArt")
             };
-            return dossierInfo;
         }
     }
 }

@@ -54,14 +54,14 @@ internal class HistoriePlusCache : MemoryTableBaseCache<HistoriePlusEntry>,
 
 		// Id is the primary key; the index on HistoriePlusAutoRel serves the per-entry dossier
 		// lookup.
-		var mailImportQuery = $"CREATE TABLE {tableName}\r\n" +
+		var createStatement = $"CREATE TABLE {tableName}\r\n" +
 		                      "                              (Id NVARCHAR(77) NOT NULL PRIMARY KEY,\r\n" +
 		                      "                              HistoriePlusAutoRel GUID, \r\n" +
 		                      "                              DossierType INT,\r\n" +
 		                      "                              DossierAutoRel GUID);\r\n" +
 		                      $"                            CREATE INDEX IX_{tableName}_HistoriePlusAutoRel\r\n" +
 		                      $"                            ON {tableName} (HistoriePlusAutoRel)";
-		connection.ExecuteNonQuery(mailImportQuery);
+		connection.ExecuteNonQuery(createStatement);
 	}
 
 	public override void ClearCacheTable()
@@ -208,9 +208,7 @@ internal class HistoriePlusCache : MemoryTableBaseCache<HistoriePlusEntry>,
 			            $"                                        ON h.AutoRel = i.HistoriePlusAutoRel\r\n" +
 			            $"                                       WHERE h.MasterArt = :MasterArt;";
 
-			var command = connection.CreateParametrizedCommand(QueryOptions + query, commandParameters);
-
-			return command;
+			return connection.CreateParametrizedCommand(QueryOptions + query, commandParameters);
 		}
 		catch (Exception e)
 		{
@@ -241,8 +239,7 @@ internal class HistoriePlusCache : MemoryTableBaseCache<HistoriePlusEntry>,
 
 		try
 		{
-			var rowCount = connection.ExecuteScalar(command);
-			return rowCount;
+			return connection.ExecuteScalar(command);
 		}
 		catch (Exception e)
 		{
@@ -279,11 +276,11 @@ internal class HistoriePlusCache : MemoryTableBaseCache<HistoriePlusEntry>,
 		{
 			using var dataAccess = DI.Resolve<IRagDataAccess>();
 			using var connection = dataAccess.GetNexusDbConnection(DbContextHelper.GetDefaultContext(), RagDbAliasType.MemoryShared);
-			InsertMailsChunkToTable(targetTableName, connection, historiePlusEntries);
+			InsertHistoriePlusEntriesChunkToTable(targetTableName, connection, historiePlusEntries);
 		});
 	}
 
-	private static void InsertMailsChunkToTable(
+	private static void InsertHistoriePlusEntriesChunkToTable(
 		string targetTableName,
 		IRagDbConnection connection, IEnumerable<HistoriePlusEntry> historiePlusEntries,
 		IDbTransaction? transaction = null)
@@ -430,9 +427,7 @@ internal class HistoriePlusCache : MemoryTableBaseCache<HistoriePlusEntry>,
 			});
 
 			// The result is copied into a plain Dictionary to match the return type.
-			var concurrentDictionaryFix = result.ToDictionary(x => x.Key, x => x.Value);
-
-			return concurrentDictionaryFix;
+			return result.ToDictionary(x => x.Key, x => x.Value);
 		}
 		catch (Exception e)
 		{

@@ -161,11 +161,8 @@ namespace Valrarix.Api.Caches
 
         private static IDbCommand CreateDbCommandAllMails(IRagDbConnection connection)
         {
-            var command = connection.CreateCommand(@"SELECT AutoRel, Hash, CreateDate, CreateUser, SenderName, SentOn, ReceivedTime, Subject
+            return connection.CreateCommand(@"SELECT AutoRel, Hash, CreateDate, CreateUser, SenderName, SentOn, ReceivedTime, Subject
                    FROM MailItem");
-
-
-            return command;
         }
 
         private static void WriteEntriesToCache(IEnumerable<Mail> entries, string targetTableName)

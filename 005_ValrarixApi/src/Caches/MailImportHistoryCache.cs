@@ -95,9 +95,7 @@ internal class MailImportHistoryCache : MemoryTableBaseCache<MailImportHistory>,
     {
         var query = @"SELECT UserId, LastCheckedMailDate
                   FROM MailImportHistory";
-        var cmd = connection.CreateCommand(query);
-
-        return cmd;
+        return connection.CreateCommand(query);
     }
 
     private static void WriteEntriesToCache(IEnumerable<MailImportHistory> entries, string targetTableName)
@@ -105,12 +103,12 @@ internal class MailImportHistoryCache : MemoryTableBaseCache<MailImportHistory>,
         // Entries are split into chunks of 250 and each chunk runs in parallel on its own cache
         // connection, so no connection is shared across threads. A chunk that throws fails the
         // whole load, and rows other chunks already inserted stay in the table.
-        System.Threading.Tasks.Parallel.ForEach(entries.Chunk(250), mails =>
+        System.Threading.Tasks.Parallel.ForEach(entries.Chunk(250), mailImportHistoryEntries =>
         {
             using (var rag = DI.Resolve<IRagDataAccess>())
             using (var connection = rag.GetNexusDbConnection(DbContextHelper.GetDefaultContext(), RagDbAliasType.MemoryShared))
             {
-                InsertMailImportHistoryEntriesChunkToTable(targetTableName, connection, mails);
+                InsertMailImportHistoryEntriesChunkToTable(targetTableName, connection, mailImportHistoryEntries);
             }
         });
     }

@@ -72,7 +72,7 @@ namespace Valrarix.Api.Caches
         /// </summary>
         private void LoadAllMailImportInfos(string targetTableName)
         {
-            using var connectionExtId = DI.Resolve<IRagDataAccess>();
+            using var dataAccess = DI.Resolve<IRagDataAccess>();
             var mailImportInfos = GetAllMailImportInfos();
             WriteEntriesToCache(mailImportInfos, targetTableName);
 
@@ -127,8 +127,7 @@ namespace Valrarix.Api.Caches
             command.CommandTimeout = AppSettingsReader.GetIntValue("Database:LongRunningCommandTimeoutMs");
             try
             {
-                var rowCount = connection.ExecuteScalar(command);
-                return rowCount;
+                return connection.ExecuteScalar(command);
             }
             catch (Exception exception)
             {
@@ -139,10 +138,9 @@ namespace Valrarix.Api.Caches
 
         private static IDbCommand CreateDbCommandAllMailImportInfos(IRagDbConnection connection)
         {
-            var command = connection.CreateCommand(
+            return connection.CreateCommand(
                 $@"SELECT AutoRel, MailItemAutoRel, CreateDate, CreateUser, RagProduct, HistoriePlusAutoRel
                    FROM MailItemImportInfo");
-            return command;
         }
 
         /// <summary>
@@ -156,8 +154,8 @@ namespace Valrarix.Api.Caches
                 entries.Chunk(250), mailImportInfos =>
                 {
                     using var dataAccess = DI.Resolve<IRagDataAccess>();
-                    using var connectionExtId = dataAccess.GetNexusDbConnection(DbContextHelper.GetDefaultContext(), RagDbAliasType.MemoryShared);
-                    InsertMailImportInfosChunkToTable(targetTableName, connectionExtId, mailImportInfos);
+                    using var connection = dataAccess.GetNexusDbConnection(DbContextHelper.GetDefaultContext(), RagDbAliasType.MemoryShared);
+                    InsertMailImportInfosChunkToTable(targetTableName, connection, mailImportInfos);
                 });
         }
 

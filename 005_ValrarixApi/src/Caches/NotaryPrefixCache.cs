@@ -77,10 +77,10 @@ public static class NotaryPrefixCache
 
             foreach (DataRow row in table.Rows)
             {
-                var notaryPrefixFromDbUpperCase = row.Field<string>("NotariatNr");
+                var notaryPrefixFromDb = row.Field<string>("NotariatNr");
                 // Stored in upper case, so callers can compare them without regard to case. A null
                 // NotariatNr would throw and be caught below.
-                ids.Add(notaryPrefixFromDbUpperCase.ToUpper());
+                ids.Add(notaryPrefixFromDb.ToUpper());
             }
         }
         catch (Exception exception)

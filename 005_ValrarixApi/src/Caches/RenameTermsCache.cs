@@ -28,14 +28,14 @@ namespace Valrarix.Api.Caches
                 var dbConnection = dataAccess.GetNexusDbConnection(DbContextHelper.GetDefaultContext(), RagDbAliasType.MemoryShared);
                 // The table name is put straight into the SQL text and cannot be bound as a
                 // parameter, so it must come from code and not from user input.
-                var dropTableSql = $"DROP TABLE IF EXISTS {tableName}";
-                dbConnection.ExecuteNonQuery(dropTableSql);
+                var sql = $"DROP TABLE IF EXISTS {tableName}";
+                dbConnection.ExecuteNonQuery(sql);
                 // Both columns are capped at 240 characters and NOT NULL, so a key or value that
                 // is null or longer than 240 characters fails on insert.
-                dropTableSql = $@"CREATE TABLE {tableName}
+                sql = $@"CREATE TABLE {tableName}
                               (Key VARCHAR(240) NOT NULL,
                                Inhalt VARCHAR(240) NOT NULL);";
-                dbConnection.ExecuteNonQuery(dropTableSql);
+                dbConnection.ExecuteNonQuery(sql);
             }
         }
 
@@ -112,8 +112,7 @@ namespace Valrarix.Api.Caches
 
         private static IDbCommand CreateDbCommandAllTerms(IRagDbConnection connection)
         {
-            var command = connection.CreateCommand(@"SELECT Key, Inhalt FROM RenameTerms");
-            return command;
+            return connection.CreateCommand(@"SELECT Key, Inhalt FROM RenameTerms");
         }
 
         private static void WriteEntriesToCache(IEnumerable<KeyValuePair<string, string>> entries,
@@ -123,12 +122,12 @@ namespace Valrarix.Api.Caches
             // access and connection, because one connection is not shared across parallel inserts.
             // For example, 1,000 entries give 4 batches. A failure in one batch leaves rows
             // already written by the other batches in place.
-            Parallel.ForEach(entries.Chunk(250), term =>
+            Parallel.ForEach(entries.Chunk(250), terms =>
             {
                 using (var dataAccess = DI.Resolve<IRagDataAccess>())
                 using (var connection = dataAccess.GetNexusDbConnection(DbContextHelper.GetDefaultContext(), RagDbAliasType.MemoryShared))
                 {
-                    InsertRenameTermsChunkToTable(targetTableName, connection, term);
+                    InsertRenameTermsChunkToTable(targetTableName, connection, terms);
                 }
             });
         }

@@ -105,8 +105,8 @@ internal partial class SearchDossierByMailAddressCache
         {
             // Uses the same join hints as the full load so that change queries follow the same
             // plan limits.
-            var queryWithTually = "set $SQL$NO_HASH_JOIN = 1; set $SQL$NO_MERGE_JOIN = 1; " + query;
-            GetChangedDossiersForSingleQuery(queryWithTually, changedDossierMailAddresses, type, from, to);
+            var queryWithJoinHints = "set $SQL$NO_HASH_JOIN = 1; set $SQL$NO_MERGE_JOIN = 1; " + query;
+            GetChangedDossiersForSingleQuery(queryWithJoinHints, changedDossierMailAddresses, type, from, to);
         });
     }
 

@@ -261,25 +261,25 @@ internal partial class SearchDossierByMailAddressCache : MemoryTableBaseCache<Se
         {
             // Batches of 750 rows, one multi-row INSERT per batch, each on its own connection so
             // batches run in parallel. For example, 2,000 items give batches of 750, 750 and 500.
-            Parallel.ForEach(entries.Chunk(750), (item) =>
+            Parallel.ForEach(entries.Chunk(750), (chunk) =>
                 {
                     using var dataAccess = DI.Resolve<IRagDataAccess>();
                     using var connection = dataAccess.GetNexusDbConnection(RagProduct.AllProducts, RagDbAliasType.MemoryShared);
                     var query = "";
-                    for (var i = 0; i < item.Length; i++)
+                    for (var i = 0; i < chunk.Length; i++)
                     {
                         // Quotes are stripped from the address because it is spliced straight into
                         // the SQL text; an address with quotes is stored without them.
-                        query += $"('{{{item[i].Id}}}', {(int)item[i].DossierType}, '{{{item[i].DossierId}}}', '{StringHelper.RemoveDoubleAndSingleQuotes(item[i].MailAddress)}', {(int)item[i].LinkType}, '{(int)item[i].Weighting}'), ";
+                        query += $"('{{{chunk[i].Id}}}', {(int)chunk[i].DossierType}, '{{{chunk[i].DossierId}}}', '{StringHelper.RemoveDoubleAndSingleQuotes(chunk[i].MailAddress)}', {(int)chunk[i].LinkType}, '{(int)chunk[i].Weighting}'), ";
                     }
                     
                     // Cuts the trailing ", " from the last tuple. Callers never pass an empty list
                     // into a batch, because Chunk yields no batches for an empty list.
-                    var newResults = query.Remove(query.Length - 2);
-                    newResults += ";";
+                    var valueTuples = query.Remove(query.Length - 2);
+                    valueTuples += ";";
                     
                     using var command = connection.CreateCommand($"INSERT INTO " + targetTableName + " (Id, DossierType, DossierId, MailAddress, LinkType, Weighting)" +
-                    $"               VALUES {newResults}");
+                    $"               VALUES {valueTuples}");
                     command.Prepare();
                     
                     connection.ExecuteNonQuery(command);

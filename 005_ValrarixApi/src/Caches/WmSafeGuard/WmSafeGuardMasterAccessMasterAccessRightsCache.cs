@@ -183,8 +183,8 @@ internal class WmSafeGuardMasterAccessMasterAccessRightsCache : MemoryTableBaseC
         Parallel.ForEach(safeGuardEntries.Chunk(250), entries =>
         {
             using var rdb = DI.Resolve<IRagDataAccess>();
-            using var cache = rdb.GetNexusDbConnection(RagProduct.Core, RagDbAliasType.MemoryShared);
-            InsertSafeGuardChunkToTable(targetTableName, cache, entries);
+            using var connection = rdb.GetNexusDbConnection(RagProduct.Core, RagDbAliasType.MemoryShared);
+            InsertSafeGuardChunkToTable(targetTableName, connection, entries);
         });
     }
     
