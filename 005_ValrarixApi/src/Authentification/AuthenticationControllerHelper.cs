@@ -236,8 +236,8 @@ public class AuthenticationControllerHelper : IAuthenticationControllerHelper
     {
         var ragRequestParams = new[] { new RagRequestParam("UserId", DbType.Guid, user.Id), new RagRequestParam("Recht", DbType.Guid, guidRight) };
 
-        var hasRight = connection.ExecuteScalar(@"SELECT Count(AutoRel) FROM Benutzer_Rechte WHERE (Benutzer = :UserId or Benutzer in (Select Gruppelink from Benutzer_Gruppen where BenutzerLink = :UserId)) AND Recht = :Recht", ragRequestParams, transaction);
-        return hasRight > 0;
+        var rightCount = connection.ExecuteScalar(@"SELECT Count(AutoRel) FROM Benutzer_Rechte WHERE (Benutzer = :UserId or Benutzer in (Select Gruppelink from Benutzer_Gruppen where BenutzerLink = :UserId)) AND Recht = :Recht", ragRequestParams, transaction);
+        return rightCount > 0;
     }
 
     private static User CheckUser(IRagDbConnection connection, IDbCommand command, User user, IDbTransaction? transaction = null)

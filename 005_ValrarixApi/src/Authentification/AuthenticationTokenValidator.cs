@@ -13,15 +13,12 @@ internal class AuthenticationTokenValidator
 
     private static UserTokenCacheEntry? GetTokenCacheEntryForUser(User user)
     {
-        var cacheEntry = DI.Resolve<IUserTokenCache>().GetTokenEntryForUser(user);
-
-        return cacheEntry;
+        return DI.Resolve<IUserTokenCache>().GetTokenEntryForUser(user);
     }
 
     public static UserTokenCacheEntry? RegisterUserToken(string token)
     {
-        var cacheEntry = DI.Resolve<IUserTokenCache>().SetUserToken(token);
-        return cacheEntry;
+        return DI.Resolve<IUserTokenCache>().SetUserToken(token);
     }
 
     public static User ConvertTokenToUser(string token)

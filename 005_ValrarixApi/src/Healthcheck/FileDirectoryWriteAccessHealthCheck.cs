@@ -10,7 +10,6 @@ public class FileDirectoryWriteAccessHealthCheck : IHealthCheck
     public Task<HealthCheckResult> CheckHealthAsync(HealthCheckContext context, CancellationToken cancellationToken = default)
     {
         // The result is produced by the service itself; this check only passes it through.
-        HealthCheckResult hasWriteAccess = FileDirectoryWriteAccessService.GetHealthStatus();
-        return Task.FromResult(hasWriteAccess);
+        return Task.FromResult(FileDirectoryWriteAccessService.GetHealthStatus());
     }
 }

@@ -31,13 +31,13 @@ public class FileService
             }
 
             var directoryInfo = new DirectoryInfo(appLogFileDir);
-            var fileNames = directoryInfo.GetFiles("*.log");
+            var logFiles = directoryInfo.GetFiles("*.log");
 
-            foreach (var fileName in fileNames)
+            foreach (var logFile in logFiles)
             {
-                var fileInfo = FileHelper.CreateByteArrayForFileInUse(fileName.FullName, fileDir);
-                var filename = fileName.Name;
-                logs.Add(new Tuple<byte[], string>(fileInfo, filename));
+                var fileContent = FileHelper.CreateByteArrayForFileInUse(logFile.FullName, fileDir);
+                var filename = logFile.Name;
+                logs.Add(new Tuple<byte[], string>(fileContent, filename));
             }
 
             return logs; 

@@ -155,11 +155,11 @@ namespace Valrarix.Api.Util
             // RacSys.Path is treated as a file path, so only its folder is kept; for example
             // "C:\Rac\racsys.exe" becomes "C:\Rac". A bare file name has no folder and is treated
             // as not configured.
-            string racSysFullName = Path.GetDirectoryName(RacSysDir);
-            if (string.IsNullOrWhiteSpace(racSysFullName))
+            string racSysDirectory = Path.GetDirectoryName(RacSysDir);
+            if (string.IsNullOrWhiteSpace(racSysDirectory))
                 ThrowNotConfigured();
 
-            return racSysFullName;
+            return racSysDirectory;
         }
 
         public static string GetOleDir()
