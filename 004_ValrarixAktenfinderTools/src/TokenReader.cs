@@ -35,8 +35,7 @@ namespace Valrarix.Aktenfinder.Tools
             {
                 var handler = new JwtSecurityTokenHandler();
                 var jsonToken = handler.ReadJwtToken(jwt);
-                var value = jsonToken.Claims.FirstOrDefault(c => c.Type == claimName)?.Value;
-                return value;
+                return jsonToken.Claims.FirstOrDefault(c => c.Type == claimName)?.Value;
             }
             catch
             {

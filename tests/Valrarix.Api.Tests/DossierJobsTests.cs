@@ -10,7 +10,7 @@ using Xunit;
 namespace Valrarix.Api.Tests;
 
 /// <summary>
-/// Log in, own password, propose, search, notary prefixes and separators (issue 7) on dossiers this class puts into
+/// Log in, own password, propose, search, notary prefixes and separators on dossiers this class puts into
 /// the database once; the caches get them through the program's own refresh (CacheService's nightly full refresh and
 /// the notary prefix load of the cache start).
 /// </summary>

@@ -19,7 +19,7 @@ using Xunit;
 namespace Valrarix.Api.Tests;
 
 /// <summary>
-/// Issue 8: a mail imported into the dossiers' history and into the ScanMACS archive, the import history and the
+/// A mail imported into the dossiers' history and into the ScanMACS archive, the import history and the
 /// last checked mail date, through the running back end.
 /// </summary>
 [Collection("Api")]

@@ -9,7 +9,7 @@ using Xunit;
 
 namespace Valrarix.Api.Tests;
 
-/// <summary>Rename terms, WM Doku mailboxes, updates, server logs and the background refresh (issue 9).</summary>
+/// <summary>Rename terms, WM Doku mailboxes, updates, server logs and the background refresh.</summary>
 [Collection("Api")]
 public class ServiceJobsTests(ApiFixture api)
 {
