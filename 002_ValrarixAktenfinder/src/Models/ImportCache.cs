@@ -32,8 +32,8 @@ public static class ImportCache
     {
         lock (Lock)
         {
-            // Returns the live list, so enumeration outside the lock is not protected.
-            return Imports;
+            // Returns a copy taken under the lock, so enumerating it cannot race with Add or Clear.
+            return Imports.ToList();
         }
     }
 

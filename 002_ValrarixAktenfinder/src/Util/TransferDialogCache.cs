@@ -44,10 +44,10 @@ namespace Valrarix.Aktenfinder.Util
 
         public static List<Microsoft.Office.Interop.Outlook.MailItem> GetQueuedItems()
         {
-            // This returns the shared list itself, not a copy. Later Add, Remove or Clear calls
+            // Returns a copy taken under the lock, so later Add, Remove or Clear calls do not
             // change what the caller holds.
             lock (Lock)
-                return QueuedMailItems;
+                return new List<Microsoft.Office.Interop.Outlook.MailItem>(QueuedMailItems);
         }
     }
 }
