@@ -1,6 +1,11 @@
 using System.Net;
 using Newtonsoft.Json;
+using Ninject;
 using Valrarix.Api.Caches;
+using Valrarix.Api.Interfaces;
+using Valrarix.Api.Services;
+using Valrarix.Api.Types;
+using Valrarix.Components.DependencyInjection;
 using Valrarix.DataTransfer.Enums;
 using Valrarix.DataTransfer.Models;
 using Valrarix.DataTransfer.Models.DTOs;
@@ -177,6 +182,28 @@ public class DossierJobsTests(ApiFixture api)
         Assert.Equal(Ids(Notary), Ids(await Read<List<Dossier>>("P7ALL", "v1/wmsmartmail/dossiers/search", "AG P7 N 2/24")));
         var dossier = Assert.Single(await Read<List<Dossier>>("P7ALL", "v1/wmsmartmail/dossiers/search", "P7704/24"), d => d.Id == Notary);
         Assert.Equal("P", dossier.NotaryPrefix);
+    }
+
+    [Fact]
+    public async Task WmSafeguardLoadsAReadOnlyAndAFullEntryForOneDossierAndShowsOnlyThatDossier()
+    {
+        await Seed();
+        api.License.LicensedWmSafeguard = true;
+        try
+        {
+            await ApiFixture.AddUser("P7SG", "pw7", ApiFixture.SmartMailRight, ApiFixture.LawyerDossiersRight);
+            await ApiFixture.Sql("INSERT INTO winmacs.BenutzerMasterZugriffsrechte (AutoRel, MasterArt, MasterLink, Benutzer, NurLesend, LastChangeDate) VALUES (@a, 0, @id, 'P7SG', true, @t), (@b, 0, @id, 'P7SG', false, @t)",
+                ("a", Guid.NewGuid()), ("b", Guid.NewGuid()), ("id", Active1), ("t", DateTime.Now));
+            // The load the cache start runs.
+            var cacheType = typeof(CacheService).Assembly.GetType("Valrarix.Api.Interfaces.IWmSafeGuardMasterAccessCacheAdmin")!;
+            ((IBaseCacheAdmin<WmSafeGuardMasterDossierInfo>)DI.Kernel.Get(cacheType)).Init();
+
+            Assert.Equal(Ids(Active1), Ids(await Read<List<Dossier>>("P7SG", "v1/wmsmartmail/dossiers/search", "pfeffer")));
+        }
+        finally
+        {
+            api.License.LicensedWmSafeguard = false;
+        }
     }
 
     [Fact]
