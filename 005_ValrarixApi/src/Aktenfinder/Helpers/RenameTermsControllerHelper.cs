@@ -25,6 +25,11 @@ public class RenameTermsControllerHelper
     {
         // An existing key is ignored silently, so Add never overwrites a stored value.
         if (DI.Resolve<IRenameTermsCacheAdmin>().KeyExists(toAdd.Key)) return;
+        AddRenameTerm(toAdd);
+    }
+
+    private static void AddRenameTerm(KeyValuePair<string, string> toAdd)
+    {
         DI.Resolve<IRenameTermsCacheAdmin>().Add(toAdd);
         // If the insert throws, the new term is taken out of the cache again and the exception
         // reaches the caller.
@@ -75,16 +80,7 @@ public class RenameTermsControllerHelper
         // a new row.
         if (!DI.Resolve<IRenameTermsCacheAdmin>().KeyExists(renameTermUpdateRequest.OldKeyValuePair.Key))
         {
-            DI.Resolve<IRenameTermsCacheAdmin>().Add(renameTermUpdateRequest.NewKeyValuePair);
-            try
-            {
-                AddRenameTermToDb(renameTermUpdateRequest.NewKeyValuePair);
-            }
-            catch
-            {
-                DI.Resolve<IRenameTermsCacheAdmin>().Remove(renameTermUpdateRequest.NewKeyValuePair.Key);
-                throw;
-            }
+            AddRenameTerm(renameTermUpdateRequest.NewKeyValuePair);
             return;
         }
 
