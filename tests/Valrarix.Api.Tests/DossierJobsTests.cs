@@ -179,6 +179,9 @@ public class DossierJobsTests(ApiFixture api)
         Assert.Empty(Ids(await Read<List<Dossier>>("P7LAW", "v1/wmsmartmail/dossiers/search", "muskat")));
         Assert.Empty(Ids(await Read<List<Dossier>>("P7LAW", "v1/wmsmartmail/dossiers/search-all", "muskat")));
         Assert.Empty(Ids(await Read<List<Dossier>>("P7LAW", "v1/wmsmartmail/dossiers/search", "AG P7 N 2/24")));
+        // The lookup without the notary prefix keeps to the user's dossier types too.
+        Assert.Empty(Ids(await Read<List<Dossier>>("P7LAW", "v1/wmsmartmail/dossiers/search", "7704/24")));
+        Assert.Empty(Ids(await Read<List<Dossier>>("P7LAW", "v1/wmsmartmail/dossiers/propose", new ProposeDto { Direction = MailDirection.Outgoing, ReferenceNumbers = ["7704/24"] })));
         Assert.Equal(Ids(Notary), Ids(await Read<List<Dossier>>("P7ALL", "v1/wmsmartmail/dossiers/search", "AG P7 N 2/24")));
         var dossier = Assert.Single(await Read<List<Dossier>>("P7ALL", "v1/wmsmartmail/dossiers/search", "P7704/24"), d => d.Id == Notary);
         Assert.Equal("P", dossier.NotaryPrefix);

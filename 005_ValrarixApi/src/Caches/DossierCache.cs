@@ -545,8 +545,9 @@ internal class DossierCache : MemoryTableBaseCache<Dossier>, IDossierCacheAdmin,
         {
             AddDossiersToResults(dbConnection, dossierResults, refNumbers, accessibleDossierTypes);
             // This is a second exact lookup using the numbers with their notary prefix removed. It
-            // is restricted to notary dossiers, because only those carry a prefix.
-            if (_notaryPrefixService.SearchNotaryPrefixRefNumbers())
+            // is restricted to notary dossiers, because only those carry a prefix, and runs only
+            // when the user may see them.
+            if (_notaryPrefixService.SearchNotaryPrefixRefNumbers() && accessibleDossierTypes.Contains(DossierType.Notary))
             {
                 var refNumbersWOPrefix = _notaryPrefixService.RemoveNotaryPrefixFromRefNumbers(refNumbers);
                 var dossierTypes = new HashSet<DossierType> { DossierType.Notary };
@@ -703,7 +704,7 @@ internal class DossierCache : MemoryTableBaseCache<Dossier>, IDossierCacheAdmin,
             {
                 queryString = GetQueryForCaseOrReferenceNrSearch(toSearch, normalizedToSearch, baseQuery, out isReferenceNumberSearch, out isCaseSearch);
 
-                if (_notaryPrefixService.SearchNotaryPrefixRefNumbers())
+                if (_notaryPrefixService.SearchNotaryPrefixRefNumbers() && accessibleDossierTypes.Contains(DossierType.Notary))
                 {
                     queryStringForRefNrWithoutNotaryPrefix = GetQueryForRefNrSearchWithoutNotaryPrefix(toSearch);
                 }
