@@ -197,11 +197,19 @@ public class DossierJobsTests(ApiFixture api)
             await ApiFixture.AddUser("P7SG", "pw7", ApiFixture.SmartMailRight, ApiFixture.LawyerDossiersRight);
             await ApiFixture.Sql("INSERT INTO winmacs.BenutzerMasterZugriffsrechte (AutoRel, MasterArt, MasterLink, Benutzer, NurLesend, LastChangeDate) VALUES (@a, 0, @id, 'P7SG', true, @t), (@b, 0, @id, 'P7SG', false, @t)",
                 ("a", Guid.NewGuid()), ("b", Guid.NewGuid()), ("id", Active1), ("t", DateTime.Now));
+            // A right through the Referat reaches that Referat's dossiers alone.
+            var referat = Guid.NewGuid();
+            await ApiFixture.AddUser("P7RF", "pw7", ApiFixture.SmartMailRight, ApiFixture.LawyerDossiersRight);
+            await ApiFixture.Sql("UPDATE winmacs.Akten SET Referat = 'R7' WHERE AutoRel = @id", ("id", Active2));
+            await ApiFixture.Sql("INSERT INTO winmacs.Referate (AutoRel, ReferatNr) VALUES (@r, 'R7')", ("r", referat));
+            await ApiFixture.Sql("INSERT INTO winmacs.BenutzerMasterZugriffsrechte (AutoRel, MasterArt, MasterLink, Benutzer, NurLesend, LastChangeDate) VALUES (@a, 2, @r, 'P7RF', false, @t)",
+                ("a", Guid.NewGuid()), ("r", referat), ("t", DateTime.Now));
             // The load the cache start runs.
             var cacheType = typeof(CacheService).Assembly.GetType("Valrarix.Api.Interfaces.IWmSafeGuardMasterAccessCacheAdmin")!;
             ((IBaseCacheAdmin<WmSafeGuardMasterDossierInfo>)DI.Kernel.Get(cacheType)).Init();
 
             Assert.Equal(Ids(Active1), Ids(await Read<List<Dossier>>("P7SG", "v1/wmsmartmail/dossiers/search", "pfeffer")));
+            Assert.Equal(Ids(Active2), Ids(await Read<List<Dossier>>("P7RF", "v1/wmsmartmail/dossiers/search", "pfeffer")));
         }
         finally
         {

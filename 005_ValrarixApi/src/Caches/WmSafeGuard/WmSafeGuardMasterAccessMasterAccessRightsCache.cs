@@ -44,9 +44,9 @@ internal class WmSafeGuardMasterAccessMasterAccessRightsCache : MemoryTableBaseC
         var sql = "DROP TABLE IF EXISTS " + tableName;
         connection.ExecuteNonQuery(sql);
 
-        // Id is unique, so inserting a duplicate Id throws and fails the load. UserName holds at
-        // most 5 characters.
-        sql = "CREATE TABLE " + tableName + " (Id GUID NOT NULL, UserName VARCHAR(5) NOT NULL, DossierType INT NOT NULL, DossierId GUID NOT NULL, ReadOnly Boolean NOT NULL); Create UNIQUE Index IX_" + tableName + "_Primary on " + tableName + " (Id); ";
+        // A Referat or SBRA entry gives one row for each of its dossiers, so an Id can repeat.
+        // UserName holds at most 5 characters.
+        sql = "CREATE TABLE " + tableName + " (Id GUID NOT NULL, UserName VARCHAR(5) NOT NULL, DossierType INT NOT NULL, DossierId GUID NOT NULL, ReadOnly Boolean NOT NULL); Create Index IX_" + tableName + "_Primary on " + tableName + " (Id); ";
 
         if (withSearchIndices)
         {
@@ -153,7 +153,7 @@ internal class WmSafeGuardMasterAccessMasterAccessRightsCache : MemoryTableBaseC
             // Akten rows match in three ways: directly (MasterArt 0), through their Referat
             // (MasterArt 2), or through their SBRA (MasterArt 3). Distinct removes rows that match
             // more than once.
-            return connection.CreateCommand("SELECT Distinct BMZ.AutoRel as ID, A.AutoRel as DossierId, BMZ.Benutzer as Benutzer, BMZ.NurLesend as ReadOnly \r\n                    FROM Akten A INNER JOIN BenutzerMasterZugriffsrechte BMZ ON BMZ.MasterLink = A.AutoRel WHERE\r\n                    (\r\n                        (BMZ.MasterArt = 0)\r\n                        or \r\n                        (\r\n                            A.Referat in ( \r\n                                SELECT R.ReferatNr FROM Referate R INNER JOIN BenutzerMasterZugriffsrechte BMZ \r\n                                ON BMZ.MasterLink = R.AutoRel \r\n                                WHERE BMZ.MasterArt = 2 \r\n                            )\r\n                        )\r\n                        or\r\n                        (\r\n                            A.SBRA in (SELECT BMZ.SBRA FROM BenutzerMasterZugriffsrechte BMZ WHERE BMZ.MasterArt = 3)\r\n                        )\r\n                    )");
+            return connection.CreateCommand("SELECT Distinct BMZ.AutoRel as ID, A.AutoRel as DossierId, BMZ.Benutzer as Benutzer, BMZ.NurLesend as ReadOnly \r\n                    FROM Akten A INNER JOIN BenutzerMasterZugriffsrechte BMZ ON\r\n                    (\r\n                        (BMZ.MasterArt = 0 and BMZ.MasterLink = A.AutoRel)\r\n                        or \r\n                        (\r\n                            BMZ.MasterArt = 2 and A.Referat in ( \r\n                                SELECT R.ReferatNr FROM Referate R \r\n                                WHERE R.AutoRel = BMZ.MasterLink \r\n                            )\r\n                        )\r\n                        or\r\n                        (\r\n                            BMZ.MasterArt = 3 and A.SBRA = BMZ.SBRA\r\n                        )\r\n                    )");
         }
 
         // Notary dossiers match only through direct entries with MasterArt 1.
@@ -165,7 +165,7 @@ internal class WmSafeGuardMasterAccessMasterAccessRightsCache : MemoryTableBaseC
         if (type == DossierType.Akten)
         {
             // Both bounds are inclusive, so a row changed exactly at from or to is included.
-            return connection.CreateParametrizedCommand("SELECT Distinct BMZ.AutoRel as ID, A.AutoRel as DossierId, BMZ.Benutzer as Benutzer, BMZ.NurLesend as ReadOnly \r\n                    FROM Akten A INNER JOIN BenutzerMasterZugriffsrechte BMZ ON BMZ.MasterLink = A.AutoRel WHERE\r\n                    (\r\n                        (BMZ.MasterArt = 0)\r\n                        or \r\n                        (\r\n                            A.Referat in ( \r\n                                SELECT R.ReferatNr FROM Referate R INNER JOIN BenutzerMasterZugriffsrechte BMZ \r\n                                ON BMZ.MasterLink = R.AutoRel \r\n                                WHERE BMZ.MasterArt = 2 \r\n                            )\r\n                        )\r\n                        or\r\n                        (\r\n                            A.SBRA in (SELECT BMZ.SBRA FROM BenutzerMasterZugriffsrechte BMZ WHERE BMZ.MasterArt = 3)\r\n                        )\r\n                    ) \r\n                    AND BMZ.LastChangeDate >= :fromDt and BMZ.LastChangeDate <= :toDt",
+            return connection.CreateParametrizedCommand("SELECT Distinct BMZ.AutoRel as ID, A.AutoRel as DossierId, BMZ.Benutzer as Benutzer, BMZ.NurLesend as ReadOnly \r\n                    FROM Akten A INNER JOIN BenutzerMasterZugriffsrechte BMZ ON\r\n                    (\r\n                        (BMZ.MasterArt = 0 and BMZ.MasterLink = A.AutoRel)\r\n                        or \r\n                        (\r\n                            BMZ.MasterArt = 2 and A.Referat in ( \r\n                                SELECT R.ReferatNr FROM Referate R \r\n                                WHERE R.AutoRel = BMZ.MasterLink \r\n                            )\r\n                        )\r\n                        or\r\n                        (\r\n                            BMZ.MasterArt = 3 and A.SBRA = BMZ.SBRA\r\n                        )\r\n                    ) \r\n                    AND BMZ.LastChangeDate >= :fromDt and BMZ.LastChangeDate <= :toDt",
                 new RagRequestParam("fromDt", DbType.DateTime, from),
                 new RagRequestParam("toDt", DbType.DateTime, to));
         }
