@@ -14,7 +14,7 @@ using NLog;
 public class ScanMacsPageLinkHelper
 {
     /// <summary>
-    /// Static, so the existence check runs at most once per process and is shared by all instances
+    /// Static, so a successful existence check runs once per process and is shared by all instances
     /// until Reset clears it.
     /// </summary>
     private static bool? _seitenDatenLinksTableExists;
@@ -25,10 +25,10 @@ public class ScanMacsPageLinkHelper
     /// <returns>bool</returns>
     public virtual bool MustCreateSeitenDatenLinksEntries()
     {
-        // A failed check caches false as well, so later calls do not retry.
+        // A failed check caches nothing and answers false, so the next call checks again.
         _seitenDatenLinksTableExists ??= SeitenDatenLinksExists();
 
-        return _seitenDatenLinksTableExists.Value;
+        return _seitenDatenLinksTableExists ?? false;
     }
 
     /// <summary>
@@ -53,8 +53,8 @@ public class ScanMacsPageLinkHelper
     /// <summary>
     /// Checks whether the SeitenDatenLinks table exists
     /// </summary>
-    /// <returns>bool</returns>
-    private static bool SeitenDatenLinksExists()
+    /// <returns>bool, or null if an error occurred</returns>
+    private static bool? SeitenDatenLinksExists()
     {
         try
         {
@@ -70,7 +70,7 @@ public class ScanMacsPageLinkHelper
         catch (Exception ex)
         {
             DI.Resolve<ILogger>().Error(ex, "Error while checking if table SeitenDatenLinks exists.");
-            return false;
+            return null;
         }
     }
     
